@@ -1,0 +1,287 @@
+using System;
+using System.Collections;
+using System.Windows.Forms;  
+using Net.Mitatia.Mobile.TSMobile.Container;
+using Net.Mitatia.Mobile.TSMobile.Properties;
+using System.Data;
+using System.Data.Common;
+
+internal partial class CPageItems : CPage
+{
+  //
+  // Members
+  //
+
+  public static CPageItems m_pInstance = null;
+  public int m_iOffice; //office id
+  public static int AllOffices = 0; // special office code for "all offices"
+  
+  public ReturnFunction m_pReturnFunction;
+
+  // services for items
+  public bool m_bService;
+
+  // layout
+  public CPanel m_pLayout;
+  public CDataGrid m_pDataGrid;
+
+  // datatable
+  public DataTable m_pFullDataTable; // datatable filled with all items
+  public Hashtable m_pIndex; // create index by text column
+  public DataTable m_pDataTable; // datatable filled with filtered items
+
+  public DataGridAdapter m_pDataGridAdapter;
+
+  public CButton m_pCancel;
+  public CButton m_pSubmit;
+
+  public int m_iPreviousOffice;
+
+  public CTouchKeyboard m_pTouchKeyboard;
+  public CLabel m_pInput;
+
+  public delegate void ReturnFunction(bool bDialogResult, object[] aArguments);
+
+  public static CPageItems Instance
+  {
+    get
+    {
+      try
+      {
+        // If construction throws, the error is reported and null is returned; the next call tries
+        // again.
+        if (m_pInstance == null)
+        {
+          m_pInstance = new CPageItems();
+        }
+      }
+      catch (Exception e)
+      {
+        string sStackTrace = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+        CDebug.Debug(sStackTrace);
+        CDebug.Write(sStackTrace);
+        CDebug.SendMail("Debug report", sStackTrace);
+        CDebug.Show(sStackTrace, CDebug.Error);
+      }
+      return m_pInstance;
+    }
+  }
+
+  //
+  // Methods
+  //
+  
+  public override bool InitializePage()
+  {
+    try
+    {
+      // The input is cleared before InitializeItems, so the page opens with no typed text.
+      m_pInput.Text = "";
+      InitializeItems();
+      InitializeScreen();
+
+      return true;
+    }
+    catch (Exception e)
+    {
+      string sStackTrace = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+      CDebug.Debug(sStackTrace);
+      CDebug.Write(sStackTrace);
+      CDebug.SendMail("Debug report", sStackTrace);
+      CDebug.Show(sStackTrace, CDebug.Error);
+    }
+    // False is returned only when a step threw.
+    return false;
+  }
+
+  public void Reset()
+  {
+    try
+    {
+      this.m_bService = false;
+    }
+    catch (Exception e)
+    {
+      string sStackTrace = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+      CDebug.Debug(sStackTrace);
+      CDebug.Write(sStackTrace);
+      CDebug.SendMail("Debug report", sStackTrace);
+      CDebug.Show(sStackTrace, CDebug.Error);
+    }
+  }
+
+  public void InitializeScreen()
+  {
+    try
+    {
+    }
+    catch (Exception e)
+    {
+      string sStackTrace = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+      CDebug.Debug(sStackTrace);
+      CDebug.Write(sStackTrace);
+      CDebug.SendMail("Debug report", sStackTrace);
+      CDebug.Show(sStackTrace, CDebug.Error);
+    }
+  }
+
+  public void Clear()
+  {
+    try
+    {
+      this.m_pFullDataTable = null;
+      this.m_pDataTable = null;
+
+      // The adapter is detached from the grid before it is dropped, and Refresh redraws the empty
+      // grid.
+      this.m_pDataGrid.SetAdapter(null);
+      this.m_pDataGridAdapter = null;
+      this.m_pDataGrid.Refresh();
+
+      // -1 differs from AllOffices (0).
+      this.m_iPreviousOffice = -1;
+    }
+    catch (Exception e)
+    {
+      string sStackTrace = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+      CDebug.Debug(sStackTrace);
+      CDebug.Write(sStackTrace);
+      CDebug.SendMail("Debug report", sStackTrace);
+      CDebug.Show(sStackTrace, CDebug.Error);
+    }
+  }
+
+  //
+  // Events
+  //
+
+  public void OnSubmit(object pSender, EventArgs pEventArgs)
+  {
+    try
+    {
+      if (pSender == m_pCancel)
+      {
+        // Cancel calls back with false and null arguments; only submit passes one argument, the
+        // item id.
+        this.Reset();
+        this.m_pReturnFunction(false, null);
+      }
+      if (pSender == m_pSubmit)
+      {
+
+        // Reset runs before the row check, so m_bService is false whether or not a row is chosen.
+        this.Reset();
+
+        // A negative SelectedRow means no row is chosen; then the caller is not called and the
+        // page stays open with an error message.
+        if (m_pDataGrid.SelectedRow >= 0)
+        {
+          int iSelectedRow = (int)m_pDataGrid.SelectedRow;
+          // SelectedRow indexes the DefaultView, not the table, so the item id is read through the
+          // view's row and follows its sort and filter.
+          int iItem = (int)(this.m_pDataTable.DefaultView[iSelectedRow].Row)["iItem"];
+
+          object[] aArguments = { iItem };
+          m_pReturnFunction(true, aArguments);
+          return;
+        }
+        CDebug.Show("Artikel ni izbran.", CDebug.Error);
+      }
+    }
+    catch (Exception e)
+    {
+      string sStackTrace = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+      CDebug.Debug(sStackTrace);
+      CDebug.Write(sStackTrace);
+      CDebug.SendMail("Debug report", sStackTrace);
+      CDebug.Show(sStackTrace, CDebug.Error);
+    }
+  }
+
+  public void OnAfterLoadRegistry(object pSender, CMobile.AfterLoadRegistryEventArgs pEventArgs)
+  {
+    try
+    {
+      // Either flag being set clears the page, alone or together with other load types.
+      if ((pEventArgs.m_iLoadRegistryType & CMobile.LoadRegistryType.Items) == CMobile.LoadRegistryType.Items ||
+      (pEventArgs.m_iLoadRegistryType & CMobile.LoadRegistryType.ItemsData) == CMobile.LoadRegistryType.ItemsData)
+      {
+        Clear();
+      }
+    }
+    catch (Exception e)
+    {
+      string sStackTrace = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+      CDebug.Debug(sStackTrace);
+      CDebug.Write(sStackTrace);
+      CDebug.SendMail("Debug report", sStackTrace);
+      CDebug.Show(sStackTrace, CDebug.Error);
+    }
+  }
+
+  public void OnAfterLoadSettings(object pSender, EventArgs pEventArgs)
+  {
+    try
+    {
+      CDebug.Debug("CPageItems::OnAfterLoadSettings: Processing after load settings.");
+
+      InitializeColumns();
+    }
+    catch (Exception e)
+    {
+      string sStackTrace = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+      CDebug.Debug(sStackTrace);
+      CDebug.Write(sStackTrace);
+      CDebug.SendMail("Debug report", sStackTrace);
+      CDebug.Show(sStackTrace, CDebug.Error);
+    }
+  }
+
+  public void OnMouseDown(object pSender, CTouchKeyboard.TouchKeyboardEventArgs pEventArgs)
+  {
+    try
+    {
+      string sText = m_pInput.Text;
+
+      string sKey = pEventArgs.m_sKey;
+
+      if (sKey == "{BACKSPACE}")
+      {
+        // Backspace on empty text leaves it empty.
+        if (sText.Length > 0)
+        {
+          sText = sText.Substring(0, sText.Length - 1);
+        }
+      }
+      else
+      {
+        sText += sKey;
+      }
+      
+      m_pInput.Text = sText;
+
+      // The key is not sent on; the typed text is kept only in m_pInput.
+      pEventArgs.m_bSendKeys = false;
+      
+      // The item list is rebuilt after every key press.
+      InitializeItems();
+    }
+    catch (Exception e)
+    {
+      string sStackTrace = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+      CDebug.Debug(sStackTrace);
+      CDebug.Write(sStackTrace);
+      CDebug.SendMail("Debug report", sStackTrace);
+      CDebug.Show(sStackTrace, CDebug.Error);
+    }
+  }
+}

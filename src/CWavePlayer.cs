@@ -1,0 +1,55 @@
+using System;
+using System.IO;
+
+class CWavePlayer
+{
+    public static int SND_SYNC = 0x0000;
+    public static int SND_ASYNC = 0x0001;
+    public static int SND_NODEFAULT = 0x0002;
+    public static int SND_MEMORY = 0x0004;
+    public static int SND_LOOP = 0x0008;
+    public static int SND_NOSTOP = 0x0010;
+    public static int SND_NOWAIT = 0x00002000;
+    public static int SND_ALIAS = 0x00010000;
+    public static int SND_ALIAS_ID = 0x00110000;
+    public static int SND_FILENAME = 0x00020000;
+    public static int SND_RESOURCE = 0x00040004;
+
+    public static byte[] CreateSound(Stream pStream)
+    {
+        // Stays null when reading fails, so callers get null instead of an exception.
+        byte[] _ReturnSound = null;
+
+        try
+        {
+            // One array is sized from the stream's Length, so the stream must support Length and
+            // its size must fit in an int.
+            int _Len = (int)pStream.Length;
+
+            _ReturnSound = new byte[_Len];
+
+            pStream.Read(_ReturnSound, 0, _Len);
+        }
+        catch (System.Exception ex)
+        {
+            CDebug.Debug(ex.Message);
+        }
+
+        return _ReturnSound;
+    }
+
+    public static void Play(byte[] aSound)
+    {
+        // see CWavePlayerExternalInvokes
+        try
+        {
+            // SND_MEMORY makes the array itself the sound data, and SND_ASYNC returns without
+            // waiting for playback to finish.
+            CWavePlayerExternalInvokes.PlaySound(aSound, IntPtr.Zero, SND_ASYNC | SND_MEMORY);
+        }
+        catch (System.Exception ex)
+        {
+            CDebug.Debug(ex.Message);
+        }
+    }
+}
