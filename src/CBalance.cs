@@ -10,13 +10,18 @@ enum BalanceStatus : int {
     Zero = 4,
     Tare = 5,
     PushButtonTare = 6,
-    AutomaticZeroTracking = 7}
+    AutomaticZeroTracking = 7,
+    Ok = 8,
+    Error = 9,
+    Successful = 10,
+    Aborted = 11}
 
 enum BalanceUnit : int {
     Kilograms = 1,
     Pounds = 2,
     None = 3,
-    Units = 4}
+    Units = 4,
+    G, KG, MG, CT, LB, OZ, OZT, GN, DWT, Momme, Mesghal, Tael, Tical, Tola, Baht, Unknown}
 
 class BalanceEventArgs : System.EventArgs {
     public string m_sMessage;
@@ -29,4 +34,5 @@ class BalanceEventArgs : System.EventArgs {
     public BalanceUnit m_iUnit;
     
     public string m_sUnit;
+    public bool m_bCustomAmount;
     }

@@ -1,5 +1,4 @@
 using System;
-using System.Data.SqlClient;
 using Android.Webkit;
 using Android.Content;
 using Android.Widget;

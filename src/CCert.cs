@@ -9,7 +9,7 @@ using System.Net;
 using System.Net.Security;
 using System.Security.Cryptography.X509Certificates;
 
-public class TrustAllCertificatePolicy : ICertificatePolicy
+public class TrustAllCertificatePolicy
 {
     public TrustAllCertificatePolicy()
     { }
@@ -29,7 +29,6 @@ class CCert
     {
         if (!m_bCertificateValidationsDisabled)
         {
-            ServicePointManager.CertificatePolicy = new TrustAllCertificatePolicy();
             ServicePointManager.ServerCertificateValidationCallback = ValidationCallback;
 
             m_bCertificateValidationsDisabled = true;

@@ -153,4 +153,13 @@ partial class CComparer : IComparer
 	/// The base takes the whole object as the column value; subclasses pull out the named field.
 	/// </summary>
 	public virtual object GetValue(object pObject, CComparer.Column pColumn) { object oObject = pObject; return oObject; }
+
+	/// <summary>
+	/// Compares two non-null column values in their natural order, reversed for Descending.
+	/// </summary>
+	public virtual int CompareValue(object oValue1, object oValue2, CComparer.Column pColumn)
+	{
+		int iResult = Comparer.Default.Compare(oValue1, oValue2);
+		return ((pColumn.m_iFlags & CComparer.Descending) == CComparer.Descending) ? -iResult : iResult;
+	}
 }

@@ -60,4 +60,8 @@ partial class CCrontab {
             CDebug.Show(xcpMsg, CDebug.Error);
         }
     }
+
+    static void MainLoop() {
+        throw new NotImplementedException("area: sync");
+    }
 }

@@ -238,4 +238,9 @@ internal partial class CDocument
 		public System.ValueType m_pForceFromDate;
 		public System.ValueType m_pForceToDate;
 	}
+
+	public static void GetDocumentString(CCommunicationDocument pDocument, System.ValueType iType, CHtmlPrinter pPrinter, System.Text.StringBuilder pOutput, ref string sResult, object pReserved)
+	{
+		throw new System.NotImplementedException("area: print");
+	}
 }

@@ -30,6 +30,8 @@ internal partial class CFunctions
     {
         None                = 0,
         Documents           = 0x00000001,
+        TransferDocuments   = Documents,
+        ChangedLog          = 0x00000002,
         Archive             = 0x00000004,
         Inventory           = 0x00000008,
         Data                = 0x00200000,
@@ -63,7 +65,8 @@ internal partial class CFunctions
         BuyerStats          = 0x40000000,
         BuyerStatsValues    = 0x80000000,
 
-        Registry            = 0x1E3FFFFF0
+        Registry            = 0x1E3FFFFF0,
+        All                 = Documents | Archive | Inventory | Registry
     }
 
     public delegate void SyncCompleteDelegate(Boolean bSuccessful, object[] aArguments);
@@ -85,8 +88,8 @@ internal partial class CFunctions
     }
 
     public static void Sync(SyncType iSyncType, Boolean bAlertErrors, Boolean bAlertNotices, Boolean bDisplayProgress,
-        SyncCompleteDelegate pSyncCompleteFunction, object[] aSyncCompleteArguments,
-        System.Collections.Hashtable pOnlySpecifiedDocuments)
+        SyncCompleteDelegate pSyncCompleteFunction = null, object[] aSyncCompleteArguments = null,
+        System.Collections.Hashtable pOnlySpecifiedDocuments = null)
     {
         try
         {
@@ -912,6 +915,87 @@ internal partial class CFunctions
             CDebug.Show(sError, CDebug.Error);
         }
         return false;
+    }
+
+    #endregion
+
+    #region Missing members
+
+    public static void SyncMainLoop(object pArguments)
+    {
+        throw new NotImplementedException("area: sync");
+    }
+
+    public static Boolean __SyncMainLoop(SyncType iSyncType, Boolean bAlertErrors, Boolean bAlertNotices, Boolean bDisplayProgress,
+        SyncCompleteDelegate pSyncCompleteFunction, object[] aSyncCompleteArguments,
+        System.Collections.Hashtable pOnlySpecifiedDocuments)
+    {
+        throw new NotImplementedException("area: sync");
+    }
+
+    public static void SyncCheckMainLoop(object pArguments)
+    {
+        throw new NotImplementedException("area: sync");
+    }
+
+    public static void ActivatePinMainLoop(String sPin)
+    {
+        throw new NotImplementedException("area: sync");
+    }
+
+    public static void FinalizeMainLoop(object pArguments)
+    {
+        throw new NotImplementedException("area: documents");
+    }
+
+    public static void FinalizeFifoMainLoop(object pArguments)
+    {
+        throw new NotImplementedException("area: documents");
+    }
+
+    public static Boolean __DownloadVersion(TSession pServiceSession, Boolean bAlert, Boolean bDisplayProgress)
+    {
+        throw new NotImplementedException("area: settings");
+    }
+
+    public static Boolean AskUpgradeVersionMainLoop_Completed(object[] aArguments)
+    {
+        try
+        {
+            m_bAskUpgradeVersionInProgress = false;
+            if ((Boolean)aArguments[0] == true)
+            {
+                CDebug.Question("Na voljo je nova verzija programa. Ali jo želite namestiti zdaj?", CDebug.Notice, true, null, UpgradeVersion);
+            }
+            return true;
+        }
+        catch (Exception e)
+        {
+            String sError = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sError);
+            CDebug.Write(sError);
+            CDebug.SendMail("Debug report", sError);
+            CDebug.Show(sError, CDebug.Error);
+        }
+        return false;
+    }
+
+    public static void PrintDocument(TDocumentInfo pDocumentInfo, Boolean bPreview, Boolean bCopy, CPage pReturnPage,
+        QuareTra.CPagePrintPreview.ReturnFunction pReturnFunctionPositive, QuareTra.CPagePrintPreview.ReturnFunction pReturnFunctionNegative,
+        QuareTra.CPagePrintPreview.ReturnFunction pReturnFunctionImportCashier, QuareTra.CPagePrintPreview.ReturnFunction pReturnFunctionCopyDocument,
+        object[] aArguments)
+    {
+        throw new NotImplementedException("area: documents");
+    }
+
+    public static void IncrementCopy(TDocumentInfo pDocumentInfo)
+    {
+        throw new NotImplementedException("area: documents");
+    }
+
+    public static TDocumentInfo StornoDocument(TDocumentInfo pDocumentInfo, String sReason)
+    {
+        throw new NotImplementedException("area: documents");
     }
 
     #endregion

@@ -888,4 +888,9 @@ internal partial class CFursFiscal
     }
   #endregion
 
+  public static TResponse Send(TRequest pRequest, bool bDemo, X509Certificate2 pCertificate, HashAlgorithm iHashAlgorithm, string sXmlLintExecFile, string sXmlSec1ExecFile, bool bDebug)
+    {
+    throw new NotImplementedException("area: furs");
+    }
+
   }

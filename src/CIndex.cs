@@ -6,6 +6,7 @@ using System.Threading;
  internal partial class CIndex
 {
     public enum OpenIndexMode                   { Append = 1, Read = 2 }
+    public enum TDocumentType                   { INVOICE = 1, DELIVERY = 3, ADVANCE_INVOICE = 6, PROFORMA_INVOICE = 13, RETURN = 21, ORDER = 27, DEPOSIT = 30 }
     
     static                      Mutex           m_pIndexMutex               = new Mutex();
 	static                      Mutex           m_pFileMutex                = new Mutex();
@@ -840,5 +841,10 @@ using System.Threading;
 			
 			return pRet;
 		}
+	}
+
+	private static bool LoadIndex()
+	{
+		throw new NotImplementedException("area: sync");
 	}
 }

@@ -1,8 +1,8 @@
+using QuareTra;
 using System;
 using System.Collections;
 using System.Data;
 using System.Data.Common;
-using System.Data.SqlClient;
 using System.Drawing;
 using System.Collections.Generic;
 using System.IO;
@@ -1160,7 +1160,9 @@ public partial class CMobile
 		Countries				= (1 << 19),
 		BuyerStats				= (1 << 26),
         BuyerStatsValues        = (1 << 27),
-        FursOffices             = (1 << 25)
+        FursOffices             = (1 << 25),
+        AddInventoryItemFile    = (1 << 28),
+        InventoryItems          = (1 << 29)
 	}
 
 	public enum Style

@@ -1,3 +1,4 @@
+using QuareTra;
 using Android.App;
 using Android.Content;
 using Android.Widget;
@@ -1289,4 +1290,29 @@ internal partial class CPageAddFursOffice : CPage
             CDebug.Show("" + e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace, CDebug.Error);
         }
     }
+
+	public bool Save()
+	{
+		throw new NotImplementedException("area: furs");
+	}
+
+	public bool Send()
+	{
+		throw new NotImplementedException("area: furs");
+	}
+
+	public void InitializeScreen()
+	{
+		throw new NotImplementedException("area: furs");
+	}
+
+	public void OnValueChanged(object pSender, EventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: furs");
+	}
+
+	public void OnItemClicked(object pSender, DialogClickEventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: furs");
+	}
 }

@@ -1,7 +1,7 @@
+using QuareTra;
 using System;
 using System.IO;
 using System.Text;
-using System.Runtime.Remoting;
 using System.Windows.Forms;
 
 using Android.App;
@@ -9,6 +9,7 @@ using Android.Content;
 using Android.Views;
 using Android.Widget;
 using Android.OS;
+using Environment = System.Environment;
 
 partial class CPageAddInventoryItem : CPage
 {
@@ -366,5 +367,15 @@ partial class CPageAddInventoryItem : CPage
 			}
 		}
 		catch (Exception exception) { string sMessage = exception.Message + "(" + exception.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace; CDebug.Debug(sMessage); CDebug.Write(sMessage); CDebug.SendMail("Debug report", sMessage); CDebug.Show(sMessage, CDebug.Error); }
+	}
+
+	public void OnSubmit(object pSender, EventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: inventory");
+	}
+
+	public void InitializeScreen()
+	{
+		throw new NotImplementedException("area: inventory");
 	}
 }

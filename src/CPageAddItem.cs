@@ -277,4 +277,14 @@ using QuareTra;
 			return;
 		}
 		#endregion
+
+	public void OnSubmit(object pSender, EventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public void OnValueChanged(object pSender, EventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: registry");
+	}
 	}

@@ -1,9 +1,7 @@
+using QuareTra;
 using System;
 using System.Windows.Forms;
 using System.Xml;
-using TouchMenuLib;
-using TouchPacking;
-using TouchUtils;
 
 
 
@@ -452,4 +450,19 @@ internal partial class CPageAddPartner : CPage
         }
     }
     #endregion
+
+	public CPageAddPartner()
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public void Submit()
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public void SearchRegister(SearchRegisterType iSearchRegisterType)
+	{
+		throw new NotImplementedException("area: registry");
+	}
 }

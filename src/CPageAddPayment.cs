@@ -1,3 +1,4 @@
+using QuareTra;
 using System;
 using System.IO.Compression;
 using System.Runtime.InteropServices;
@@ -5,6 +6,7 @@ using System.Text;
 using System.Xml;
 using Android.App;
 using Android.OS;
+using Environment = System.Environment;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
@@ -422,4 +424,19 @@ internal partial class CPageAddPayment: CPage
 	/// false always comes with null arguments.
 	/// </summary>
 	public delegate void ReturnFunction(bool bDialogResult, object[] aArguments);
+
+	public void OnValueChanged(object pSender, EventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public void Submit()
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public void SetValue(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: registry");
+	}
 }

@@ -1,3 +1,4 @@
+using QuareTra;
 using System;
 using System.Runtime.InteropServices;
 using System.Text;
@@ -268,5 +269,10 @@ internal partial class CPageAddUnit : CPage
 			CDebug.SendMail("Debug report", d);
 			CDebug.Show(d, CDebug.Error);
 		}
+	}
+
+	public void Submit()
+	{
+		throw new NotImplementedException("area: registry");
 	}
 }

@@ -1,13 +1,11 @@
 #region Using
 
+using QuareTra;
 using System;
 using System.Windows.Forms;
 using System.Text;
 
-using ts_Language;
 
-using ts_Core;
-using ts_Sessions;
 
 #endregion
 
@@ -423,4 +421,14 @@ partial class CPageAddUser : CPage
     }
 
     #endregion
+
+	public void OnSubmit(object pSender, EventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public void InitializeScreen()
+	{
+		throw new NotImplementedException("area: registry");
+	}
 }

@@ -198,14 +198,14 @@ partial class CPageBalances : CPage
             this.m_pSettingsLayout["iType"].Controls.Add(this.m_pType);
             // There is only one scale type. Index 0 selects it so the combo box never starts
             // empty.
-            this.m_pType.Items.Add(new CComboBoxItem(CMettlerCommunication.Type.Digi, "Digi"));
+            this.m_pType.Items.Add(new CComboBoxItem(BalanceType.Digi, "Digi"));
             this.m_pType.SelectedIndex = 0;
             this.m_pType.ValueChanged += new EventHandler(this.OnValueChanged);
             // Format 
             this.m_pFormat = new CComboBox();
             this.m_pSettingsLayout["iFormat"].Controls.Add(this.m_pFormat);
             // There is only one output format. Index 0 selects it for the same reason.
-            this.m_pFormat.Items.Add(new CComboBoxItem(CMettlerCommunication.Format.MT_SICS, "MT-SICS"));
+            this.m_pFormat.Items.Add(new CComboBoxItem(BalanceFormat.MT_SICS, "MT-SICS"));
             this.m_pFormat.SelectedIndex = 0;
             this.m_pFormat.ValueChanged += new EventHandler(this.OnValueChanged);
             // MinWeight
@@ -400,4 +400,19 @@ partial class CPageBalances : CPage
             CDebug.Show(sDebug, CDebug.Error);
         }
     }
+
+	public void OnValueChanged(object pSender, EventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: devices");
+	}
+
+	public void OnSubmit(object pSender, EventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: devices");
+	}
+
+	public void FillPorts(bool bDiscover, bool bSelect)
+	{
+		throw new NotImplementedException("area: devices");
+	}
 }

@@ -260,4 +260,9 @@ class CPageBuyerStats : CPage
 		}
 		;
 	}
+
+	public void OnSubmit(object pSender, EventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: sale-more");
+	}
 }

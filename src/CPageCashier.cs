@@ -1,3 +1,4 @@
+using QuareTra;
 using System;
 using System.Collections.Generic;
 using System.Linq;
@@ -96,6 +97,8 @@ partial class CPageCashier : CPage
     public DataGridColumn m_pColumnCipher;
     
     public delegate bool ProcessBarcodeDelegate(CScanner pScanner, String sBarcode, String sOriginalBuffer);
+
+    public enum DocumentType { Receipt = 1, PackingList = 3, ComissionPackingList = 19, GiveBack = 21, Order = 27, PayIn = 30 }
     
     public partial class TTable
     {

@@ -8,6 +8,7 @@ using Android.Content.PM;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.OS;
+using Environment = System.Environment;
 using Android.Views;
 
 using Calendar = System.Globalization.Calendar;

@@ -1,5 +1,5 @@
+using QuareTra;
 using System;
-using System.ClientFW;
 using System.Drawing;
 using System.IO;
 using System.Windows.Forms;
@@ -235,10 +235,10 @@ internal partial class CPageDisplays : CPage
 
       m_pUsbChipset = new CComboBox();
       m_pSettingsLayout["iUsbChipset"].Controls.Add(m_pUsbChipset);
-      m_pUsbChipset.Items.Add(new CComboBoxItem(CUsb.UsbChipset.Default, "Splošni"));
+      m_pUsbChipset.Items.Add(new CComboBoxItem(CUsb.UsbChipset.Common, "Splošni"));
       m_pUsbChipset.Items.Add(new CComboBoxItem(CUsb.UsbChipset.FTDI, "FTDI"));
-      m_pUsbChipset.Items.Add(new CComboBoxItem(CUsb.UsbChipset.Prolific, "Prolific PL2303"));
-      m_pUsbChipset.Items.Add(new CComboBoxItem(CUsb.UsbChipset.Cdc, "CDC/ACM"));
+      m_pUsbChipset.Items.Add(new CComboBoxItem(CUsb.UsbChipset.PL2303, "Prolific PL2303"));
+      m_pUsbChipset.Items.Add(new CComboBoxItem(CUsb.UsbChipset.CdcAcm, "CDC/ACM"));
       // Index 0 selects the Default chipset.
       m_pUsbChipset.SelectedIndex = 0;
       m_pUsbChipset.ValueChanged += OnValueChanged;
@@ -653,4 +653,19 @@ internal partial class CPageDisplays : CPage
   }
 
   // END ...
+
+	public void OnValueChanged(object pSender, EventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: devices");
+	}
+
+	public void OnSubmit(object pSender, EventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: devices");
+	}
+
+	public void FillPorts(bool bDiscover, bool bSelect)
+	{
+		throw new NotImplementedException("area: devices");
+	}
 }

@@ -1,3 +1,4 @@
+using QuareTra;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -13,6 +14,7 @@ using Android.App;
 using Android.Content;
 using Android.Database;
 using Android.OS;
+using Environment = System.Environment;
 using Android.Runtime;
 using Android.Views;
 using Android.Views.InputMethods;
@@ -1097,4 +1099,29 @@ internal partial class CPageDocuments : CPage
         }
     }
     #endregion
+
+	public void OnSubmit(object pSender, EventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: documents");
+	}
+
+	public void OnItemClicked(object pSender, DialogClickEventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: documents");
+	}
+
+	public void InitializeColumns()
+	{
+		throw new NotImplementedException("area: documents");
+	}
+
+	public void PrintMainLoop(object pArguments)
+	{
+		throw new NotImplementedException("area: documents");
+	}
+
+	public void InitializeDocumentsMainLoop()
+	{
+		throw new NotImplementedException("area: documents");
+	}
 }

@@ -1,5 +1,4 @@
 using System;
-using System.Runtime.Remoting;
 using System.Collections;
 using System.IO;
 using System.Windows.Forms;
@@ -318,5 +317,10 @@ partial class CPageExplorer : CPage
 			InitializeColumns();
 		}
 		catch (Exception exception) { string sMessage = exception.Message + "(" + exception.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace; CDebug.Debug(sMessage); CDebug.Write(sMessage); CDebug.SendMail("Debug report", sMessage); CDebug.Show(sMessage, CDebug.Error); }
+	}
+
+	public void InitializeColumns()
+	{
+		throw new NotImplementedException("area: settings");
 	}
 }

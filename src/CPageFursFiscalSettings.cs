@@ -12,6 +12,7 @@ using Android.Content;
 using Android.Views;
 using Android.Content.Res;
 using Android.OS;
+using Environment = System.Environment;
 
 class CPageFursFiscalSettings : CPage
 {

@@ -19,6 +19,7 @@ using Android.Views.InputMethods;
 using Android.Widget;
 using QuareTra;
 using Object = System.Object;
+using Constants = Microsoft.VisualBasic.Constants;
 
 internal partial class CPageInventory : CPage
 {
@@ -1953,6 +1954,11 @@ internal partial class CPageInventory : CPage
     public string m_sTargetStorageId;
     public string m_sTargetStorageTitle;
 
+    public TSettings(string sInventoryFilename, object pSource)
+    {
+      throw new NotImplementedException("area: inventory");
+    }
+
     #region Methods
 
     public string m_sInventoryFile
@@ -2106,4 +2112,59 @@ internal partial class CPageInventory : CPage
     Weight = 2
   }
   #endregion
+
+	public bool SaveInventoryFile(bool bDisplayProgress)
+	{
+		throw new NotImplementedException("area: inventory");
+	}
+
+	public void AddRow(TItem pItem, bool bLastRow, bool bRefreshDataGrid, bool bAskAmount, bool bBalance, bool bDisplay, bool bSound)
+	{
+		throw new NotImplementedException("area: inventory");
+	}
+
+	public void OverrideRegistryItem(String sAddFilename)
+	{
+		throw new NotImplementedException("area: inventory");
+	}
+
+	public void SearchItem_ItemSelected(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: inventory");
+	}
+
+	public void InitializeColumns()
+	{
+		throw new NotImplementedException("area: inventory");
+	}
+
+	public void OnCellDoubleClick(object pSender, DataGridCellClickEventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: inventory");
+	}
+
+	public void AddRow_AskAmount_InputResultAndWeight(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: inventory");
+	}
+
+	public void AddRow_AskAmount_InputResult(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: inventory");
+	}
+
+	public void AddRow_Complete(TItem pItem, bool bLastRow, bool bRefreshDataGrid, bool bDecrementAdditionalWeight)
+	{
+		throw new NotImplementedException("area: inventory");
+	}
+
+	public void SetAmount(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: inventory");
+	}
+
+	public void SetInventoryFileMainLoop(object pArguments)
+	{
+		throw new NotImplementedException("area: inventory");
+	}
 }

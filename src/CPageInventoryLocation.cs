@@ -1,3 +1,4 @@
+using QuareTra;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -678,4 +679,14 @@ partial class CPageInventoryLocation : CPage
         }
     }
     #endregion
+
+	public void SetInventoryStorage(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: inventory");
+	}
+
+	public void RefreshInventoryStorages_Complete(bool bSuccessful, object[] aArguments)
+	{
+		throw new NotImplementedException("area: inventory");
+	}
 }

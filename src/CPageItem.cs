@@ -1,3 +1,4 @@
+using QuareTra;
 using System;
 using System.Drawing;
 using System.Xml;
@@ -601,5 +602,35 @@ partial class CPageItem: CPage
 			CDebug.SendMail("Debug report", S);
 			CDebug.Show(S, CDebug.Error);
 		}
+	}
+
+	public void SetOriginalValueNett(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: sale");
+	}
+
+	public void SetOriginalValue(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: sale");
+	}
+
+	public void SetDiscount(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: sale");
+	}
+
+	public void SetValueNett(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: sale");
+	}
+
+	public void SetValue(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: sale");
+	}
+
+	public void SetAmount(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: sale");
 	}
 }

@@ -1,8 +1,7 @@
+using QuareTra;
 using System;
 using System.Collections;
 using System.Windows.Forms;  
-using Net.Mitatia.Mobile.TSMobile.Container;
-using Net.Mitatia.Mobile.TSMobile.Properties;
 using System.Data;
 using System.Data.Common;
 
@@ -68,9 +67,76 @@ internal partial class CPageItems : CPage
     }
   }
 
+  public CPageItems()
+  {
+    try
+    {
+      if (m_pInstance != null) return;
+      m_pInstance = this;
+
+      m_iPreviousOffice = -1;
+
+      m_pLayout = new CPanel();
+      m_pLayout.Initialize(
+        "<table bgcolor=\"#B5BDFF\">" +
+          "<tr height=\"20px\"><td width=\"*\" style=\"font-size: 10px; font-weight: bold; color: white\" bgcolor=\"#000080\">Izbira artikla</td></tr>" +
+          "<tr height=\"30px\"><td width=\"*\" id=\"pInput\" style=\"font-size: 14px\" bgcolor=\"#FFFFFF\"></td></tr>" +
+          "<tr height=\"*\"><td width=\"*\" id=\"pDataGrid\"></td></tr>" +
+          "<tr height=\"*\"><td width=\"*\" id=\"pTouchKeyboard\"></td></tr>" +
+          "<tr height=\"1px\" bgcolor=\"#606060\"></tr>" +
+          "<tr height=\"42px\" bgcolor=\"#606060\">" +
+            "<td width=\"70px\" id=\"pCancel\"></td>" +
+            "<td width=\"*\"></td>" +
+            "<td width=\"70px\" id=\"pSubmit\"></td>" +
+          "</tr>" +
+        "</table>");
+      Controls.Add(m_pLayout);
+
+      m_pInput = m_pLayout["pInput"].Label;
+
+      m_pDataGrid = new CDataGrid();
+      m_pDataGrid.RowHeight = (int)((decimal)30 * CMobile.m_iSizeFactor);
+      m_pLayout["pDataGrid"].Controls.Add(m_pDataGrid);
+
+      m_pCancel = new CButton();
+      m_pCancel.Text = "Prekliči";
+      CMobile.ButtonStyle(m_pCancel, CMobile.ButtonType.Cancel);
+      m_pLayout["pCancel"].Controls.Add(m_pCancel);
+      m_pCancel.Submit += new EventHandler(OnSubmit);
+
+      m_pSubmit = new CButton();
+      m_pSubmit.Text = "Potrdi";
+      CMobile.ButtonStyle(m_pSubmit, CMobile.ButtonType.Submit);
+      m_pLayout["pSubmit"].Controls.Add(m_pSubmit);
+      m_pSubmit.Submit += new EventHandler(OnSubmit);
+
+      CMobile.Instance.AfterLoadRegistry += new CMobile.AfterLoadRegistryEventHandler(OnAfterLoadRegistry);
+      CMobile.Instance.AfterLoadSettings += new EventHandler(OnAfterLoadSettings);
+    }
+    catch (Exception e)
+    {
+      string sStackTrace = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+      CDebug.Debug(sStackTrace);
+      CDebug.Write(sStackTrace);
+      CDebug.SendMail("Debug report", sStackTrace);
+      CDebug.Show(sStackTrace, CDebug.Error);
+    }
+  }
+
   //
   // Methods
   //
+
+  public void InitializeItems()
+  {
+    throw new NotImplementedException("area: sale");
+  }
+
+  public void InitializeColumns()
+  {
+    throw new NotImplementedException("area: sale");
+  }
   
   public override bool InitializePage()
   {
@@ -117,6 +183,13 @@ internal partial class CPageItems : CPage
   {
     try
     {
+      // The keyboard is built once its layout is loaded with the registry.
+      if (m_pTouchKeyboard == null && CMobile.Instance.m_pTouchKeyboard != null)
+      {
+        m_pTouchKeyboard = new CTouchKeyboard(CMobile.Instance.m_pTouchKeyboard.DocumentElement);
+        m_pTouchKeyboard.MouseDown += OnMouseDown;
+        m_pLayout["pTouchKeyboard"].Controls.Add(m_pTouchKeyboard);
+      }
     }
     catch (Exception e)
     {

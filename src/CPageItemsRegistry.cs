@@ -396,4 +396,24 @@ using QuareTra;
 			return;
 		}
  		#endregion
+
+	public CPageItemsRegistry()
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public void InitializeItemsMainLoop()
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public void AddItem(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public bool Delete(object[] aArguments)
+	{
+		throw new NotImplementedException("area: registry");
+	}
 	}

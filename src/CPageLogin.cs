@@ -1,3 +1,4 @@
+using QuareTra;
 using System;
 using System.Collections;
 using System.Xml;

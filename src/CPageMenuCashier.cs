@@ -1,9 +1,9 @@
+using QuareTra;
 using System;
 using System.Net.NetworkInformation;
 using System.Net.Sockets;
 using System.Threading;
 using System.Drawing;
-using TSMobile.Utils;
 
 /// <summary>
 /// This is the cashier menu page, kept as a single instance in m_pInstance.
@@ -266,7 +266,7 @@ internal class CPageMenuCashier : CPage
 
             // pDocument stays null when no index row matches the number, and that case gets its
             // own message below.
-            QuareTra.Forms.CFunctions.TDocumentInfo pDocument = null;
+            CFunctions.TDocumentInfo pDocument = null;
             try
             {
                 // The lookup uses the cashier of CPageCashier, not this page's m_iCashier. The
@@ -274,7 +274,7 @@ internal class CPageMenuCashier : CPage
                 CIndex.TIndexRow pIndexRow = CIndex.GetDocumentByDocumentNumber((Int32)CPageCashier.Instance.m_iCashier, m_iDocumentType, sValue, false);
                 if (pIndexRow != null)                
                 {
-                    pDocument = new QuareTra.Forms.CFunctions.TDocumentInfo();
+                    pDocument = new CFunctions.TDocumentInfo();
                     pDocument.m_iComputer = pIndexRow.m_iComputer;
                     pDocument.m_iSequence = pIndexRow.m_iSequence;                
                 }
@@ -336,7 +336,7 @@ internal class CPageMenuCashier : CPage
         {
             try
             {
-                QuareTra.Forms.CFunctions.TDocumentInfo pDocument = aArguments[0] as QuareTra.Forms.CFunctions.TDocumentInfo;                
+                CFunctions.TDocumentInfo pDocument = aArguments[0] as CFunctions.TDocumentInfo;                
                 string sReason = CPageInput.Instance.m_pValue as string;
 
                 // The reason is trimmed, so whitespace only, such as "   ", becomes "" and is
@@ -383,9 +383,9 @@ internal class CPageMenuCashier : CPage
         try
         {
             object[] aArguments = pArguments as object[];
-            QuareTra.Forms.CFunctions.TDocumentInfo pDocument = aArguments[0] as QuareTra.Forms.CFunctions.TDocumentInfo;
+            CFunctions.TDocumentInfo pDocument = aArguments[0] as CFunctions.TDocumentInfo;
             string sReason = aArguments[1] as string;
-            QuareTra.Forms.CFunctions.TDocumentInfo pNewDocument = QuareTra.Forms.CFunctions.StornoDocument(pDocument, sReason);
+            CFunctions.TDocumentInfo pNewDocument = CFunctions.StornoDocument(pDocument, sReason);
             CRunnable pRunnable = new CRunnable(Storno_Complete, new object [] { pNewDocument });
             Application.Context.RunOnUiThread(pRunnable);
         }
@@ -412,12 +412,12 @@ internal class CPageMenuCashier : CPage
         // The document info is refreshed before the branch, so it happens on success and on
         // failure alike.
         CPageCashier.Instance.InitializeDocumentInfo();
-        QuareTra.Forms.CFunctions.TDocumentInfo pNewDocument = aArguments[0] as QuareTra.Forms.CFunctions.TDocumentInfo;        
+        CFunctions.TDocumentInfo pNewDocument = aArguments[0] as CFunctions.TDocumentInfo;        
         if (pNewDocument != null)
         {
             // The same handler serves both print callbacks, and the last array reaches it as
             // aArguments, with the new document at index 0.
-            QuareTra.Forms.CFunctions.PrintDocument(pNewDocument, true, false, Instance, PrintDocument_Completed, PrintDocument_Completed, null, null, new object[] { pNewDocument });
+            CFunctions.PrintDocument(pNewDocument, true, false, Instance, PrintDocument_Completed, PrintDocument_Completed, null, null, new object[] { pNewDocument });
             return true;            
         }
         else
@@ -467,7 +467,7 @@ internal class CPageMenuCashier : CPage
     /// type is read from the index row, not from pDocument.
     /// </summary>
     public bool PrintDocument_Completed(bool bPrinted, object[] aArguments) { try	{
-        QuareTra.Forms.CFunctions.TDocumentInfo pDocument = aArguments[0] as QuareTra.Forms.CFunctions.TDocumentInfo;
+        CFunctions.TDocumentInfo pDocument = aArguments[0] as CFunctions.TDocumentInfo;
 
         if (bPrinted)
         {
@@ -475,7 +475,7 @@ internal class CPageMenuCashier : CPage
             if ((pIndexRow.m_iType == (int)CIndex.TDocumentType.INVOICE) ||
                 (pIndexRow.m_iType == (int)CIndex.TDocumentType.PROFORMA_INVOICE) ||
                 (pIndexRow.m_iType == (int)CIndex.TDocumentType.ADVANCE_INVOICE))
-                QuareTra.Forms.CFunctions.IncrementCopy(pDocument);
+                CFunctions.IncrementCopy(pDocument);
         }
 
         CWndMobile.SelectPage(Instance, false);
@@ -491,4 +491,9 @@ internal class CPageMenuCashier : CPage
         CDebug.Show(sDescription, CDebug.Error);
     }
  return false; }  
+
+	public void OnSubmit(object pSender, EventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: sale");
+	}
 }

@@ -641,4 +641,14 @@ internal partial class CPageMenuInventory : CPage
             CDebug.Show(sException, CDebug.Error);
         }
     }
+
+	public void Sync_Complete_MainLoop(object pArguments)
+	{
+		throw new NotImplementedException("area: inventory");
+	}
+
+	public void OpenInventory()
+	{
+		throw new NotImplementedException("area: inventory");
+	}
 }

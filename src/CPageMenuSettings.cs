@@ -1,3 +1,4 @@
+using QuareTra;
 using System;
 using System.Threading;
 using System.Xml.Serialization;
@@ -692,4 +693,14 @@ internal class CPageMenuSettings : CPage
             CDebug.Show(sMsg, CDebug.Error);
         }
     }    
+
+	public void OnSubmit(object pSender, EventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: settings");
+	}
+
+	public void InitializeScreen()
+	{
+		throw new NotImplementedException("area: settings");
+	}
 }

@@ -1,4 +1,5 @@
 #define developer
+using QuareTra;
 using System;
 using System.Data;
 using System.Windows.Forms;
@@ -183,5 +184,25 @@ partial class CPagePartners : CPage
 			CDebug.SendMail("Debug report", sStackTrace);
 			CDebug.Show(sStackTrace, CDebug.Error);
 		}
+	}
+
+	public CPagePartners()
+	{
+		throw new NotImplementedException("area: sale");
+	}
+
+	public void UpdatePartner_Updated(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: sale");
+	}
+
+	public void InitializeColumns()
+	{
+		throw new NotImplementedException("area: sale");
+	}
+
+	public void InitializePartners()
+	{
+		throw new NotImplementedException("area: sale");
 	}
 }

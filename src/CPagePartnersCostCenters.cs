@@ -1,3 +1,4 @@
+using QuareTra;
 using System;
 using System.Net;
 using System.Web;
@@ -174,4 +175,19 @@ partial class CPagePartnersCostCenters : CPage
             CDebug.Show(sMessage, CDebug.Error);
         }
     }
+
+	public CPagePartnersCostCenters()
+	{
+		throw new NotImplementedException("area: sale");
+	}
+
+	public void InitializeColumns()
+	{
+		throw new NotImplementedException("area: sale");
+	}
+
+	public void InitializeCostCenters()
+	{
+		throw new NotImplementedException("area: sale");
+	}
 }

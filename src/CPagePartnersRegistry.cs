@@ -1,10 +1,10 @@
+using QuareTra;
 using System;
 using System.Data;
 using System.Threading;
 
 using System.Windows.Forms;
 
-using Terminal_Spremljevalec.TS;
 
 internal partial class CPagePartnersRegistry : CPage
 {
@@ -470,4 +470,24 @@ internal partial class CPagePartnersRegistry : CPage
     /// id as an int.
     /// </summary>
     public delegate void ReturnFunction(bool bDialogResult, object[] aArguments);
+
+	public CPagePartnersRegistry()
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public void InitializePartnersMainLoop()
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public void AddPartner(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public bool Delete(object[] aArguments)
+	{
+		throw new NotImplementedException("area: registry");
+	}
 }

@@ -1,3 +1,4 @@
+using QuareTra;
 using System;
 using System.Collections;
 using System.Data;
@@ -575,4 +576,32 @@ internal partial class CPagePayment : CPage, IDisposable
             }
         }
     }
+
+	public void OnSubmit(object pSender, EventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: sale");
+	}
+
+	public void SetAmount(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: sale");
+	}
+
+	public void InitializeSourceDocument()
+	{
+		throw new NotImplementedException("area: sale");
+	}
+
+	public void InitializeNotice()
+	{
+		throw new NotImplementedException("area: sale");
+	}
+
+	public partial class DataGridMoveValueCell : DataGridCell
+	{
+		public void OnSubmit(object pSender, EventArgs pEventArgs)
+		{
+			throw new NotImplementedException("area: sale");
+		}
+	}
 }

@@ -483,4 +483,24 @@ internal partial class CPagePaymentsRegistry : CPage
             CDebug.Show(sReport, CDebug.Error);
         }
     }
+
+	public void InitializeColumns()
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public void SelectPageMainLoop()
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public void AddPayment(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public bool Delete(object[] aArguments)
+	{
+		throw new NotImplementedException("area: registry");
+	}
 }

@@ -1,3 +1,4 @@
+using QuareTra;
 using System.Data;
 using System.Runtime.InteropServices;
 
@@ -385,4 +386,19 @@ partial class CPagePlaces : CPage {
 		}
 	}
 
+
+	public CPagePlaces()
+	{
+		throw new System.NotImplementedException("area: sale-more");
+	}
+
+	public void CurrentLocation()
+	{
+		throw new System.NotImplementedException("area: sale-more");
+	}
+
+	public void InitializeColumns()
+	{
+		throw new System.NotImplementedException("area: sale-more");
+	}
 }

@@ -1,4 +1,4 @@
-using CWndWinLibrary;
+using QuareTra;
 using Android.Bluetooth;
 using Java.Util;
 using System.Threading;
@@ -8,10 +8,6 @@ using System.Text;
 using System.Xml;
 using System.Windows.Forms;
 
-using CWndWinLibrary;
-using CWndDroidLibrary;
-using CXmlLibrary;
-using CCore;
 
 using Android.App;
 using Android.Util;
@@ -20,7 +16,6 @@ using Android.Media;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 
-using System.IO.Ports;
 using Java.Lang;
 using Java.IO;
 
@@ -375,4 +370,29 @@ internal partial class CPagePrinters : CPage
 			}
 																	   }
 
+
+	public CPagePrinters()
+	{
+		throw new NotImplementedException("area: print");
+	}
+
+	public bool Save()
+	{
+		throw new NotImplementedException("area: print");
+	}
+
+	public void Test(CHtmlPrinter pPrinter, bool bAsciiTable, bool bTest)
+	{
+		throw new NotImplementedException("area: print");
+	}
+
+	public void ImportPrinter(string sFile)
+	{
+		throw new NotImplementedException("area: print");
+	}
+
+	public void FillPorts(bool bDiscover, bool bSelect)
+	{
+		throw new NotImplementedException("area: print");
+	}
 	}

@@ -2,9 +2,6 @@ using System;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
-using TouchMenuLib;
-using TouchPacking;
-using TouchUtils;
 
 
 

@@ -12,6 +12,7 @@ using System.Threading;
 using System.Xml;
 using Android.App;
 using Android.OS;
+using Environment = System.Environment;
 using Android.Runtime;
 using Android.Views;
 using Android.Widget;
@@ -520,4 +521,14 @@ internal partial class CPageRpsPartners: CPage
 	/// false always comes with null arguments. true carries the partner's XmlElement.
 	/// </summary>
 	public delegate void ReturnFunction(bool bDialogResult, object[] aArguments);
+
+	public void InitializeColumns()
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public void InitializePartnersMainLoop()
+	{
+		throw new NotImplementedException("area: registry");
+	}
 }

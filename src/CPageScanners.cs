@@ -605,4 +605,19 @@ internal partial class CPageScanners : CPage
 			CDebug.Show(pStackTrace, CDebug.Error);
 		}
 	}
+
+	public void OnValueChanged(object pSender, EventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: devices");
+	}
+
+	public bool Save()
+	{
+		throw new NotImplementedException("area: devices");
+	}
+
+	public void FillPorts(bool bDiscover, bool bSelect)
+	{
+		throw new NotImplementedException("area: devices");
+	}
 }

@@ -448,4 +448,9 @@ partial class CPageSelectDialog : CPage
             CDebug.Show(sException, CDebug.Error);
         }
     }
+
+	public void InitializeColumns()
+	{
+		throw new NotImplementedException("area: inventory");
+	}
 }

@@ -1042,4 +1042,9 @@ partial class CPageSettings : CPage
             CDebug.Show(strError, CDebug.Error);
         }
     }
+
+	public void OnSubmit(object pSender, EventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: settings");
+	}
 }

@@ -1,3 +1,4 @@
+using QuareTra;
 using System.Data;
 using System.Runtime.InteropServices;
 
@@ -235,7 +236,7 @@ partial class CPageTables : CPage {
 				pTable = (pEntry.Value as CPageCashier.TTable);
 				// m_pTablesByTable holds tables of all cashiers, so those of other cashiers are
 				// skipped.
-				if(pTable.m_iCashier!=CPageCashier.Instance.m_iCashier)
+				if(pTable.m_iCashier!=(int)CPageCashier.Instance.m_iCashier)
 					continue;
 				if(pTable.m_pDataTable.Rows.Count==0)
 					continue;
@@ -378,7 +379,7 @@ partial class CPageTables : CPage {
 				pDataTable = this.m_pOpenTablesAdapter.m_pDataTable as System.Data.DataTable;
 				pRowView = pDataTable.DefaultView[iIndex];
 				sTable = (pRowView.Row["sTable"] as string);
-				this.ShowTableItems(CPageCashier.Instance.m_iCashier, sTable);
+				this.ShowTableItems((int)CPageCashier.Instance.m_iCashier, sTable);
 			}
 		}
 		catch(System.Exception pException) {
@@ -387,4 +388,14 @@ partial class CPageTables : CPage {
 		}
 	}
 
+
+	public CPageTables()
+	{
+		throw new System.NotImplementedException("area: sale-more");
+	}
+
+	public void InitializeTableItemsColumns()
+	{
+		throw new System.NotImplementedException("area: sale-more");
+	}
 }

@@ -1,3 +1,4 @@
+using QuareTra;
 using System;
 using System.Collections;
 using System.Data;
@@ -5,7 +6,6 @@ using System.Drawing;
 using System.Globalization;
 using System.Text;
 using System.Windows.Forms;
-using System.Windows.Mobile;
 
 partial class CPageTouchMenu : CPage
 {
@@ -585,4 +585,9 @@ partial class CPageTouchMenu : CPage
 	}
 
 	#endregion
+
+	public void InitializeTouchMenu(int iOffice, CTouchScreen pTouchMenu, int iTouchMenu)
+	{
+		throw new NotImplementedException("area: sale");
+	}
 }

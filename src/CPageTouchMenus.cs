@@ -143,4 +143,9 @@ internal partial class CPageTouchMenus : CPage
 			CDebug.Show(d, CDebug.Error);
 		}
 	}
+
+	public void OnSubmit(object pSender, EventArgs pEventArgs)
+	{
+		throw new NotImplementedException("area: registry");
+	}
 }

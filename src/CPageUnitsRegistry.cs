@@ -436,4 +436,24 @@ partial class CPageUnitsRegistry : CPage
   /// cancel, with aArguments null.
   /// </summary>
   public delegate void ReturnFunction([MarshalAs(UnmanagedType.U1)] bool bDialogResult, object[] aArguments);
+
+	public void InitializeColumns()
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public void SelectPageMainLoop()
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public void AddUnit(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public bool Delete(object[] aArguments)
+	{
+		throw new NotImplementedException("area: registry");
+	}
 }

@@ -11,6 +11,7 @@ using Android.Widget;
 using Android.Graphics;
 using Android.Graphics.Drawables;
 using Android.OS;
+using Environment = System.Environment;
 using Android.Webkit;
 using Android.Runtime;
 using Android.Appwidget;
@@ -342,7 +343,7 @@ partial class CPageUsersRegistry : CPage
             int iIndex = m_pDataGrid.SelectedRow;
             int iUser = (Int32)m_pDataTable.DefaultView[iIndex].Row["iUser"];
             String sMessage2 = "Ali ste prepričani, da želite izbrisati uporabnika?";
-            CDebug.Question(sMessage2, CDebug.Warning, true, null, Delete, iUser);
+            CDebug.Question(sMessage2, CDebug.Warning, true, null, Delete, new object[] { iUser });
          }
 
          if(pSender == m_pAdd)
@@ -402,4 +403,24 @@ partial class CPageUsersRegistry : CPage
    public CButton m_pAdd;
 
    public TSession m_pServiceSession;
+
+	public void InitializeColumns()
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public void SelectPageMainLoop()
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public void AddUser(bool bDialogResult, object[] aArguments)
+	{
+		throw new NotImplementedException("area: registry");
+	}
+
+	public bool Delete(object[] aArguments)
+	{
+		throw new NotImplementedException("area: registry");
+	}
 }

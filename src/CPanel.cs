@@ -181,6 +181,10 @@ internal class CPanel : Panel
             return pId;
         }
     }
+    /// <summary>
+    /// The panel itself, for callers that measure a nested panel as they measure a cell's label.
+    /// </summary>
+    public Control Label { get { return this; } }
     public void Initialize(String sHtml, Hashtable pIds)
     {
         try

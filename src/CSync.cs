@@ -96,4 +96,9 @@ partial class CSync
 	}
 
 	private static CFunctions.TDocumentInfo m_pDocumentInfo;
+
+	private static void MainLoop()
+	{
+		throw new System.NotImplementedException("area: sync");
+	}
 }

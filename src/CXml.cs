@@ -63,6 +63,27 @@ class CXml
         return oReturn;
     }
 
+    /// <summary>
+    /// The inverse of XmlToObj: null gives "", bool "1"/"0", decimal en-US, DateTime
+    /// yyyy-MM-ddTHH:mm:ss, byte[] base64, Type its short name.
+    /// </summary>
+    public static string ObjToXml(object pObject)
+    {
+        if (pObject == null)
+            return "";
+        if (pObject is bool)
+            return ((bool)pObject) ? "1" : "0";
+        if (pObject is decimal)
+            return ((decimal)pObject).ToString(new CultureInfo("en-US"));
+        if (pObject is DateTime)
+            return ((DateTime)pObject).ToString("yyyy-MM-dd'T'HH:mm:ss", CultureInfo.InvariantCulture);
+        if (pObject is byte[])
+            return Convert.ToBase64String((byte[])pObject);
+        if (pObject is Type)
+            return ((Type)pObject) == typeof(byte[]) ? "ByteArray" : ((Type)pObject).Name;
+        return Convert.ToString(pObject, CultureInfo.InvariantCulture);
+    }
+
     public static string XmlToString(string pObject)
     {
         string sReturn = (string)CXml.XmlToObj(typeof(string), pObject);

@@ -17,8 +17,7 @@ using System.Diagnostics;
 using System.Net.NetworkInformation;
 using System.Windows.Forms;
 using System.Xml.Serialization;
-using TSMobile.Controls;
-using TSMobile.Util;
+using Environment = System.Environment;
 
 namespace QuareTra {
 	/* CPageInput

@@ -849,5 +849,10 @@ namespace QuareTra
                 CDebug.Show(sErrorMessage, CDebug.Error);
             }
         }
+
+        public static string GetCss(HtmlPrinterType iPrinterType, bool bPreview, string sUnit, decimal iLineSpace)
+        {
+            throw new NotImplementedException("area: documents");
+        }
     }
 }

@@ -11,6 +11,7 @@ using System.Collections;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using Android.Media;
+using Environment = System.Environment;
 
 namespace QuareTra {
 	/* CTouchKeyboard
@@ -296,7 +297,7 @@ namespace QuareTra {
 				// Click sound
 				try {
 					// Create an AudioManager instance
-					AudioManager pAudioManager = ((Application.Context as ContextWrapper).GetSystemService(Application.AudioService) as AudioManager);
+					AudioManager pAudioManager = ((Application.Context as ContextWrapper).GetSystemService(Android.Content.Context.AudioService) as AudioManager);
 
 					// Play a sound
 					pAudioManager.PlaySoundEffect(SoundEffect.KeypressStandard);

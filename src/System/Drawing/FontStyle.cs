@@ -4,6 +4,14 @@ using Android.Widget;
 
 namespace System.Drawing
 {
+    [Flags]
+    public enum FontStyle
+    {
+        Regular = 0,
+        Bold = 1,
+        Italic = 2
+    }
+
     public class StringFormat
     {
         public StringAlignment Alignment;

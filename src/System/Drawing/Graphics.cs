@@ -44,10 +44,10 @@ namespace System.Drawing
                 Android.Graphics.Color pSecondColor = new Android.Graphics.Color(pLinearGradientBrush.SecondColor.ToArgb());
                 Android.Graphics.Color pFirstColor = new Android.Graphics.Color(pLinearGradientBrush.FirstColor.ToArgb());
 
-                // The gradient runs diagonally from the brush rectangle's top-left to its
-                // bottom-right corner, whatever LinearGradientMode says, and is clamped outside
-                // that rectangle.
-                pShader = new LinearGradient(pLinearGradientBrush.Rectangle.Left, pLinearGradientBrush.Rectangle.Top, pLinearGradientBrush.Rectangle.Left + pLinearGradientBrush.Rectangle.Width, pLinearGradientBrush.Rectangle.Top + pLinearGradientBrush.Rectangle.Height, pFirstColor, pSecondColor, Shader.TileMode.Clamp);
+                // The gradient runs from the brush rectangle's top-left to its bottom-right
+                // corner, or straight down for Vertical, and is clamped outside that rectangle.
+                int iRight = pLinearGradientBrush.LinearGradientMode == LinearGradientMode.Vertical ? pLinearGradientBrush.Rectangle.Left : pLinearGradientBrush.Rectangle.Left + pLinearGradientBrush.Rectangle.Width;
+                pShader = new LinearGradient(pLinearGradientBrush.Rectangle.Left, pLinearGradientBrush.Rectangle.Top, iRight, pLinearGradientBrush.Rectangle.Top + pLinearGradientBrush.Rectangle.Height, pFirstColor, pSecondColor, Shader.TileMode.Clamp);
                 pPaint.SetShader(pShader);
 
             }

@@ -144,6 +144,18 @@ namespace System.Windows.Forms
 			// pass is queued after Resize handlers have run.
 			PostRequestLayout();
 		}
+		/// <summary>
+		/// Queues RequestLayout on the view's message queue, so it runs after the view is attached
+		/// and after the current pass; the action and runnable are made once and reused.
+		/// </summary>
+		public void PostRequestLayout()
+		{
+			if (m_pAction == null)
+				m_pAction = new Action(RequestLayout);
+			if (m_pRunnable == null)
+				m_pRunnable = new Java.Lang.Runnable(m_pAction);
+			Post(m_pRunnable);
+		}
 		protected override void OnDraw(Canvas pCanvas) 
 		{
 			base.OnDraw(pCanvas);

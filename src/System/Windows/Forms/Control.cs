@@ -601,6 +601,21 @@ namespace System.Windows.Forms
 		public virtual void Focus()
 		{
 		} 
+
+		public void Dispose()
+		{
+			Dispose(true);
+			GC.SuppressFinalize(this);
+		}
+
+		/// <summary>
+		/// With bDisposing the control leaves its parent, so its view leaves the screen.
+		/// </summary>
+		protected virtual void Dispose(bool bDisposing)
+		{
+			if (bDisposing && Parent != null)
+				Parent.Controls.Remove(this);
+		}
 		#endregion
 		
 		#region Event Consumers

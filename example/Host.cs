@@ -1,0 +1,117 @@
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Text;
+using System.Threading;
+using System.Windows.Forms;
+using Android.App;
+using Android.Content;
+using Android.Views;
+
+/// <summary>
+/// The host's part: starts MainActivity on the Android stand-in and works its screen as a person
+/// would (tap a control by its text or name, type into the focused box, press a key, answer a
+/// dialog) and reads the visible page back as text.
+/// </summary>
+public static class Host
+{
+	public static void Start()
+	{
+		ActivityHost.Start(typeof(MainActivity));
+		Settle();
+	}
+
+	/// <summary>Waits until the UI thread has nothing due, twice in a row, so workers' posts are run.</summary>
+	public static void Settle()
+	{
+		for (int i = 0; i < 3; i++)
+		{
+			ActivityHost.WaitForIdle();
+			Thread.Sleep(30);
+		}
+		ActivityHost.WaitForIdle();
+	}
+
+	/// <summary>Each visible control with a text or a name (kind, name, text), grids' rows, then the shown dialogs.</summary>
+	public static string Screen()
+	{
+		Settle();
+		StringBuilder pText = new StringBuilder();
+		ActivityHost.RunSync(() =>
+		{
+			if (CWndMobile.m_pInstance != null) Walk(CWndMobile.m_pInstance, pText);
+			foreach (Dialog pDialog in ActivityHost.Dialogs)
+			{
+				var d = ActivityHost.Describe(pDialog);
+				pText.AppendLine("Dialog [" + d.Title + "] " + d.Message + " | items: " + string.Join(", ", d.Items) + " | buttons: " + string.Join(", ", Array.FindAll(d.Buttons, s => s != null)));
+			}
+		});
+		return pText.ToString();
+	}
+
+	static void Walk(Control pControl, StringBuilder pText)
+	{
+		if (!pControl.Visible) return;
+		string sText = pControl is CTextBox || pControl is CButton || pControl is CLabel || pControl is CCheckBox ? pControl.Text : null;
+		if (!string.IsNullOrEmpty(sText) || pControl is CTextBox || pControl is CButton)
+			pText.AppendLine(pControl.GetType().Name + (string.IsNullOrEmpty(pControl.Name) ? "" : " " + pControl.Name) + ": " + (sText ?? "").Replace("\r", "").Replace("\n", " / "));
+		if (pControl is DataGrid pGrid && pGrid.Adapter != null)
+		{
+			DataTable pTable = pGrid.Adapter.m_pDataTable;
+			foreach (DataRow pRow in pTable.Rows)
+				pText.AppendLine("  row: " + string.Join(" | ", pRow.ItemArray));
+		}
+		for (int i = 0; i < pControl.Controls.Count; i++) Walk(pControl.Controls[i], pText);
+	}
+
+	static void Find(Control pControl, string sTarget, List<Control> aFound)
+	{
+		if (!pControl.Visible) return;
+		if (sTarget.Equals(pControl.Name, StringComparison.OrdinalIgnoreCase) || ((pControl is CButton || pControl is CTextBox || pControl is CCheckBox || pControl is CLabel) && sTarget.Equals((pControl.Text ?? "").Trim(), StringComparison.OrdinalIgnoreCase)))
+			aFound.Add(pControl);
+		for (int i = 0; i < pControl.Controls.Count; i++) Find(pControl.Controls[i], sTarget, aFound);
+	}
+
+	/// <summary>Taps the top-most visible control with that text or name; a text box also gets the focus.</summary>
+	public static bool Tap(string sTarget)
+	{
+		Settle();
+		List<Control> aFound = new List<Control>();
+		ActivityHost.RunSync(() => { if (CWndMobile.m_pInstance != null) Find(CWndMobile.m_pInstance, sTarget.Trim(), aFound); });
+		if (aFound.Count == 0) return false;
+		Control pTarget = aFound[aFound.Count - 1];
+		if (pTarget is CTextBox pBox) ActivityHost.RunSync(() => pBox.m_pEditText.RequestFocus());
+		ActivityHost.Tap(pTarget is CTextBox pText ? (View)pText.m_pEditText : pTarget.m_pAbsoluteLayout);
+		Settle();
+		return true;
+	}
+
+	public static bool Type(string sText)
+	{
+		bool bTyped = ActivityHost.TypeText(sText);
+		Settle();
+		return bTyped;
+	}
+
+	public static void Key(string sKey)
+	{
+		ActivityHost.PressKey(Enum.Parse<Keycode>(sKey, true));
+		Settle();
+	}
+
+	/// <summary>Presses the top dialog's button or picks its item with that text.</summary>
+	public static bool Pick(string sTarget)
+	{
+		Settle();
+		Dialog[] aDialogs = ActivityHost.Dialogs;
+		if (aDialogs.Length == 0) return false;
+		Dialog pDialog = aDialogs[aDialogs.Length - 1];
+		var d = ActivityHost.Describe(pDialog);
+		DialogButtonType[] aButtons = { DialogButtonType.Positive, DialogButtonType.Negative, DialogButtonType.Neutral };
+		for (int i = 0; i < 3; i++)
+			if (sTarget.Equals(d.Buttons[i], StringComparison.OrdinalIgnoreCase)) { ActivityHost.PressButton(pDialog, aButtons[i]); Settle(); return true; }
+		for (int i = 0; i < d.Items.Length; i++)
+			if (sTarget.Equals(d.Items[i], StringComparison.OrdinalIgnoreCase)) { ActivityHost.PickItem(pDialog, i); Settle(); return true; }
+		return false;
+	}
+}

@@ -1,0 +1,4 @@
+/// <summary>
+/// Raised by CBalance with the result of a weighing.
+/// </summary>
+delegate void BalanceEventHandler(object pSender, BalanceEventArgs pEventArgs);

@@ -1,0 +1,7 @@
+namespace System.Drawing.Drawing2D
+{
+	public enum DashStyle
+	{
+		Solid
+	}
+}

@@ -1,0 +1,9 @@
+namespace System.Windows.Forms
+{
+	public enum CharacterCasing
+	{
+		Normal,
+		Upper,
+		Lower
+	}
+}
