@@ -1,7 +1,6 @@
 using System;
 using Android.App;
 using Android.Content;
-using Android.Media;
 using Android.Views;
 
 /// <summary>
@@ -32,13 +31,10 @@ public static class Application
 		Context.RunOnUiThread(pAction);
 	}
 
-	public static AudioManager AudioService
-	{
-		get
-		{
-			return (AudioManager)Context.GetSystemService(Android.Content.Context.AudioService);
-		}
-	}
+	/// <summary>
+	/// The name of the audio service, for GetSystemService.
+	/// </summary>
+	public const string AudioService = Android.Content.Context.AudioService;
 
 	public static void Exit()
 	{

@@ -46,6 +46,10 @@ public partial class CMobile
 			CMobile.m_pInternetImageBlack = System.Drawing.Image.FromStream(pContext.Assets.Open("Resources/internetblack.png"));
 			CMobile.m_pInternetImageWhite = System.Drawing.Image.FromStream(pContext.Assets.Open("Resources/internetwhite.png"));
 
+			CLicense.LoadLicense += new CLicense.LicenseEventHandler(OnLoadLicense);
+			CLicense.LicenseError += new EventHandler(OnLicenseError);
+			CLicense.LicenseLoaded += new EventHandler(OnLicenseLoaded);
+
 			COptions.LoadOptions();
 			if (VerifySettings() == false)
 			{
@@ -96,11 +100,13 @@ public partial class CMobile
 	}
 
 	/// <summary>
-	/// Loads the registry files and tells the pages that the settings are loaded.
+	/// Loads the registry files and the licence they hold, then tells the pages that the settings
+	/// are loaded.
 	/// </summary>
 	internal static void LoadSettings()
 	{
 		CMobile.Instance.LoadRegistry(LoadRegistryType.All);
+		CLicense.Load();
 		CMobile.Instance.LoadSettings_Complete();
 	}
 

@@ -135,7 +135,32 @@ internal partial class CPageItems : CPage
 
   public void InitializeColumns()
   {
-    throw new NotImplementedException("area: sale");
+    try
+    {
+      // The grid's columns are made once; later loads of the settings keep them.
+      if (m_pDataGrid.m_aColumns.Count > 0) return;
+
+      DataGridColumn pColumnCipher = new CDataGridColumn();
+      pColumnCipher.HeaderText = "Šifra";
+      pColumnCipher.MappingName = "sCipher";
+      pColumnCipher.Width = (int)(50 * CMobile.m_iSizeFactor);
+      m_pDataGrid.AddColumn(pColumnCipher);
+
+      DataGridColumn pColumnTitle = new CDataGridColumn();
+      pColumnTitle.HeaderText = "Naziv";
+      pColumnTitle.MappingName = "sTitle";
+      pColumnTitle.m_bFill = true;
+      m_pDataGrid.AddColumn(pColumnTitle);
+    }
+    catch (Exception e)
+    {
+      string sStackTrace = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+      CDebug.Debug(sStackTrace);
+      CDebug.Write(sStackTrace);
+      CDebug.SendMail("Debug report", sStackTrace);
+      CDebug.Show(sStackTrace, CDebug.Error);
+    }
   }
   
   public override bool InitializePage()

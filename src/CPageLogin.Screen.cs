@@ -139,13 +139,47 @@ using System.Xml;
         }
 
         /// <summary>
-        /// User login: the typed password against the user's password.
+        /// User login: the typed password against the user's password, in either case, as the
+        /// input page may give it in capitals.
         /// </summary>
         /// <param name="bDialogResult">true if you want action</param>
         /// <param name="aArguments">the user's element</param>
         public void Login(bool bDialogResult, Object[] aArguments)
         {
-            throw new NotImplementedException("area: login");
+            try
+            {
+                if (bDialogResult)
+                {
+                    XmlElement xUserElement = aArguments[0] as XmlElement;
+                    String sPassword = (CPageInput.Instance.m_pValue as String ?? "").ToLower();
+                    String sUserPassword = (CXml.XmlToObj(typeof(String), xUserElement.GetAttribute("sPassword")) as String ?? "").ToLower();
+
+                    if (sPassword == sUserPassword)
+                    {
+                        CMobile.m_pXmlUser = xUserElement;
+                        CWndMobile.SelectPage(CPageMain.Instance);
+                    }
+                    else
+                    {
+                        CWndMobile.SelectPage(Instance);
+                        CDebug.Show("Vnešeno geslo je napačno.", CDebug.Error);
+                    }
+                }
+                else
+                {
+                    CWndMobile.SelectPage(Instance);
+                }
+            }
+            catch (Exception exception)
+            {
+                String sMessage = exception.Message + "(" + exception.StackTrace + ")" +
+                    "\n\nSTACK TRACE: \n" +
+                    Environment.StackTrace;
+                CDebug.Debug(sMessage);
+                CDebug.Write(sMessage);
+                CDebug.SendMail("Debug report", sMessage);
+                CDebug.Show(sMessage, CDebug.Error);
+            }
         }
         #endregion
     }

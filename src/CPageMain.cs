@@ -237,7 +237,7 @@ partial class CPageMain : CPage
 				// Keeps the container's extra height above the cashiers panel. For example,
 				// container 300 and panel 260 give an offset of 40, so a total height of 500 makes
 				// the container 540.
-				int iOffset = m_pLayout["pCashiersContainer"].Label.Height - m_pCashiers.Label.Height;
+				int iOffset = (int)m_pLayout["pCashiersContainer"].m_iHeight - m_pCashiers.Label.Height;
 				m_pLayout["pCashiersContainer"].m_iHeight = m_pCashiers.m_iTotalHeight + iOffset;
 			}
 		}

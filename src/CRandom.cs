@@ -1,7 +1,8 @@
 using System;
+using System.Text;
 
 /// <summary>
-/// Random strings and numbers.
+/// Random strings and numbers from the program's one generator.
 /// </summary>
 internal class CRandom
 {
@@ -10,11 +11,16 @@ internal class CRandom
 
 	public static String GetString(String sChars, int iLength)
 	{
-		throw new NotImplementedException("area: sync");
+		StringBuilder pBuilder = new StringBuilder(iLength);
+		for (int i = 0; i < iLength; i++)
+		{
+			pBuilder.Append(sChars[CMobile.GetRandom(0, sChars.Length)]);
+		}
+		return pBuilder.ToString();
 	}
 
 	public static int GetInteger(int iMin, int iMax)
 	{
-		throw new NotImplementedException("area: sync");
+		return CMobile.GetRandom(iMin, iMax);
 	}
 }

@@ -297,7 +297,7 @@ namespace QuareTra {
 				// Click sound
 				try {
 					// Create an AudioManager instance
-					AudioManager pAudioManager = ((Application.Context as ContextWrapper).GetSystemService(Android.Content.Context.AudioService) as AudioManager);
+					AudioManager pAudioManager = ((Application.Context as ContextWrapper).GetSystemService(Application.AudioService) as AudioManager);
 
 					// Play a sound
 					pAudioManager.PlaySoundEffect(SoundEffect.KeypressStandard);

@@ -1,4 +1,4 @@
-// Part of the stand-in for the Android host: Android.Content (contexts, services, intents, receivers, assets from ANDROID_ASSETS).
+// Part of the stand-in for the Android host: Android.Content (contexts, services, intents, receivers, assets from ANDROID_ASSETS, screen metrics, packages).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -38,6 +38,7 @@ namespace Android.Content
 
 		public Res.AssetManager Assets => Res.AssetManager.s_pInstance;
 		public Res.Resources Resources => Res.Resources.s_pInstance;
+		public PM.PackageManager PackageManager => PM.PackageManager.s_pInstance;
 
 		/// <summary>The app's private files: a "files" folder under the storage root.</summary>
 		public Java.IO.File FilesDir => new Java.IO.File(Directory.CreateDirectory(Path.Combine(Android.OS.Environment.Root, "files")).FullName);
@@ -110,5 +111,15 @@ namespace Android.Content.Res
 			if (string.IsNullOrEmpty(sRoot)) sRoot = Path.Combine(AppContext.BaseDirectory, "Assets");
 			return File.OpenRead(Path.Combine(sRoot, sFileName));
 		}
+	}
+}
+
+namespace Android.Content.PM
+{
+	/// <summary>No other app is installed on the stand-in.</summary>
+	public sealed class PackageManager : Java.Lang.Object
+	{
+		internal static readonly PackageManager s_pInstance = new PackageManager();
+		public Intent GetLaunchIntentForPackage(string sPackageName) => null;
 	}
 }

@@ -1,4 +1,4 @@
-// Part of the stand-in for the Android host: Android.Graphics (colours, geometry, paints; drawing draws nothing; bitmaps know their size).
+// Part of the stand-in for the Android host: Android.Graphics (colours, geometry, paints; drawing draws nothing; bitmaps know their size), Drawables, Android.Media (silent audio, no EXIF).
 using System;
 using System.IO;
 

@@ -1,4 +1,4 @@
-// Part of the stand-in for the Android host: Android.Widget (layouts, text views and the text editor, scroll and list views, adapters).
+// Part of the stand-in for the Android host: Android.Widget (layouts, text views and the text editor, buttons, scroll and list views, adapters).
 using System;
 using System.Collections.Generic;
 using Android.Content;

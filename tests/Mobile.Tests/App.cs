@@ -12,6 +12,8 @@ public class App
 	public static readonly string Storage = Path.Combine(Path.GetTempPath(), "mobile-tests-" + Guid.NewGuid().ToString("N"));
 	public static string Data => Storage + "/TSMobile";
 	static bool s_bStarted;
+	/// <summary>The screen right after the start.</summary>
+	public static string FirstScreen;
 
 	public static void Start()
 	{
@@ -20,8 +22,16 @@ public class App
 			if (s_bStarted) return;
 			Environment.SetEnvironmentVariable("ANDROID_STORAGE", Storage);
 			Host.Start();
+			FirstScreen = Host.Screen();
 			s_bStarted = true;
 		}
+	}
+
+	/// <summary>Closes the messages and shows the login page.</summary>
+	public static void ToLogin()
+	{
+		while (Host.Tap("V REDU")) { }
+		Android.App.ActivityHost.RunSync(() => CWndMobile.SelectPage(CPageLogin.Instance));
 	}
 
 	/// <summary>Writes a registry file (root Packet) into the data folder.</summary>
