@@ -1,8 +1,18 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using Xunit;
+using Xunit.Abstractions;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
+[assembly: TestCollectionOrderer("ByName", "Mobile.Tests")]
+
+/// <summary>Test classes run by name; the exit test's collection "~Exit" runs last, since it ends the program.</summary>
+public class ByName : ITestCollectionOrderer
+{
+	public IEnumerable<ITestCollection> OrderTestCollections(IEnumerable<ITestCollection> aCollections) => aCollections.OrderBy(p => p.DisplayName, StringComparer.Ordinal);
+}
 
 /// <summary>
 /// The program runs once per test run, on a fresh storage folder, as the example host starts it.

@@ -89,10 +89,15 @@ public class LoginTests
 		Assert.False(pModule.Valid);
 		Assert.True(pModule.DaysToExpire < -15);
 	}
+}
 
+[Collection("~Exit")]
+public class ExitTests
+{
 	[Fact]
 	public void Exit_UnsyncedDocumentFolderAsksFirst_NoEndsTheProgram()
 	{
+		App.Start();
 		App.ToLogin();
 		Directory.CreateDirectory(App.Data + "/data/document/5");
 		Host.Tap("Izhod");
