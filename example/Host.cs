@@ -32,7 +32,9 @@ public static class Host
 		ActivityHost.WaitForIdle();
 	}
 
-	/// <summary>Each visible control with a text or a name (kind, name, text), grids' rows, then the shown dialogs.</summary>
+	static int s_iStarted;
+
+	/// <summary>Each visible control with a text or a name (kind, name, text), grids' rows, the shown dialogs, then the activities started since.</summary>
 	public static string Screen()
 	{
 		Settle();
@@ -45,6 +47,9 @@ public static class Host
 				var d = ActivityHost.Describe(pDialog);
 				pText.AppendLine("Dialog [" + d.Title + "] " + d.Message + " | items: " + string.Join(", ", d.Items) + " | buttons: " + string.Join(", ", Array.FindAll(d.Buttons, s => s != null)));
 			}
+			Intent[] aStarted = ActivityHost.StartedActivities;
+			for (; s_iStarted < aStarted.Length; s_iStarted++)
+				pText.AppendLine("Started activity: " + aStarted[s_iStarted].Action + " " + aStarted[s_iStarted].Data + " " + aStarted[s_iStarted].Type);
 		});
 		return pText.ToString();
 	}
@@ -67,23 +72,41 @@ public static class Host
 	static void Find(Control pControl, string sTarget, List<Control> aFound)
 	{
 		if (!pControl.Visible) return;
-		if (sTarget.Equals(pControl.Name, StringComparison.OrdinalIgnoreCase) || ((pControl is CButton || pControl is CTextBox || pControl is CCheckBox || pControl is CLabel) && sTarget.Equals((pControl.Text ?? "").Trim(), StringComparison.OrdinalIgnoreCase)))
+		if (sTarget.Equals(pControl.Name, StringComparison.OrdinalIgnoreCase) || ((pControl is CButton || pControl is CTextBox || pControl is CCheckBox || pControl is CLabel) && sTarget.Equals((pControl.Text ?? "").Replace("\r", "").Replace("\n", " / ").Trim(), StringComparison.OrdinalIgnoreCase)))
 			aFound.Add(pControl);
 		for (int i = 0; i < pControl.Controls.Count; i++) Find(pControl.Controls[i], sTarget, aFound);
 	}
 
-	/// <summary>Taps the top-most visible control with that text or name; a text box also gets the focus.</summary>
+	/// <summary>Taps the top-most visible control with that text or name (a text box also gets the focus), else a grid row's cell with that text.</summary>
 	public static bool Tap(string sTarget)
 	{
 		Settle();
 		List<Control> aFound = new List<Control>();
 		ActivityHost.RunSync(() => { if (CWndMobile.m_pInstance != null) Find(CWndMobile.m_pInstance, sTarget.Trim(), aFound); });
-		if (aFound.Count == 0) return false;
+		if (aFound.Count == 0)
+		{
+			bool bRow = ActivityHost.RunSync(() => CWndMobile.m_pInstance != null && TapRow(CWndMobile.m_pInstance, sTarget.Trim()));
+			Settle();
+			return bRow;
+		}
 		Control pTarget = aFound[aFound.Count - 1];
 		if (pTarget is CTextBox pBox) ActivityHost.RunSync(() => pBox.m_pEditText.RequestFocus());
 		ActivityHost.Tap(pTarget is CTextBox pText ? (View)pText.m_pEditText : pTarget.m_pAbsoluteLayout);
 		Settle();
 		return true;
+	}
+
+	/// <summary>Taps the first row of a visible grid that shows that text in a cell, on that cell.</summary>
+	static bool TapRow(Control pControl, string sTarget)
+	{
+		if (!pControl.Visible) return false;
+		if (pControl is DataGrid pGrid && pGrid.Adapter != null)
+			for (int iRow = 0; iRow < pGrid.Adapter.Count; iRow++)
+				foreach (DataGridColumn pColumn in pGrid.m_aColumns)
+					if (sTarget.Equals(pGrid.Adapter.CellToString(iRow, pColumn).Trim(), StringComparison.OrdinalIgnoreCase)) { pGrid.OnCellClick(pColumn, iRow); return true; }
+		for (int i = 0; i < pControl.Controls.Count; i++)
+			if (TapRow(pControl.Controls[i], sTarget)) return true;
+		return false;
 	}
 
 	public static bool Type(string sText)

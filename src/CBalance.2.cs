@@ -1925,7 +1925,7 @@ internal class CBalance
 							break;
 						}
 								
-						while (iAvailable > 0)
+						while (iAvailable-- > 0)
 						{
 							try
 							{

@@ -20,6 +20,7 @@ partial class CCrontab {
             try {
                 m_pThread = new Thread(MainLoop);
                 m_pThread.Name = "CCrontab::MainLoop";
+                m_pThread.IsBackground = true;
                 m_pThread.Start();
             } catch (Exception xcp) {
                 CDebug.Show("Ni mogoče zagnati Crontab instance." + " [" + xcp.Message + "]", CDebug.Error);
@@ -61,7 +62,27 @@ partial class CCrontab {
         }
     }
 
+    /// <summary>Seconds between two registry downloads.</summary>
+    const int REGISTRY_INTERVAL = 3600;
+
+    /// <summary>
+    /// Downloads the registry quietly every REGISTRY_INTERVAL seconds while the device is
+    /// activated, so that prices and users follow the back office.
+    /// </summary>
     static void MainLoop() {
-        throw new NotImplementedException("area: sync");
+        m_iStatus = Status.Running;
+        Stopwatch pStopwatch = Stopwatch.StartNew();
+        while(m_iStatus == Status.Running) {
+            try {
+                if(pStopwatch.Elapsed.TotalSeconds >= REGISTRY_INTERVAL && CFunctions.IsActivated()) {
+                    pStopwatch.Restart();
+                    CFunctions.SyncMainLoop(CFunctions.SyncType.Registry, false, false, false, null, null, null);
+                }
+            } catch(Exception xcp) {
+                CDebug.Debug("CCrontab::MainLoop: " + xcp.Message);
+            }
+            Thread.Sleep(1000);
+        }
+        m_iStatus = Status.Stopped;
     }
 }

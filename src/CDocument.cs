@@ -239,8 +239,109 @@ internal partial class CDocument
 		public System.ValueType m_pForceToDate;
 	}
 
-	public static void GetDocumentString(CCommunicationDocument pDocument, System.ValueType iType, CHtmlPrinter pPrinter, System.Text.StringBuilder pOutput, ref string sResult, object pReserved)
+	/// <summary>
+	/// The printed form of a saved document (Packet/Document with its Row and Payment elements, as the cashier saves
+	/// it): company and office, the boxed title with the number, date, cashier, seller and partner, the rows, the
+	/// total, the payments, the taxes by rate, the notice, payment term and reference, ZOI and EOR, the office's
+	/// "Footer" quote and the footer. It is written in the raw printer's tags, iRawWidth characters wide; for an HTML
+	/// platform (no printer, an HTML printer, or iType: an HtmlPrinterType that overrides the printer's) in their HTML
+	/// form, 48 wide. pSettings, a TFinalizeSettings, may force the title and adds its period. sResult gets the
+	/// document's name, its title and number.
+	/// </summary>
+	public static void GetDocumentString(CCommunicationDocument pDocument, System.ValueType iType, CHtmlPrinter pPrinter, System.Text.StringBuilder pOutput, ref string sResult, object pSettings)
 	{
-		throw new System.NotImplementedException("area: print");
+		try
+		{
+			HtmlPrinterType iPlatform = iType != null ? (HtmlPrinterType)iType : (pPrinter != null ? pPrinter.m_iType : HtmlPrinterType.Html);
+			int iWidth = (iPlatform == HtmlPrinterType.Raw && pPrinter != null && pPrinter.m_iRawWidth >= 3) ? pPrinter.m_iRawWidth : 48;
+			System.Globalization.CultureInfo pCulture = new System.Globalization.CultureInfo("sl-SI");
+			System.Xml.XmlElement pHeader = pDocument["Packet"]["Document"];
+			TFinalizeSettings pFinalize = pSettings as TFinalizeSettings;
+			System.Xml.XmlElement pXmlCompany = CMobile.m_pCompaniesIndex[CXml.XmlToNInt32(pHeader.GetAttribute("iCompany"))] as System.Xml.XmlElement;
+			System.Xml.XmlElement pXmlOffice = CMobile.m_pOfficesIndex[CXml.XmlToNInt32(pHeader.GetAttribute("iOffice"))] as System.Xml.XmlElement;
+			System.Xml.XmlElement pXmlPartner = CMobile.m_pPartnersIndex[CXml.XmlToNInt32(pHeader.GetAttribute("iPartner"))] as System.Xml.XmlElement;
+			System.Text.StringBuilder p = new System.Text.StringBuilder("<init><center>");
+			System.Action<string> Text = (sText) => { if (sText != null && sText.Trim() != "") p.Append(CFormat.MultiLine(sText, iWidth, "<cr><lf>") + "<cr><lf>"); };
+			System.Action<string, string> Pair = (sLeft, sRight) => p.Append(sLeft.Length + sRight.Length < iWidth ? sLeft + CFormat.Format(sRight, CFormat.Right, " ", iWidth - sLeft.Length) + "<cr><lf>" : sLeft + "<cr><lf>" + CFormat.Format(sRight, CFormat.Right, " ", iWidth) + "<cr><lf>");
+			System.Func<string, string> Value = (sAttribute) => CXml.XmlToNDecimal(sAttribute).ToString("N2", pCulture);
+			string sRule = CFormat.Format("", CFormat.Left, "-", iWidth) + "<cr><lf>";
+
+			foreach (System.Xml.XmlElement pXml in new System.Xml.XmlElement[] { pXmlCompany, pXmlOffice })
+				if (pXml != null)
+				{
+					Text(pXml.GetAttribute("sTitle"));
+					Text(pXml.GetAttribute("sAddress"));
+					Text((pXml.GetAttribute("sPostNumber") + " " + pXml.GetAttribute("sCity")).Trim());
+					if (pXml == pXmlCompany && pXml.GetAttribute("sTaxNumber") != "") Text("ID za DDV: SI" + pXml.GetAttribute("sTaxNumber"));
+				}
+			int iDocumentType = CXml.XmlToNInt32(pHeader.GetAttribute("iType"));
+			string sTitle = iDocumentType == 3 ? "Dobavnica" : iDocumentType == 19 ? "Komisijska dobavnica" : iDocumentType == 21 ? "Vračilo" : iDocumentType == 27 ? "Naročilo" : iDocumentType == 30 ? "Potrdilo o vplačilu" : "Račun";
+			if (pFinalize != null && pFinalize.m_sForceTitle != null) sTitle = pFinalize.m_sForceTitle;
+			sResult = (sTitle + " " + pHeader.GetAttribute("sDocument")).Trim();
+			AppendRawDocumentTitle(p, sResult, iWidth);
+
+			Pair("Datum:", CXml.XmlToDateTime(pHeader.GetAttribute("pCreated")).ToString("dd.MM.yyyy HH:mm", pCulture));
+			if (pFinalize != null && pFinalize.m_pForceFromDate != null) Pair("Obdobje:", ((System.DateTime)pFinalize.m_pForceFromDate).ToString("dd.MM.yyyy", pCulture) + " - " + ((System.DateTime)pFinalize.m_pForceToDate).ToString("dd.MM.yyyy", pCulture));
+			System.Xml.XmlElement pXmlCashier = CMobile.m_pCashiersIndex[CXml.XmlToNInt32(pHeader.GetAttribute("iCashier"))] as System.Xml.XmlElement;
+			if (pXmlCashier != null) Pair("Blagajna:", pXmlCashier.GetAttribute("sTitle"));
+			System.Xml.XmlElement pXmlUser = CMobile.m_pUsersIndex[CXml.XmlToNInt32(pHeader.GetAttribute("iUser"))] as System.Xml.XmlElement;
+			if (pXmlUser != null) Pair("Prodajalec:", pXmlUser.GetAttribute("sTitle"));
+			if (pXmlPartner != null)
+			{
+				Text("Kupec: " + pXmlPartner.GetAttribute("sTitle"));
+				Text((pXmlPartner.GetAttribute("sAddress") + ", " + pXmlPartner.GetAttribute("sPostNumber") + " " + pXmlPartner.GetAttribute("sCity")).Trim(' ', ','));
+				if (pXmlPartner.GetAttribute("sTaxNumber") != "") Text("ID za DDV: " + pXmlPartner.GetAttribute("sTaxNumber"));
+			}
+
+			// Each row: its title and notes, then amount x price = total, and its discount.
+			p.Append(sRule);
+			System.Collections.SortedList pTaxes = new System.Collections.SortedList();
+			foreach (System.Xml.XmlElement pRow in pHeader.SelectNodes("Row"))
+			{
+				Text(pRow.GetAttribute("sTitle"));
+				Text(pRow.GetAttribute("sDescription"));
+				Pair("  " + CXml.XmlToNDecimal(pRow.GetAttribute("iAmount")).ToString("0.###", pCulture) + " " + pRow.GetAttribute("sUnit") + " x " + Value(pRow.GetAttribute("iOriginalValue")), Value(pRow.GetAttribute("iTotal")));
+				if (CXml.XmlToNDecimal(pRow.GetAttribute("iDiscount")) != 0) Pair("  Popust " + CXml.XmlToNDecimal(pRow.GetAttribute("iDiscount")).ToString("0.##", pCulture) + " %", "-" + Value(pRow.GetAttribute("iDiscountTotal")));
+				decimal iPercent = CXml.XmlToNDecimal(pRow.GetAttribute("iOutputTaxPercent"));
+				decimal[] aTax = pTaxes[iPercent] as decimal[] ?? new decimal[2];
+				aTax[0] += CXml.XmlToNDecimal(pRow.GetAttribute("iTotalNett"));
+				aTax[1] += CXml.XmlToNDecimal(pRow.GetAttribute("iOutputTaxTotal"));
+				pTaxes[iPercent] = aTax;
+			}
+			p.Append(sRule + "<b>");
+			Pair("SKUPAJ EUR", Value(pHeader.GetAttribute("iTotal")));
+			p.Append("</b>");
+			foreach (System.Xml.XmlElement pPayment in pHeader.SelectNodes("Payment")) Pair(pPayment.GetAttribute("sTitle"), Value(pPayment.GetAttribute("iAmount")));
+			if (CXml.XmlToNDecimal(pHeader.GetAttribute("iPayback")) != 0) Pair("Vračilo", Value(pHeader.GetAttribute("iPayback")));
+
+			// The taxes by rate: rate, base, tax.
+			p.Append(sRule);
+			int iColumn = iWidth / 3;
+			p.Append(CFormat.Format("DDV %", CFormat.Left, " ", iWidth - 2 * iColumn) + CFormat.Format("Osnova", CFormat.Right, " ", iColumn) + CFormat.Format("DDV", CFormat.Right, " ", iColumn) + "<cr><lf>");
+			foreach (System.Collections.DictionaryEntry pTax in pTaxes)
+				p.Append(CFormat.Format(((decimal)pTax.Key).ToString("0.##", pCulture), CFormat.Left, " ", iWidth - 2 * iColumn) + CFormat.Format(((decimal[])pTax.Value)[0].ToString("N2", pCulture), CFormat.Right, " ", iColumn) + CFormat.Format(((decimal[])pTax.Value)[1].ToString("N2", pCulture), CFormat.Right, " ", iColumn) + "<cr><lf>");
+			p.Append(sRule);
+
+			Text(pHeader.GetAttribute("sNotice"));
+			if (pHeader.GetAttribute("iPaymentTerm") != "")
+			{
+				Pair("Rok plačila:", pHeader.GetAttribute("iPaymentTerm") + " dni");
+				Pair("Sklic:", PaymentReference(pHeader.GetAttribute("sDocument")));
+			}
+			if (pHeader.GetAttribute("sZOI") != "") Text("ZOI: " + pHeader.GetAttribute("sZOI"));
+			if (pHeader.GetAttribute("sEOR") != "") Text("EOR: " + pHeader.GetAttribute("sEOR"));
+			if (pXmlOffice != null) Text(Quotes("Footer", "sRaw", pXmlOffice["Quotes"], iWidth));
+			GetDocumentFooter(pPrinter, p, pXmlOffice);
+			p.Append("<cr><lf><cr><lf><cr><lf><cut>");
+			pOutput.Append(iPlatform == HtmlPrinterType.Raw ? p : QuareTra.CPagePrintPreview.GetHtmlContent(HtmlPrinterType.Raw, p));
+		}
+		catch (System.Exception pException)
+		{
+			string sError = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sError);
+			CDebug.Write(sError);
+			CDebug.SendMail("Debug report", sError);
+			CDebug.Show(sError, CDebug.Error);
+		}
 	}
 }

@@ -159,9 +159,4 @@ using System.Threading;
         m_pProcessTicketMutex.ReleaseMutex();        
         return pTicket;            
     }
-
-    private static void MainLoop()
-    {
-        throw new NotImplementedException("area: furs");
-    }
 }

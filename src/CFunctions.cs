@@ -730,7 +730,7 @@ internal partial class CFunctions
 
                 WebClient pWebClient = new WebClient();
                 pWebClient.Credentials = new NetworkCredential("<USERNAME>", "<PASSWORD>");
-                pWebClient.DownloadFile(@"http://downloads.vendor.example/TeamViewer.QuickSupport.apk", sTargetFile);
+                pWebClient.DownloadFile(DownloadsAddress() + @"TeamViewer.QuickSupport.apk", sTargetFile);
             }
             catch (Exception e)
             {
@@ -803,13 +803,13 @@ internal partial class CFunctions
                 WebClient pWebClient = new WebClient();
                 pWebClient.Credentials = new NetworkCredential("<USERNAME>", "<PASSWORD>");
                 if (Android.OS.Build.Manufacturer.ToLower() == "samsung")
-                    pWebClient.DownloadFile(@"http://downloads.vendor.example/TeamViewer.QuickSupport.Samsung.apk", sTargetFile);
+                    pWebClient.DownloadFile(DownloadsAddress() + @"TeamViewer.QuickSupport.Samsung.apk", sTargetFile);
                 else if (Android.OS.Build.Manufacturer.ToLower() == "lge")
-                    pWebClient.DownloadFile(@"http://downloads.vendor.example/TeamViewer.QuickSupport.LG.apk", sTargetFile);
+                    pWebClient.DownloadFile(DownloadsAddress() + @"TeamViewer.QuickSupport.LG.apk", sTargetFile);
                 else if (Android.OS.Build.Manufacturer.ToLower() == "lenovo")
-                    pWebClient.DownloadFile(@"http://downloads.vendor.example/TeamViewer.QuickSupport.Lenovo.apk", sTargetFile);
+                    pWebClient.DownloadFile(DownloadsAddress() + @"TeamViewer.QuickSupport.Lenovo.apk", sTargetFile);
                 else if (Android.OS.Build.Manufacturer.ToLower() == "huawei")
-                    pWebClient.DownloadFile(@"http://downloads.vendor.example/TeamViewer.QuickSupport.Huawei.apk", sTargetFile);
+                    pWebClient.DownloadFile(DownloadsAddress() + @"TeamViewer.QuickSupport.Huawei.apk", sTargetFile);
             }
             catch (Exception e)
             {
@@ -876,7 +876,7 @@ internal partial class CFunctions
 
                 WebClient pWebClient = new WebClient();
                 pWebClient.Credentials = new NetworkCredential("<USERNAME>", "<PASSWORD>");
-                pWebClient.DownloadFile(@"http://downloads.vendor.example/BarcodeScanner.apk", sTargetFile);
+                pWebClient.DownloadFile(DownloadsAddress() + @"BarcodeScanner.apk", sTargetFile);
             }
             catch (Exception e)
             {
@@ -921,28 +921,6 @@ internal partial class CFunctions
 
     #region Missing members
 
-    public static void SyncMainLoop(object pArguments)
-    {
-        throw new NotImplementedException("area: sync");
-    }
-
-    public static Boolean __SyncMainLoop(SyncType iSyncType, Boolean bAlertErrors, Boolean bAlertNotices, Boolean bDisplayProgress,
-        SyncCompleteDelegate pSyncCompleteFunction, object[] aSyncCompleteArguments,
-        System.Collections.Hashtable pOnlySpecifiedDocuments)
-    {
-        throw new NotImplementedException("area: sync");
-    }
-
-    public static void SyncCheckMainLoop(object pArguments)
-    {
-        throw new NotImplementedException("area: sync");
-    }
-
-    public static void ActivatePinMainLoop(String sPin)
-    {
-        throw new NotImplementedException("area: sync");
-    }
-
     public static void FinalizeMainLoop(object pArguments)
     {
         throw new NotImplementedException("area: documents");
@@ -951,11 +929,6 @@ internal partial class CFunctions
     public static void FinalizeFifoMainLoop(object pArguments)
     {
         throw new NotImplementedException("area: documents");
-    }
-
-    public static Boolean __DownloadVersion(TSession pServiceSession, Boolean bAlert, Boolean bDisplayProgress)
-    {
-        throw new NotImplementedException("area: settings");
     }
 
     public static Boolean AskUpgradeVersionMainLoop_Completed(object[] aArguments)

@@ -262,7 +262,7 @@ internal partial class CFursFiscal
       //
       // Подписване на данните
       //
-      string sData = sTaxNumber + pIssueDateTime.ToString("dd.MM.yyyy HH:mm:ss") + sInvoiceNumber + sBusinessPremiseID + sElectronicDeviceID + iInvoiceAmount.ToString("F2", CultureInfo.InvariantCulture);
+      string sData = sTaxNumber + pIssueDateTime.ToString("dd.MM.yyyy HH:mm:ss", CultureInfo.InvariantCulture) + sInvoiceNumber + sBusinessPremiseID + sElectronicDeviceID + iInvoiceAmount.ToString("F2", CultureInfo.InvariantCulture);
       byte[] aDataSigned = System.Text.Encoding.UTF8.GetBytes(sData); // Ne mora biti utf8, vsekakor je ASCII, iseno ali zaradi varnosti je dodan utf 8
       byte[] aSignedHash = null;
       // A method other than 1 or 2 leaves aSignedHash null. ComputeHash then throws on null, and
@@ -887,10 +887,5 @@ internal partial class CFursFiscal
     public string m_sBarcodeFormat;     // Бар-код формат
     }
   #endregion
-
-  public static TResponse Send(TRequest pRequest, bool bDemo, X509Certificate2 pCertificate, HashAlgorithm iHashAlgorithm, string sXmlLintExecFile, string sXmlSec1ExecFile, bool bDebug)
-    {
-    throw new NotImplementedException("area: furs");
-    }
 
   }

@@ -261,6 +261,17 @@ using System.Threading;
     }
 
     /// <summary>
+    /// Zapiše vrstico novega dokumenta v indeksno datoteko in v index.
+    /// </summary>
+    public static void SaveDocument(TIndexRow pIndexRow)
+    {
+        WaitMutex();
+        WriteIndexRow(false, pIndexRow, null);
+        AddIndexRow(false, pIndexRow);
+        ReleaseMutex();
+    }
+
+    /// <summary>
     /// 
     /// </summary>
     /// <param name="iComputer"></param>
@@ -843,8 +854,36 @@ using System.Threading;
 		}
 	}
 
+	/// <summary>
+	/// Reads every index file into the lists. A file that breaks off keeps the rows read before
+	/// the break, and the load reports false.
+	/// </summary>
 	private static bool LoadIndex()
 	{
-		throw new NotImplementedException("area: sync");
+		bool							bRet				= true;
+
+		m_pIndex							= new Hashtable();
+		m_aDocumentsByComputerSequence		= new SortedList();
+		m_aDocumentsByDate					= new SortedList();
+		m_pDocumentsByDate_InternalHash		= new Hashtable();
+
+		foreach ( string sFile in CDirectory.GetFiles( CMobile.MOBILE_INDEXFOLDER, "*.dat" ) )
+		{
+			BinaryReader				pBinaryReader		= new BinaryReader( new FileStream( sFile, FileMode.Open, FileAccess.Read, FileShare.ReadWrite ) );
+			try
+			{
+				while ( pBinaryReader.BaseStream.Position < pBinaryReader.BaseStream.Length )
+					AddIndexRow( false, ReadIndexRow( pBinaryReader ) );
+			}
+			catch ( Exception pException )
+			{
+				CDebug.Debug( "CIndex::LoadIndex: " + sFile + " " + pException.Message );
+				CDebug.Write( "CIndex::LoadIndex: " + sFile + " " + pException.Message );
+				bRet							= false;
+			}
+			CloseIndexFile( pBinaryReader );
+		}
+
+		return bRet;
 	}
 }

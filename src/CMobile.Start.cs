@@ -55,6 +55,7 @@ public partial class CMobile
 			{
 				return;
 			}
+			CPageSettings.ApplySettings();
 
 			CWndProgress.Initialize();
 			CWndProgress.Show();
@@ -87,6 +88,8 @@ public partial class CMobile
 			{
 				InitializeInstances();
 				Initialize_Complete();
+				CSync.Initialize();
+				CCrontab.Initialize();
 			});
 		}
 		catch (System.Exception __pException)
@@ -107,6 +110,10 @@ public partial class CMobile
 	{
 		CMobile.Instance.LoadRegistry(LoadRegistryType.All);
 		CLicense.Load();
+		CMobile.Instance.InitializePrinters();
+		CWndMobile.Instance.InitializePrinters();
+		CMobile.Instance.InitializeDisplays();
+		CMobile.Instance.InitializeScanners();
 		CMobile.Instance.LoadSettings_Complete();
 	}
 
@@ -142,13 +149,16 @@ public partial class CMobile
 				m_pTouchKeyboard = LoadKeyboardFile(String.Format(MOBILE_TOUCHKEYBOARDFILE, RegistryLanguage));
 				m_pTouchKeyboardLowerUpper = LoadKeyboardFile(String.Format(MOBILE_TOUCHKEYBOARDLOWERUPPERFILE, RegistryLanguage));
 			}
-			if ((iLoadRegistryType & LoadRegistryType.Items) != 0)
+			// The inventory types drop the inventory items laid over the items and barcodes by
+			// reloading both files.
+			LoadRegistryType l_iInventory = LoadRegistryType.AddInventoryItemFile | LoadRegistryType.InventoryItems;
+			if ((iLoadRegistryType & (LoadRegistryType.Items | l_iInventory)) != 0)
 			{
 				m_pItems = LoadRegistryFile(MOBILE_ITEMSFILE, m_pItemsIndex);
 				IndexBy(m_pItemsIndex, "sCipher", "iItem", m_pItemsCiphersIndex, false);
 			}
 			if ((iLoadRegistryType & LoadRegistryType.ItemsData) != 0) m_pItemsData = LoadRegistryFile(MOBILE_ITEMSDATAFILE, m_pItemsDataIndex);
-			if ((iLoadRegistryType & LoadRegistryType.Barcodes) != 0)
+			if ((iLoadRegistryType & (LoadRegistryType.Barcodes | l_iInventory)) != 0)
 			{
 				m_pBarcodes = LoadRegistryFile(MOBILE_BARCODESFILE, m_pBarcodesIndex);
 				IndexBy(m_pBarcodesIndex, "iItem", null, m_pBarcodesByItemsIndex, true);
@@ -299,26 +309,6 @@ public partial class CMobile
 	internal const int ButtonHeight = 42;
 	internal const int ButtonWidth = 70;
 	internal const int Margin = 8;
-
-	internal static TSession Login(string sAddress, string sUsername, string sPassword, string sProxyAppKey, bool bComputer)
-	{
-		throw new NotImplementedException("area: sync");
-	}
-
-	internal void InitializePrinters()
-	{
-		throw new NotImplementedException("area: print");
-	}
-
-	internal void InitializeDisplays()
-	{
-		throw new NotImplementedException("area: devices");
-	}
-
-	internal void InitializeScanners()
-	{
-		throw new NotImplementedException("area: devices");
-	}
 
 	internal partial class CMessageProcessor
 	{

@@ -1408,6 +1408,7 @@ public partial class CMobile
 
         CDebug.Debug("CMobile::Initialize_Complete: Loading settings.");
         CMobile.LoadSettings();
+        CFiscalSync.Initialize();
 
         CMobile.m_bInitialized = true;
 

@@ -779,7 +779,7 @@ internal partial class CPageAddFursOffice : CPage
                     var sFormData = "action=doEnroll&user=" + sReferenceNumber + "&password=" + sPassword + "&hidemenu=false&keylength=2048";
                     var aFormDataBytes = Encoding.ASCII.GetBytes(sFormData);
 
-                    var pWebRequest = WebRequest.Create("https://taxca.gov.si/DPR-PKI-Enroll/certreq") as System.Net.HttpWebRequest;
+                    var pWebRequest = WebRequest.Create(CFursFiscal.m_sEnrollAddress) as System.Net.HttpWebRequest;
                     pWebRequest.Method = "POST";
                     pWebRequest.ContentType = "application/x-www-form-urlencoded";
                     // An empty WebProxy is assigned so the request goes out directly instead of
@@ -1290,29 +1290,4 @@ internal partial class CPageAddFursOffice : CPage
             CDebug.Show("" + e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace, CDebug.Error);
         }
     }
-
-	public bool Save()
-	{
-		throw new NotImplementedException("area: furs");
-	}
-
-	public bool Send()
-	{
-		throw new NotImplementedException("area: furs");
-	}
-
-	public void InitializeScreen()
-	{
-		throw new NotImplementedException("area: furs");
-	}
-
-	public void OnValueChanged(object pSender, EventArgs pEventArgs)
-	{
-		throw new NotImplementedException("area: furs");
-	}
-
-	public void OnItemClicked(object pSender, DialogClickEventArgs pEventArgs)
-	{
-		throw new NotImplementedException("area: furs");
-	}
 }

@@ -369,13 +369,107 @@ partial class CPageAddInventoryItem : CPage
 		catch (Exception exception) { string sMessage = exception.Message + "(" + exception.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace; CDebug.Debug(sMessage); CDebug.Write(sMessage); CDebug.SendMail("Debug report", sMessage); CDebug.Show(sMessage, CDebug.Error); }
 	}
 
+	/// <summary>
+	/// Potrdi writes the item to its own CustomInventoryItem file (root Packet, one Item), lays it
+	/// over the registry and counts it on the inventory page; the field buttons ask for their
+	/// values, the weights through the scale.
+	/// </summary>
 	public void OnSubmit(object pSender, EventArgs pEventArgs)
 	{
-		throw new NotImplementedException("area: inventory");
+		try
+		{
+			if (pSender == m_pCancel)
+			{	CWndMobile.SelectPage(CPageInventory.Instance, false);
+			}
+			if (pSender == m_pSubmit)
+			{
+				string sBarcode = m_pBarcode.m_pData as string, sTitle = m_pTitle.m_pData as string, sUnit = m_pUnit.m_pData as string;
+				ValueType iWeightBrutto = null, iWeightTare = null;
+				if (m_pWeight.Checked)
+				{	iWeightBrutto = m_pWeightBrutto.m_pData as ValueType; iWeightTare = m_pWeightTare.m_pData as ValueType;
+				}
+				ValueType iCapacity = m_pCapacity.m_pData as ValueType;
+				if ((sBarcode == null) || (sBarcode.Equals("")))
+				{	CDebug.Show("Barkoda ali šifra ni vnešena.", CDebug.Error); return;
+				}
+				if ((sTitle == null) || (sTitle.Equals("")))
+				{	CDebug.Show("Naziv ni vnešen.", CDebug.Error); return;
+				}
+				if (m_pWeight.Checked && ((iWeightBrutto == null) || (iWeightTare == null) || ((int)iWeightBrutto <= (int)iWeightTare)))
+				{	CDebug.Show("Teža artikla z embalažo mora biti večja od teže embalaže.", CDebug.Error); return;
+				}
+
+				System.Xml.XmlDocument pDocument = new System.Xml.XmlDocument();
+				System.Xml.XmlElement pItem = pDocument.CreateElement("Item");
+				pDocument.AppendChild(pDocument.CreateElement("Packet")).AppendChild(pItem);
+				pItem.SetAttribute("sBarcode", CXml.ObjToXml(sBarcode));
+				pItem.SetAttribute("sTitle", CXml.ObjToXml(sTitle));
+				pItem.SetAttribute("sUnit", CXml.ObjToXml(sUnit));
+				pItem.SetAttribute("iWeightBrutto", CXml.ObjToXml(iWeightBrutto));
+				pItem.SetAttribute("iWeightTare", CXml.ObjToXml(iWeightTare));
+				pItem.SetAttribute("iCapacity", CXml.ObjToXml(iCapacity));
+				CXml.Save(pDocument, string.Format("{0}/CustomInventoryItem.{1:yyyyMMddHHmmssfff}.xml", CMobile.MOBILE_INVENTORYITEMSFOLDER, DateTime.Now));
+
+				CPageInventory.Instance.OverrideRegistryItem(sBarcode, null, sTitle, iWeightBrutto, iWeightTare, iCapacity, null, sUnit);
+
+				CWndMobile.SelectPage(CPageInventory.Instance, false);
+				CPageInventory.TItem pInventoryItem = new CPageInventory.TItem();
+				pInventoryItem.m_sBarcode = sBarcode;
+				pInventoryItem.m_iAmount = 0m;
+				CPageInventory.Instance.AddRow(pInventoryItem, false, true, true, true, true, true);
+			}
+			if ((pSender == m_pBarcode) || (pSender == m_pTitle) || (pSender == m_pCapacity))
+			{
+				CPageInput.Instance.Reset();
+				if (pSender == m_pBarcode)
+				{	CPageInput.Instance.m_pType = typeof(string); CPageInput.Instance.m_sDescription = "Vnesite barkodo ali šifro artikla";
+				}
+				else if (pSender == m_pTitle)
+				{	CPageInput.Instance.m_pType = typeof(string); CPageInput.Instance.m_sDescription = "Vnesite naziv artikla";
+				}
+				else
+				{	CPageInput.Instance.m_pType = typeof(decimal); CPageInput.Instance.m_sDescription = "Vnesite kapaciteto embalaže v litrih"; CPageInput.Instance.m_bAllowNull = true;
+				}
+				CPageInput.Instance.m_pValue = (pSender as CButton).m_pData;
+				CPageInput.Instance.m_pReturnFunction = new CPageInput.ReturnFunction(SetValue);
+				CPageInput.Instance.m_aArguments = new object[1] { pSender };
+				CWndMobile.SelectPage(CPageInput.Instance);
+			}
+			if (pSender == m_pUnit)
+			{	m_pUnitAlertDialog.Show();
+			}
+			if ((pSender == m_pWeightBrutto) || (pSender == m_pWeightTare))
+			{
+				// Without a scale the weight is typed, as after "Ročni vnos" on the scale page.
+				if (!CPageBalances.Instance.InitializeBalance())
+				{	CPageBalance.Instance.m_bCustomAmount = true; SetWeight(false, new object[1] { pSender }); return;
+				}
+				CPageBalance.Instance.m_pReturnFunction = new CPageBalance.ReturnFunction(SetWeight);
+				CPageBalance.Instance.m_aArguments = new object[1] { pSender };
+				CWndMobile.SelectPage(CPageBalance.Instance);
+			}
+		}
+		catch (Exception exception) { string sMessage = exception.Message + "(" + exception.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace; CDebug.Debug(sMessage); CDebug.Write(sMessage); CDebug.SendMail("Debug report", sMessage); CDebug.Show(sMessage, CDebug.Error); }
 	}
 
+	/// <summary>
+	/// Shows the values on their buttons; the weight rows only for a weighed item and the
+	/// capacity row only for the unit L.
+	/// </summary>
 	public void InitializeScreen()
 	{
-		throw new NotImplementedException("area: inventory");
+		try
+		{
+			System.Globalization.CultureInfo pCulture = new System.Globalization.CultureInfo("sl-SI");
+			CButton[] aButtons = new CButton[] { m_pBarcode, m_pTitle, m_pUnit, m_pWeightBrutto, m_pWeightTare, m_pCapacity };
+			foreach (CButton pButton in aButtons)
+			{	pButton.Text = Convert.ToString(pButton.m_pData, pCulture);
+			}
+			m_pSettingsLayout["pWeightBruttoContainer"].m_bVisible = m_pWeight.Checked;
+			m_pSettingsLayout["pWeightTareContainer"].m_bVisible = m_pWeight.Checked;
+			m_pSettingsLayout["pCapacityContainer"].m_bVisible = "L".Equals(m_pUnit.m_pData);
+			m_pSettingsLayout.PositionPanel();
+		}
+		catch (Exception exception) { string sMessage = exception.Message + "(" + exception.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace; CDebug.Debug(sMessage); CDebug.Write(sMessage); CDebug.SendMail("Debug report", sMessage); CDebug.Show(sMessage, CDebug.Error); }
 	}
 }

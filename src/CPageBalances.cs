@@ -1,3 +1,4 @@
+using QuareTra;
 using System;
 using System.Text;
 using System.Windows.Forms;
@@ -401,18 +402,246 @@ partial class CPageBalances : CPage
         }
     }
 
-	public void OnValueChanged(object pSender, EventArgs pEventArgs)
-	{
-		throw new NotImplementedException("area: devices");
-	}
+    /// <summary>
+    /// The Bluetooth rows show for a Bluetooth scale, the scale's rows for any scale; a new
+    /// connection starts a new port list.
+    /// </summary>
+    public void OnValueChanged(object sender, EventArgs e)
+    {
+        try
+        {
+            if (sender == m_pConnectionType)
+                FillPorts(true, false);
+            bool bBluetooth = (m_pConnectionType.m_pValue as ConnectionType?) == ConnectionType.Bluetooth;
+            foreach (string sRow in new string[] { "pPort", "pType", "pFormat", "pReflection", "pSecureConnection", "pMinWeight", "pMaxWeight", "pRound", "pLog" })
+            {
+                this.m_pSettingsLayout[sRow + "Container"].m_bVisible = bBluetooth;
+                this.m_pSettingsLayout[sRow + "EmptySpace"].m_bVisible = bBluetooth;
+            }
+            this.m_pSettingsLayout.PositionPanel();
+        }
+        catch (Exception ex)
+        {
+            string sDebug = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sDebug);
+            CDebug.Write(sDebug);
+            CDebug.SendMail("Debug report", sDebug);
+            CDebug.Show(sDebug, CDebug.Error);
+        }
+    }
 
-	public void OnSubmit(object pSender, EventArgs pEventArgs)
-	{
-		throw new NotImplementedException("area: devices");
-	}
+    public void OnSubmit(object sender, EventArgs e)
+    {
+        try
+        {
+            if (sender == m_pTest)
+            {
+                // The reading page gets the settings just saved and reports back to BalanceReturn.
+                if (!Save() || !InitializeBalance())
+                    return;
+                CPageBalance.Instance.m_pReturnFunction = BalanceReturn;
+                CPageBalance.Instance.m_aArguments = null;
+                Test();
+            }
+            if (sender == m_pSubmit)
+            {
+                if (!Save())
+                    return;
+                CWndMobile.SelectPage(CPageMenuSettings.Instance);
+            }
+            if (sender == m_pMinWeight || sender == m_pMaxWeight)
+            {
+                CPageInput.Instance.Reset();
+                CPageInput.Instance.m_pType = typeof(decimal);
+                CPageInput.Instance.m_pValue = (sender as CButton).m_pData;
+                CPageInput.Instance.m_sDescription = sender == m_pMinWeight ? "Vpišite najmanjšo težo" : "Vpišite največjo težo";
+                CPageInput.Instance.m_bAllowNull = true;
+                CPageInput.Instance.m_pReturnFunction = SetWeight;
+                CPageInput.Instance.m_aArguments = new object[] { sender };
+                CWndMobile.SelectPage(CPageInput.Instance);
+            }
+        }
+        catch (Exception ex)
+        {
+            string sDebug = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sDebug);
+            CDebug.Write(sDebug);
+            CDebug.SendMail("Debug report", sDebug);
+            CDebug.Show(sDebug, CDebug.Error);
+        }
+    }
 
-	public void FillPorts(bool bDiscover, bool bSelect)
-	{
-		throw new NotImplementedException("area: devices");
-	}
+    /// <summary>
+    /// Return function for CPageInput: aArguments[0] is the weight button, null clears the limit.
+    /// </summary>
+    public void SetWeight(bool bDialogResult, object[] aArguments)
+    {
+        try
+        {
+            CWndMobile.SelectPage(CPageBalances.Instance, false);
+            if (bDialogResult)
+                (aArguments[0] as CButton).m_pData = CPageInput.Instance.m_pValue;
+            foreach (CButton pButton in new CButton[] { m_pMinWeight, m_pMaxWeight })
+                pButton.Text = pButton.m_pData == null ? "Ni omejitve" : ((decimal)pButton.m_pData).ToString(new CultureInfo("sl-SI"));
+        }
+        catch (Exception ex)
+        {
+            string sDebug = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sDebug);
+            CDebug.Write(sDebug);
+            CDebug.SendMail("Debug report", sDebug);
+            CDebug.Show(sDebug, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// bReset starts the list anew with the chosen device only; bDiscover searches for Bluetooth
+    /// devices, which CBalancesBluetoothBroadcastReceiver adds as they are found.
+    /// </summary>
+    public void FillPorts(bool bReset, bool bDiscover)
+    {
+        try
+        {
+            if (bReset)
+            {
+                CComboBoxItem pSelected = m_pPort.SelectedItem as CComboBoxItem;
+                m_pPort.Items.Clear();
+                m_pPort.Items.Add(new CComboBoxItem(null, "Izberite napravo"));
+                if (pSelected != null && pSelected.m_pValue != null)
+                    m_pPort.Items.Add(pSelected);
+                m_pPort.SelectedIndex = m_pPort.Items.Count - 1;
+            }
+            if (bDiscover && (m_pConnectionType.m_pValue as ConnectionType?) == ConnectionType.Bluetooth)
+            {
+                Android.Content.IntentFilter pFilter = new Android.Content.IntentFilter(BluetoothDevice.ActionFound);
+                pFilter.AddAction(BluetoothAdapter.ActionDiscoveryFinished);
+                global::Application.Context.RegisterReceiver(new BalancesBluetoothBroadcastReceiver.CBalancesBluetoothBroadcastReceiver(), pFilter);
+                BluetoothAdapter.DefaultAdapter.StartDiscovery();
+            }
+            m_pPort.Refresh();
+        }
+        catch (Exception ex)
+        {
+            string sDebug = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sDebug);
+            CDebug.Write(sDebug);
+            CDebug.SendMail("Debug report", sDebug);
+            CDebug.Show(sDebug, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Shows the saved settings (Options/Balance).
+    /// </summary>
+    public override bool InitializePage()
+    {
+        try
+        {
+            System.Xml.XmlElement pOptions = COptions.m_pOptions["Options"]["Balance"] ?? COptions.m_pOptions.CreateElement("Balance");
+            string sPort = pOptions.GetAttribute("sPort");
+            this.m_pSettingsLayout["pPortTitle"].Label.Text = "Naprava";
+            m_pConnectionType.m_bEventsDisabled = true;
+            m_pConnectionType.m_pValue = (ConnectionType)CXml.XmlToNInt32(pOptions.GetAttribute("iConnectionType"));
+            m_pConnectionType.m_bEventsDisabled = false;
+            m_pPort.Items.Clear();
+            m_pPort.Items.Add(new CComboBoxItem(sPort == "" ? null : sPort, sPort));
+            m_pPort.SelectedIndex = 0;
+            FillPorts(true, false);
+            m_pUseReflection.Checked = CXml.XmlToNBoolean(pOptions.GetAttribute("bUseReflection"));
+            m_pSecureConnection.Checked = CXml.XmlToNBoolean(pOptions.GetAttribute("bSecureConnection"));
+            m_pType.m_pValue = pOptions.HasAttribute("iType") ? (BalanceType)CXml.XmlToNInt32(pOptions.GetAttribute("iType")) : BalanceType.Digi;
+            m_pFormat.m_pValue = (BalanceFormat)CXml.XmlToNInt32(pOptions.GetAttribute("iFormat"));
+            m_pMinWeight.m_pData = CXml.XmlToObj(typeof(decimal), pOptions.GetAttribute("iMinWeight"));
+            m_pMaxWeight.m_pData = CXml.XmlToObj(typeof(decimal), pOptions.GetAttribute("iMaxWeight"));
+            m_pRound.m_pValue = CXml.XmlToObj(typeof(int), pOptions.GetAttribute("iRound"));
+            m_pLog.Checked = CXml.XmlToNBoolean(pOptions.GetAttribute("bLog"));
+            SetWeight(false, null);
+            OnValueChanged(this, EventArgs.Empty);
+            return true;
+        }
+        catch (Exception ex)
+        {
+            string sDebug = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sDebug);
+            CDebug.Write(sDebug);
+            CDebug.SendMail("Debug report", sDebug);
+            CDebug.Show(sDebug, CDebug.Error);
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Saves the settings into Options/Balance; a Bluetooth scale needs a device.
+    /// </summary>
+    public bool Save()
+    {
+        try
+        {
+            ConnectionType iType = (m_pConnectionType.m_pValue as ConnectionType?) ?? ConnectionType.NotAvailable;
+            if (iType == ConnectionType.Bluetooth && m_pPort.m_pValue == null)
+            {
+                CDebug.Show("Izberite napravo.", CDebug.Error);
+                return false;
+            }
+            System.Xml.XmlElement pOptions = COptions.m_pOptions["Options"]["Balance"] ?? (System.Xml.XmlElement)COptions.m_pOptions["Options"].AppendChild(COptions.m_pOptions.CreateElement("Balance"));
+            pOptions.SetAttribute("iConnectionType", CXml.ObjToXml((int)iType));
+            pOptions.SetAttribute("sPort", CXml.ObjToXml(m_pPort.m_pValue));
+            pOptions.SetAttribute("bUseReflection", CXml.ObjToXml(m_pUseReflection.Checked));
+            pOptions.SetAttribute("bSecureConnection", CXml.ObjToXml(m_pSecureConnection.Checked));
+            pOptions.SetAttribute("iType", CXml.ObjToXml((int)(BalanceType)m_pType.m_pValue));
+            pOptions.SetAttribute("iFormat", CXml.ObjToXml((int)(BalanceFormat)m_pFormat.m_pValue));
+            pOptions.SetAttribute("iMinWeight", CXml.ObjToXml(m_pMinWeight.m_pData));
+            pOptions.SetAttribute("iMaxWeight", CXml.ObjToXml(m_pMaxWeight.m_pData));
+            pOptions.SetAttribute("iRound", CXml.ObjToXml(m_pRound.m_pValue));
+            pOptions.SetAttribute("bLog", CXml.ObjToXml(m_pLog.Checked));
+            COptions.SaveOptions();
+            return true;
+        }
+        catch (Exception ex)
+        {
+            string sDebug = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sDebug);
+            CDebug.Write(sDebug);
+            CDebug.SendMail("Debug report", sDebug);
+            CDebug.Show(sDebug, CDebug.Error);
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Gives CPageBalance the saved scale settings, for a weighing here or in the inventory; false
+    /// when no scale is set.
+    /// </summary>
+    public bool InitializeBalance()
+    {
+        try
+        {
+            System.Xml.XmlElement pOptions = COptions.m_pOptions["Options"]["Balance"];
+            if (pOptions == null || CXml.XmlToNInt32(pOptions.GetAttribute("iConnectionType")) != (int)ConnectionType.Bluetooth)
+            {
+                CDebug.Show("Tehtnica ni na voljo.", CDebug.Error);
+                return false;
+            }
+            CPageBalance pPage = CPageBalance.Instance;
+            pPage.m_sPortName = pOptions.GetAttribute("sPort");
+            pPage.m_bUseReflection = CXml.XmlToNBoolean(pOptions.GetAttribute("bUseReflection"));
+            pPage.m_bSecureConnection = CXml.XmlToNBoolean(pOptions.GetAttribute("bSecureConnection"));
+            pPage.m_iType = pOptions.HasAttribute("iType") ? (BalanceType)CXml.XmlToNInt32(pOptions.GetAttribute("iType")) : BalanceType.Digi;
+            pPage.m_iFormat = (BalanceFormat)CXml.XmlToNInt32(pOptions.GetAttribute("iFormat"));
+            pPage.m_iMinWeight = (ValueType)CXml.XmlToObj(typeof(decimal), pOptions.GetAttribute("iMinWeight"));
+            pPage.m_iMaxWeight = (ValueType)CXml.XmlToObj(typeof(decimal), pOptions.GetAttribute("iMaxWeight"));
+            pPage.m_iRound = (ValueType)CXml.XmlToObj(typeof(int), pOptions.GetAttribute("iRound"));
+            pPage.m_bLog = CXml.XmlToNBoolean(pOptions.GetAttribute("bLog"));
+            return true;
+        }
+        catch (Exception ex)
+        {
+            string sDebug = ex.Message + "(" + ex.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+            CDebug.Debug(sDebug);
+            CDebug.Write(sDebug);
+            CDebug.SendMail("Debug report", sDebug);
+            CDebug.Show(sDebug, CDebug.Error);
+        }
+        return false;
+    }
 }

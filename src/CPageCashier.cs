@@ -2357,7 +2357,11 @@ partial class CPageCashier : CPage
         try
         {
             if(a == this && this.Visible)
+            {
             	m_pInput.Focus();
+            	// Scanned barcodes reach the cashier through its delegate; ProcessBarcode skips them while it is hidden.
+            	if(CMobile.m_pScanner != null) CMobile.m_pScanner.AddDelegate(m_pScannerDelegate ?? (m_pScannerDelegate = ProcessScanner), "CPageCashier");
+            }
         }
         catch(Exception pException)
         {

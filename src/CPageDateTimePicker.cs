@@ -70,6 +70,7 @@ internal class CPageDateTimePicker : CPage
 				"<td width=\"*\"></td>" +
 				"</tr>" +
 				"<tr height=\"1px\" bgcolor=\"#606060\"></tr>" +
+				"<tr height=\"" + 42 + "px\" bgcolor=\"#606060\">" +
 				"<td width=\"42px\" id=\"pCancel\"></td>" +
 				"<td width=\"*\"></td>" +
 				"<td width=\"42px\" id=\"pSubmit\"></td>" +

@@ -654,18 +654,207 @@ internal partial class CPageDisplays : CPage
 
   // END ...
 
-	public void OnValueChanged(object pSender, EventArgs pEventArgs)
-	{
-		throw new NotImplementedException("area: devices");
-	}
+  // OnValueChanged() - Shows the rows of the chosen connection; a new connection starts a new port list.
 
-	public void OnSubmit(object pSender, EventArgs pEventArgs)
-	{
-		throw new NotImplementedException("area: devices");
-	}
+  public void OnValueChanged(object pSender, EventArgs pEventArgs)
+  {
+    String sMessage;
 
-	public void FillPorts(bool bDiscover, bool bSelect)
-	{
-		throw new NotImplementedException("area: devices");
-	}
+    try
+    {
+      if (pSender == m_pConnectionType)
+        FillPorts(true, false);
+
+      ConnectionType iType = (m_pConnectionType.m_pValue as ConnectionType?) ?? ConnectionType.NotAvailable;
+      bool bUsb = iType == ConnectionType.USB, bBluetooth = iType == ConnectionType.Bluetooth;
+      foreach (var (sRow, bVisible) in new[] { ("pPort", bUsb || bBluetooth), ("pAddress", iType == ConnectionType.Ethernet), ("pReflection", bBluetooth), ("pSecureConnection", bBluetooth), ("pUsbChipset", bUsb), ("pBaudRate", bUsb), ("pCommands", iType != ConnectionType.NotAvailable) })
+      {
+        m_pSettingsLayout[sRow + "Container"].m_bVisible = bVisible;
+        m_pSettingsLayout[sRow + "EmptySpace"].m_bVisible = bVisible;
+      }
+      m_pSettingsLayout.PositionPanel();
+    }
+    catch (Exception e)
+    {
+      sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+      CDebug.Debug(sMessage);
+      CDebug.Write(sMessage);
+      CDebug.SendMail("Debug report", sMessage);
+      CDebug.Show(sMessage, CDebug.Error);
+    }
+  }
+
+  public void OnSubmit(object pSender, EventArgs pEventArgs)
+  {
+    String sMessage;
+
+    try
+    {
+      if (pSender == m_pImport)
+      {
+        CPageExplorer.Instance.m_sInitialDirectory = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath;
+        CPageExplorer.Instance.m_pReturnFunction = ImportDisplay;
+        CPageExplorer.Instance.m_aExtensions = new System.Collections.ArrayList();
+        CPageExplorer.Instance.m_aExtensions.Add(".xml");
+        CWndMobile.SelectPage(CPageExplorer.Instance);
+      }
+      if (pSender == m_pTest)
+      {
+        // The display is built anew from the settings just saved.
+        if (!Save())
+          return;
+        InitializeDisplays();
+        Test();
+      }
+      if (pSender == m_pSubmit)
+      {
+        if (!Save())
+          return;
+        CWndMobile.SelectPage(CPageMenuSettings.Instance);
+        InitializeDisplays();
+      }
+    }
+    catch (Exception e)
+    {
+      sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+      CDebug.Debug(sMessage);
+      CDebug.Write(sMessage);
+      CDebug.SendMail("Debug report", sMessage);
+      CDebug.Show(sMessage, CDebug.Error);
+    }
+  }
+
+  // FillPorts() - bReset starts the list anew with the chosen port only; bDiscover adds the attached
+  // USB devices ("USB<vendor>-<product>") or searches for Bluetooth devices.
+
+  public void FillPorts(bool bReset, bool bDiscover)
+  {
+    String sMessage;
+
+    try
+    {
+      ConnectionType iType = (m_pConnectionType.m_pValue as ConnectionType?) ?? ConnectionType.NotAvailable;
+      if (bReset)
+      {
+        CComboBoxItem pSelected = m_pPort.SelectedItem as CComboBoxItem;
+        m_pPort.Items.Clear();
+        m_pPort.Items.Add(new CComboBoxItem(null, "Izberite napravo"));
+        if (pSelected != null && pSelected.m_pValue != null)
+          m_pPort.Items.Add(pSelected);
+        m_pPort.SelectedIndex = m_pPort.Items.Count - 1;
+      }
+      if (bDiscover && iType == ConnectionType.USB)
+      {
+        UsbManager pManager = global::Application.Context.GetSystemService(Context.UsbService) as UsbManager;
+        foreach (UsbDevice pDevice in pManager.DeviceList.Values)
+        {
+          String sValue = "USB" + pDevice.VendorId + "-" + pDevice.ProductId;
+          if (!m_pPort.Items.Exists(pItem => (pItem as CComboBoxItem).m_pValue as String == sValue))
+            m_pPort.Items.Add(new CComboBoxItem(sValue, sValue));
+        }
+      }
+      if (bDiscover && iType == ConnectionType.Bluetooth)
+      {
+        IntentFilter pFilter = new IntentFilter(BluetoothDevice.ActionFound);
+        pFilter.AddAction(BluetoothAdapter.ActionDiscoveryFinished);
+        global::Application.Context.RegisterReceiver(new DisplaysBluetoothBroadcastReceiver.CDisplaysBluetoothBroadcastReceiver(), pFilter);
+        BluetoothAdapter.DefaultAdapter.StartDiscovery();
+      }
+      m_pPort.Refresh();
+    }
+    catch (Exception e)
+    {
+      sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+      CDebug.Debug(sMessage);
+      CDebug.Write(sMessage);
+      CDebug.SendMail("Debug report", sMessage);
+      CDebug.Show(sMessage, CDebug.Error);
+    }
+  }
+
+  // InitializePage() - Shows the saved settings (Options/Display) and the imported commands.
+
+  public override bool InitializePage()
+  {
+    String sMessage;
+
+    try
+    {
+      XmlElement pOptions = COptions.m_pOptions["Options"]["Display"] ?? COptions.m_pOptions.CreateElement("Display");
+      String sPort = pOptions.GetAttribute("sPort");
+      m_pSettingsLayout["pPortTitle"].Label.Text = "Naprava";
+      m_pConnectionType.m_bEventsDisabled = true;
+      m_pConnectionType.m_pValue = (ConnectionType)CXml.XmlToNInt32(pOptions.GetAttribute("iConnectionType"));
+      m_pConnectionType.m_bEventsDisabled = false;
+      m_pPort.Items.Clear();
+      m_pPort.Items.Add(new CComboBoxItem(sPort == "" ? null : sPort, sPort));
+      m_pPort.SelectedIndex = 0;
+      FillPorts(true, false);
+      m_pAddress.m_pValue = CXml.XmlToString(pOptions.GetAttribute("sAddress"));
+      m_pUseReflection.Checked = CXml.XmlToNBoolean(pOptions.GetAttribute("bUseReflection"));
+      m_pSecureConnection.Checked = CXml.XmlToNBoolean(pOptions.GetAttribute("bSecureConnection"));
+      m_pUsbChipset.m_pValue = (CUsb.UsbChipset)CXml.XmlToNInt32(pOptions.GetAttribute("iUsbChipset"));
+      m_pBaudRate.m_pValue = pOptions.HasAttribute("iBaudRate") ? CXml.XmlToNInt32(pOptions.GetAttribute("iBaudRate")) : 9600;
+      m_sCommandsFilename = CXml.XmlToString(pOptions.GetAttribute("sCommandsFilename"));
+      m_pXmlDisplay = null;
+      if (CFile.Exists(CMobile.MOBILE_DISPLAYFILE))
+      {
+        XmlDocument pXml = new XmlDocument();
+        CXml.Load(pXml, CMobile.MOBILE_DISPLAYFILE);
+        m_pXmlDisplay = pXml["Display"];
+      }
+      InitializeCommands();
+      OnValueChanged(this, EventArgs.Empty);
+      return true;
+    }
+    catch (Exception e)
+    {
+      sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+      CDebug.Debug(sMessage);
+      CDebug.Write(sMessage);
+      CDebug.SendMail("Debug report", sMessage);
+      CDebug.Show(sMessage, CDebug.Error);
+    }
+    return false;
+  }
+
+  // Save() - Saves the settings into Options/Display and the imported commands into the displays
+  // folder; a USB display needs a port.
+
+  public bool Save()
+  {
+    String sMessage;
+
+    try
+    {
+      ConnectionType iType = (m_pConnectionType.m_pValue as ConnectionType?) ?? ConnectionType.NotAvailable;
+      if (iType == ConnectionType.USB && m_pPort.m_pValue == null)
+      {
+        CDebug.Show("Izberite napravo.", CDebug.Error);
+        return false;
+      }
+      XmlElement pOptions = COptions.m_pOptions["Options"]["Display"] ?? (XmlElement)COptions.m_pOptions["Options"].AppendChild(COptions.m_pOptions.CreateElement("Display"));
+      pOptions.SetAttribute("iConnectionType", CXml.ObjToXml((int)iType));
+      pOptions.SetAttribute("sPort", CXml.ObjToXml(m_pPort.m_pValue));
+      pOptions.SetAttribute("sAddress", CXml.ObjToXml(m_pAddress.m_pValue));
+      pOptions.SetAttribute("bUseReflection", CXml.ObjToXml(m_pUseReflection.Checked));
+      pOptions.SetAttribute("bSecureConnection", CXml.ObjToXml(m_pSecureConnection.Checked));
+      pOptions.SetAttribute("iUsbChipset", CXml.ObjToXml((int)(CUsb.UsbChipset)m_pUsbChipset.m_pValue));
+      pOptions.SetAttribute("iBaudRate", CXml.ObjToXml(m_pBaudRate.m_pValue));
+      pOptions.SetAttribute("sCommandsFilename", CXml.ObjToXml(m_sCommandsFilename));
+      if (m_pXmlDisplay != null)
+        CXml.Save(m_pXmlDisplay.OwnerDocument, CMobile.MOBILE_DISPLAYFILE);
+      COptions.SaveOptions();
+      return true;
+    }
+    catch (Exception e)
+    {
+      sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + Environment.StackTrace;
+      CDebug.Debug(sMessage);
+      CDebug.Write(sMessage);
+      CDebug.SendMail("Debug report", sMessage);
+      CDebug.Show(sMessage, CDebug.Error);
+    }
+    return false;
+  }
 }

@@ -319,8 +319,19 @@ partial class CPageExplorer : CPage
 		catch (Exception exception) { string sMessage = exception.Message + "(" + exception.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace; CDebug.Debug(sMessage); CDebug.Write(sMessage); CDebug.SendMail("Debug report", sMessage); CDebug.Show(sMessage, CDebug.Error); }
 	}
 
+	/// <summary>
+	/// Scales the rows and the file column by the size factor in use, after a settings load too.
+	/// </summary>
 	public void InitializeColumns()
 	{
-		throw new NotImplementedException("area: settings");
+		try
+		{
+			m_pDataGrid.RowHeight = (int)(CMobile.m_iSizeFactor * 30);
+			foreach (DataGridColumn pDataGridColumn in m_pDataGrid.m_aColumns)
+			{	pDataGridColumn.Width = (int)(CMobile.m_iSizeFactor * 50);
+			}
+			m_pDataGrid.Refresh();
+		}
+		catch (Exception exception) { string sMessage = exception.Message + "(" + exception.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace; CDebug.Debug(sMessage); CDebug.Write(sMessage); CDebug.SendMail("Debug report", sMessage); CDebug.Show(sMessage, CDebug.Error); }
 	}
 }

@@ -334,6 +334,33 @@ class CPageFursFiscalSettings : CPage
 
 
 	/// <summary>
+	/// Naloži shranjene nastavitve (Options/FursFiscal) v kontrole; manjkajoča vrednost dobi priporočeno.
+	/// </summary>
+	public override bool InitializePage()
+	{
+		try
+		{
+			XmlElement pOptions = ((XmlNode)COptions.m_pOptions["Options"])["FursFiscal"];
+			m_pTimeoutDnsResolve.m_pValue = CXml.XmlToPInt32(pOptions.GetAttribute("iTimeoutDnsResolve")) ?? 30000;
+			m_pConnectionTimeout.m_pValue = CXml.XmlToPInt32(pOptions.GetAttribute("iConnectionTimeout")) ?? 30000;
+			m_pTimeoutSendHeaderAndContent.m_pValue = CXml.XmlToPInt32(pOptions.GetAttribute("iTimeoutSendHeaderAndContent")) ?? 30000;
+			m_pTimeoutReceiveOneBuffer.m_pValue = CXml.XmlToPInt32(pOptions.GetAttribute("iTimeoutReceiveOneBuffer")) ?? 30000;
+			m_pWaitTicketTimeout.m_pValue = CXml.XmlToPInt32(pOptions.GetAttribute("iWaitTicketTimeout")) ?? 7000;
+			m_pUseMicrosoftHttpWebRequest.Checked = CXml.XmlToNBoolean(pOptions.GetAttribute("bUseMicrosoftHttpWebRequest"));
+			InitializeScreen();
+		}
+		catch (Exception e)
+		{
+			string s = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(s);
+			CDebug.Write(s);
+			CDebug.SendMail("Debug report", s);
+			CDebug.Show(s, CDebug.Error);
+		}
+		return true;
+	}
+
+	/// <summary>
 	/// Določanje atributov Panelov glede na Tip Zaslona naprave.
 	/// </summary>
 	public void InitializeScreen()
@@ -389,6 +416,7 @@ class CPageFursFiscalSettings : CPage
 				// Saving happens only after all six attributes are set. If one assignment throws,
 				// nothing is saved and the page stays open.
 				COptions.SaveOptions();
+				CFursFiscal.LoadOptions();
 				// The menu page is opened only after a save that did not throw.
 				CWndMobile.SelectPage(CPageMenuSettings.Instance);
 			}

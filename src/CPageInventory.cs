@@ -1776,7 +1776,12 @@ internal partial class CPageInventory : CPage
 
       #endregion
 
-      if (a == this && Visible) m_pInput.Focus();
+      if (a == this && Visible)
+      {
+        m_pInput.Focus();
+        // Scanned barcodes reach the inventory through its delegate; ProcessBarcode skips them while it is hidden.
+        if (CMobile.m_pScanner != null) CMobile.m_pScanner.AddDelegate(m_pScannerDelegate ?? (m_pScannerDelegate = ProcessScanner), "CPageInventory");
+      }
 
       #region Debug
 
@@ -1954,9 +1959,37 @@ internal partial class CPageInventory : CPage
     public string m_sTargetStorageId;
     public string m_sTargetStorageTitle;
 
+    /// <summary>
+    /// A new document has no source; an opened one is read from its file's root element.
+    /// </summary>
     public TSettings(string sInventoryFilename, object pSource)
     {
-      throw new NotImplementedException("area: inventory");
+      try
+      {
+        m_sInventoryFilename = sInventoryFilename;
+
+        XmlElement pElement = pSource as XmlElement;
+        if (pElement == null) return;
+
+        m_pCreated = (ValueType)CXml.XmlToObj(typeof(DateTime), pElement.GetAttribute("pCreated"));
+        m_pModified = (ValueType)CXml.XmlToObj(typeof(DateTime), pElement.GetAttribute("pModified"));
+        m_iType = (InventoryType)CXml.XmlToNInt32(pElement.GetAttribute("iType"));
+        m_sCompanyTitle = pElement.GetAttribute("sCompanyTitle");
+        m_sStorageId = pElement.GetAttribute("sStorageId");
+        m_sStorageCipher = pElement.GetAttribute("sStorageCipher");
+        m_sStorageTitle = pElement.GetAttribute("sStorageTitle");
+        m_sNotice = pElement.GetAttribute("sNotice");
+        m_sTargetStorageId = pElement.GetAttribute("sTargetStorageId");
+        m_sTargetStorageTitle = pElement.GetAttribute("sTargetStorageTitle");
+      }
+      catch (Exception pException)
+      {
+        String sMessage = pException.Message + "(" + pException.StackTrace + ")" + Constants.vbLf + Constants.vbLf + "STACK TRACE: " + Constants.vbLf + System.Environment.StackTrace;
+        CDebug.Debug(sMessage);
+        CDebug.Write(sMessage);
+        CDebug.SendMail("Debug report", sMessage);
+        CDebug.Show(sMessage, CDebug.Error);
+      }
     }
 
     #region Methods
@@ -2112,59 +2145,4 @@ internal partial class CPageInventory : CPage
     Weight = 2
   }
   #endregion
-
-	public bool SaveInventoryFile(bool bDisplayProgress)
-	{
-		throw new NotImplementedException("area: inventory");
-	}
-
-	public void AddRow(TItem pItem, bool bLastRow, bool bRefreshDataGrid, bool bAskAmount, bool bBalance, bool bDisplay, bool bSound)
-	{
-		throw new NotImplementedException("area: inventory");
-	}
-
-	public void OverrideRegistryItem(String sAddFilename)
-	{
-		throw new NotImplementedException("area: inventory");
-	}
-
-	public void SearchItem_ItemSelected(bool bDialogResult, object[] aArguments)
-	{
-		throw new NotImplementedException("area: inventory");
-	}
-
-	public void InitializeColumns()
-	{
-		throw new NotImplementedException("area: inventory");
-	}
-
-	public void OnCellDoubleClick(object pSender, DataGridCellClickEventArgs pEventArgs)
-	{
-		throw new NotImplementedException("area: inventory");
-	}
-
-	public void AddRow_AskAmount_InputResultAndWeight(bool bDialogResult, object[] aArguments)
-	{
-		throw new NotImplementedException("area: inventory");
-	}
-
-	public void AddRow_AskAmount_InputResult(bool bDialogResult, object[] aArguments)
-	{
-		throw new NotImplementedException("area: inventory");
-	}
-
-	public void AddRow_Complete(TItem pItem, bool bLastRow, bool bRefreshDataGrid, bool bDecrementAdditionalWeight)
-	{
-		throw new NotImplementedException("area: inventory");
-	}
-
-	public void SetAmount(bool bDialogResult, object[] aArguments)
-	{
-		throw new NotImplementedException("area: inventory");
-	}
-
-	public void SetInventoryFileMainLoop(object pArguments)
-	{
-		throw new NotImplementedException("area: inventory");
-	}
 }

@@ -680,13 +680,107 @@ partial class CPageInventoryLocation : CPage
     }
     #endregion
 
-	public void SetInventoryStorage(bool bDialogResult, object[] aArguments)
-	{
-		throw new NotImplementedException("area: inventory");
-	}
+    /// <summary>
+    /// Loads the storages that the InventoryStorages sync keeps in the inventory storages folder:
+    /// each file a Packet of InventoryStorage rows (sCompanyTitle, sStorageId, sStorageTitle).
+    /// </summary>
+    public override bool InitializePage()
+    {
+        try
+        {
+            m_aInventoryStorages.Clear();
+            string[] asFiles = CDirectory.GetFiles(CMobile.MOBILE_INVENTORYSTORAGESFOLDER, "*.xml");
+            for (int iFile = 0; iFile < asFiles.Length; iFile++)
+            {
+                System.Xml.XmlDocument pDocument = new System.Xml.XmlDocument();
+                CXml.Load(pDocument, asFiles[iFile]);
+                foreach (System.Xml.XmlNode pNode in pDocument["Packet"].ChildNodes)
+                {
+                    System.Xml.XmlElement pRow = pNode as System.Xml.XmlElement;
+                    if (pRow == null || CXml.XmlToNBoolean(pRow.GetAttribute("bDeleted"))) continue;
+                    TInventoryStorage pInventoryStorage = new TInventoryStorage();
+                    pInventoryStorage.m_sCompanyTitle = pRow.GetAttribute("sCompanyTitle");
+                    pInventoryStorage.m_sStorageId = pRow.GetAttribute("sStorageId");
+                    pInventoryStorage.m_sStorageTitle = pRow.GetAttribute("sStorageTitle");
+                    m_aInventoryStorages.Add(pInventoryStorage);
+                }
+            }
+            InitializeScreen();
+            return true;
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
 
-	public void RefreshInventoryStorages_Complete(bool bSuccessful, object[] aArguments)
-	{
-		throw new NotImplementedException("area: inventory");
-	}
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Return function of the storage dialog; aArguments[0] is the StorageType. A target storage
+    /// is kept in its own object with the chosen storage as its target, which is where
+    /// NewInventory_SetLocation reads it.
+    /// </summary>
+    public void SetInventoryStorage(bool bDialogResult, object[] aArguments)
+    {
+        try
+        {
+            CWndMobile.SelectPage(Instance, false);
+            if (bDialogResult)
+            {
+                TInventoryStorage pStorage = CPageSelectDialog.Instance.m_pValue as TInventoryStorage;
+                if ((StorageType)aArguments[0] == StorageType.Source)
+                {
+                    m_pInventoryStorage.Text = pStorage.m_sStorageTitle;
+                    m_pInventoryStorage.m_pData = pStorage;
+                }
+                else
+                {
+                    TInventoryStorage pTargetStorage = new TInventoryStorage();
+                    pTargetStorage.m_sCompanyTitle = pStorage.m_sCompanyTitle;
+                    pTargetStorage.m_sTargetStorageId = pStorage.m_sStorageId;
+                    pTargetStorage.m_sTargetStorageTitle = pStorage.m_sStorageTitle;
+                    m_pInventoryTargetStorage.Text = pStorage.m_sStorageTitle;
+                    m_pInventoryTargetStorage.m_pData = pTargetStorage;
+                }
+                InitializeScreen();
+            }
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
+
+    public void RefreshInventoryStorages_Complete(bool bSuccessful, object[] aArguments)
+    {
+        try
+        {
+            if (bSuccessful)
+            {
+                // As for the companies: the list is reloaded and the dialog reopened for the same
+                // storage button.
+                InitializePage();
+                SetInventoryStorage((StorageType)aArguments[0]);
+            }
+        }
+        catch (Exception pException)
+        {
+            string sMessage = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sMessage);
+            CDebug.Write(sMessage);
+            CDebug.SendMail("Debug report", sMessage);
+            CDebug.Show(sMessage, CDebug.Error);
+        }
+    }
 }

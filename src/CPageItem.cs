@@ -606,31 +606,71 @@ partial class CPageItem: CPage
 
 	public void SetOriginalValueNett(bool bDialogResult, object[] aArguments)
 	{
-		throw new NotImplementedException("area: sale");
+		SetValue(bDialogResult, "iOriginalValueNett");
 	}
 
 	public void SetOriginalValue(bool bDialogResult, object[] aArguments)
 	{
-		throw new NotImplementedException("area: sale");
+		SetValue(bDialogResult, "iOriginalValue");
 	}
 
 	public void SetDiscount(bool bDialogResult, object[] aArguments)
 	{
-		throw new NotImplementedException("area: sale");
+		SetValue(bDialogResult, "iDiscount");
 	}
 
 	public void SetValueNett(bool bDialogResult, object[] aArguments)
 	{
-		throw new NotImplementedException("area: sale");
+		SetValue(bDialogResult, "iValueNett");
 	}
 
 	public void SetValue(bool bDialogResult, object[] aArguments)
 	{
-		throw new NotImplementedException("area: sale");
+		SetValue(bDialogResult, "iValue");
 	}
 
 	public void SetAmount(bool bDialogResult, object[] aArguments)
 	{
-		throw new NotImplementedException("area: sale");
+		SetValue(bDialogResult, "iAmount");
+	}
+
+	// ***********************************************************************
+	// *** Vpisana vrednost: cena s popustom določi popust, količina ne sme biti 0.
+	// ***********************************************************************
+
+	void SetValue(bool bDialogResult, String sField)
+	{
+		try
+		{
+			if (bDialogResult == true)
+			{
+				Decimal iValue = (Decimal)CPageInput.Instance.m_pValue;
+
+				if (sField == "iAmount" && iValue == 0)
+					CDebug.Show("Količina ne sme biti 0.", CDebug.Error);
+				else
+				{
+					if (sField == "iOriginalValueNett") m_iOriginalValueNett = iValue;
+					else if (sField == "iOriginalValue") m_iOriginalValue = iValue;
+					else if (sField == "iDiscount") m_iDiscount = iValue;
+					else if (sField == "iValueNett") m_iDiscount = m_iOriginalValueNett == 0 ? 0 : Math.Round((m_iOriginalValueNett - iValue) / m_iOriginalValueNett * 100, 4);
+					else if (sField == "iValue") m_iDiscount = m_iOriginalValue == 0 ? 0 : Math.Round((m_iOriginalValue - iValue) / m_iOriginalValue * 100, 4);
+					else m_iAmount = iValue;
+
+					m_bChanges = true;
+					CalculateValues();
+				}
+			}
+
+			CWndMobile.SelectPage(Instance, false);
+		}
+		catch (Exception pException)
+		{
+			String S = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(S);
+			CDebug.Write(S);
+			CDebug.SendMail("Debug report", S);
+			CDebug.Show(S, CDebug.Error);
+		}
 	}
 }

@@ -128,9 +128,51 @@ internal partial class CPageItems : CPage
   // Methods
   //
 
+  /// <summary>
+  /// The list of the registry's items (sorted by the setting sOrderBy, cipher by default), filtered
+  /// by the typed text in the cipher or the title.
+  /// </summary>
   public void InitializeItems()
   {
-    throw new NotImplementedException("area: sale");
+    try
+    {
+      if (m_pFullDataTable == null || m_iPreviousOffice != m_iOffice)
+      {
+        m_pFullDataTable = new DataTable();
+        m_pFullDataTable.Columns.Add("iItem", typeof(int));
+        m_pFullDataTable.Columns.Add("sCipher", typeof(string));
+        m_pFullDataTable.Columns.Add("sTitle", typeof(string));
+        foreach (System.Xml.XmlElement pXmlItem in CMobile.m_pItemsIndex.Values)
+        {
+          m_pFullDataTable.Rows.Add(CXml.XmlToNInt32(pXmlItem.GetAttribute("iItem")), pXmlItem.GetAttribute("sCipher"), pXmlItem.GetAttribute("sTitle"));
+        }
+        string sOrderBy = COptions.m_pOptions["Options"]["Mobile"].GetAttribute("sOrderBy");
+        m_pFullDataTable.DefaultView.Sort = sOrderBy == "" ? "sCipher" : sOrderBy;
+        m_pDataTable = m_pFullDataTable;
+        m_pDataGridAdapter = new DataGridAdapter(m_pDataGrid, m_pDataTable);
+        m_pDataGrid.SetAdapter(m_pDataGridAdapter);
+        m_iPreviousOffice = m_iOffice;
+      }
+
+      // The typed text is matched literally: LIKE's wildcards and quotes are escaped.
+      string sPattern = "";
+      foreach (char c in m_pInput.Text ?? "")
+      {
+        sPattern += (c == '*' || c == '%' || c == '[' || c == ']') ? "[" + c + "]" : (c == '\'' ? "''" : c.ToString());
+      }
+      m_pDataTable.DefaultView.RowFilter = sPattern == "" ? "" : "sCipher LIKE '%" + sPattern + "%' OR sTitle LIKE '%" + sPattern + "%'";
+      m_pDataGrid.Refresh();
+      if (m_pDataTable.DefaultView.Count > 0) m_pDataGrid.SelectRow(0);
+    }
+    catch (Exception e)
+    {
+      string sStackTrace = e.Message + "(" + e.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+
+      CDebug.Debug(sStackTrace);
+      CDebug.Write(sStackTrace);
+      CDebug.SendMail("Debug report", sStackTrace);
+      CDebug.Show(sStackTrace, CDebug.Error);
+    }
   }
 
   public void InitializeColumns()

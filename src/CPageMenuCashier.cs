@@ -492,8 +492,75 @@ internal class CPageMenuCashier : CPage
     }
  return false; }  
 
-	public void OnSubmit(object pSender, EventArgs pEventArgs)
-	{
-		throw new NotImplementedException("area: sale");
-	}
+    /// <summary>
+    /// The buttons of the cashier's current document type; the closing, issued documents and
+    /// current document sections are all offered.
+    /// </summary>
+    public override bool InitializePage() { try {
+        m_pPrintLastDocument.Text = CPageCashier.Instance.m_pPrintLastDocument.Text;
+        m_pStorno.Text = "Storno";
+        m_pCreated.Text = "Datum dokumenta";
+        m_pCloseCashier.Text = "Zapri blagajno";
+        foreach (string sId in new string[] { "pCreated", "pDocuments", "pMonthlySummary", "pStornoContainer" }) m_pLayout[sId].m_bVisible = true;
+        InitializeScreen();
+        return true;
+    }
+    catch (Exception exc)
+    {
+        string sDescription = exc.Message + "(" + exc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+
+        CDebug.Debug(sDescription);
+        CDebug.Write(sDescription);
+        CDebug.SendMail("Debug report",  sDescription);
+        CDebug.Show(sDescription, CDebug.Error);
+    }
+ return false; }
+
+    public void OnSubmit(object pSender, EventArgs pEventArgs) { try {
+        int iCashier = (int)CPageCashier.Instance.m_iCashier;
+        if (pSender == m_pCancel) CWndMobile.SelectPage(CPageCashier.Instance, false);
+        else if (pSender == m_pInfoFinalize || pSender == m_pFinalize) CFunctions.Finalize(iCashier, pSender == m_pInfoFinalize, Instance, null, null);
+        else if (pSender == m_pStorno)
+        {
+            CPageInput.Instance.Reset();
+            CPageInput.Instance.m_sDescription = "Vpišite številko dokumenta.";
+            CPageInput.Instance.m_pReturnFunction = Storno;
+            CWndMobile.SelectPage(CPageInput.Instance);
+        }
+        else if (pSender == m_pPrintLastDocument || pSender == m_pPrintDocument) CPageCashier.Instance.PrintLastDocument(Instance, PrintDocument_Completed);
+        else if (pSender == m_pDocuments || pSender == m_pMonthlySummary)
+        {
+            CPageDocuments.Instance.Reset();
+            CPageDocuments.Instance.m_iCashier = iCashier;
+            CPageDocuments.Instance.m_bPeriod = pSender == m_pMonthlySummary;
+            CPageDocuments.Instance.m_pReturnPage = Instance;
+            CWndMobile.SelectPage(CPageDocuments.Instance);
+        }
+        else if (pSender == m_pCreated) CPageCashier.Instance.SetCreated(true, true);
+        else if (pSender == m_pNotice)
+        {
+            string sNotice = CPageCashier.Instance.m_pCurrentTable.m_sNotice;
+            if (sNotice != null && !sNotice.Equals(""))
+            {
+                CPageCashier.Instance.SetNotice(null);
+                InitializeScreen();
+                return;
+            }
+            CPageInput.Instance.Reset();
+            CPageInput.Instance.m_sDescription = "Vpišite opombe na dokumentu.";
+            CPageInput.Instance.m_bCapsLock = null;
+            CPageInput.Instance.m_pReturnFunction = SetNotice;
+            CWndMobile.SelectPage(CPageInput.Instance);
+        }
+        else if (pSender == m_pCloseCashier) CPageCashier.Instance.Close();
+    }
+    catch (Exception exc)
+    {
+        string sDescription = exc.Message + "(" + exc.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+
+        CDebug.Debug(sDescription);
+        CDebug.Write(sDescription);
+        CDebug.SendMail("Debug report",  sDescription);
+        CDebug.Show(sDescription, CDebug.Error);
+    } }
 }

@@ -642,13 +642,67 @@ internal partial class CPageMenuInventory : CPage
         }
     }
 
-	public void Sync_Complete_MainLoop(object pArguments)
-	{
-		throw new NotImplementedException("area: inventory");
-	}
+    /// <summary>
+    /// After a successful download the inventory items are laid over the registry again; the
+    /// progress window goes away either way.
+    /// </summary>
+    public void Sync_Complete_MainLoop(object pArguments)
+    {
+        try
+        {
+            if ((bool)(pArguments as object[])[0]) CPageInventory.Instance.ReloadRegistry();
+        }
+        catch (Exception pException)
+        {
+            String sException = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+        CWndProgress.Hide();
+    }
 
-	public void OpenInventory()
-	{
-		throw new NotImplementedException("area: inventory");
-	}
+    /// <summary>
+    /// Offers the saved documents of the current type, newest first, by their creation time,
+    /// storage and notes; the chosen file path goes to OpenInventory_Selected.
+    /// </summary>
+    public void OpenInventory()
+    {
+        try
+        {
+            String[] asFiles = CDirectory.GetFiles(CMobile.MOBILE_INVENTORYFOLDER, String.Format("*.{0:00}.xml", (int)m_iInventoryType));
+            if (asFiles.Length == 0)
+            {
+                CDebug.Show(m_iInventoryType == CPageInventory.InventoryType.Shift ? "Ni shranjenih premikov." : "Ni shranjenih inventur.", CDebug.Error);
+                return;
+            }
+            Array.Sort(asFiles);
+            Array.Reverse(asFiles);
+
+            CPageSelectDialog.Instance.Reset();
+            CPageSelectDialog.Instance.m_sTitle = m_iInventoryType == CPageInventory.InventoryType.Shift ? "Izberite premik" : "Izberite inventuro";
+            CPageSelectDialog.Instance.m_pReturnFunction = new CPageSelectDialog.ReturnFunction(OpenInventory_Selected);
+            for (int iFile = 0; iFile < asFiles.Length; iFile++)
+            {
+                System.Xml.XmlDocument pDocument = new System.Xml.XmlDocument();
+                CXml.Load(pDocument, asFiles[iFile]);
+                System.Xml.XmlElement pPacket = pDocument["Packet"];
+
+                String sTitle = CXml.XmlToDateTime(pPacket.GetAttribute("pCreated")).ToString("d.M.yyyy HH:mm:ss") + " " + pPacket.GetAttribute("sStorageTitle");
+                if (m_iInventoryType == CPageInventory.InventoryType.Shift) sTitle += " -> " + pPacket.GetAttribute("sTargetStorageTitle");
+                sTitle += " " + pPacket.GetAttribute("sNotice");
+                CPageSelectDialog.Instance.m_aItems.Add(new CComboBoxItem(asFiles[iFile], sTitle.Trim()));
+            }
+            CPageSelectDialog.Instance.SelectPage();
+        }
+        catch (Exception pException)
+        {
+            String sException = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+    }
 }

@@ -256,6 +256,7 @@ internal class CPageMenuSettings : CPage
             // A false result ends the upgrade here, and Upgrade_Complete is not posted.
             if (!CFunctions.DownloadVersion(null, true, true))
             {
+                CWndProgress.Hide();
                 return;
             }
             CWndProgress.Hide();
@@ -378,6 +379,7 @@ internal class CPageMenuSettings : CPage
             // A false result ends here and the completion step is not posted.
             if (!CFunctions.DownloadTeamViewer())
             {
+                CWndProgress.Hide();
                 return;
             }
             CWndProgress.Hide();
@@ -475,6 +477,7 @@ internal class CPageMenuSettings : CPage
             CWndProgress.SetDescription("Poteka namestitev dodatka za oddaljeno pomoč TeamViewer.");
             if (!CFunctions.DownloadTeamViewerAddon())
             {
+                CWndProgress.Hide();
                 return;
             }
             CWndProgress.Hide();
@@ -584,6 +587,7 @@ internal class CPageMenuSettings : CPage
             CWndProgress.SetDescription("Poteka namestitev programa Barcode Scanner.");
             if (!CFunctions.DownloadBarcodeScanner())
             {
+                CWndProgress.Hide();
                 return;
             }
             CWndProgress.Hide();
@@ -694,13 +698,65 @@ internal class CPageMenuSettings : CPage
         }
     }    
 
-	public void OnSubmit(object pSender, EventArgs pEventArgs)
-	{
-		throw new NotImplementedException("area: settings");
-	}
+    public void OnSubmit(object pSender, EventArgs pEventArgs)
+    {
+        try
+        {
+            if (pSender == m_pSettings) CWndMobile.SelectPage(CPageSettings.Instance);
+            else if (pSender == m_pService) CWndMobile.SelectPage(CPageService.Instance);
+            else if (pSender == m_pFursFiscalSettings) CWndMobile.SelectPage(CPageFursFiscalSettings.Instance);
+            else if (pSender == m_pSyncCheck) SyncCheck();
+            else if (pSender == m_pPrinters) CWndMobile.SelectPage(CPagePrinters.Instance);
+            else if (pSender == m_pDisplays) CWndMobile.SelectPage(CPageDisplays.Instance);
+            else if (pSender == m_pScanners) CWndMobile.SelectPage(CPageScanners.Instance);
+            else if (pSender == m_pBalances) CWndMobile.SelectPage(CPageBalances.Instance);
+            else if (pSender == m_pUpgrade) Upgrade();
+            else if (pSender == m_pInstallTeamViewer) InstallTeamViewer();
+            else if (pSender == m_pInstallTeamViewerAddon) InstallTeamViewerAddon();
+            else if (pSender == m_pInstallBarcodeScanner) InstallBarcodeScanner();
+            else if (pSender == m_pAbout) CDebug.Show("TS Mobile" + "\r\n" + "Verzija" + ": " + CMobile.Version(), CDebug.Notice);
+            else if (pSender == m_pCancel) CWndMobile.SelectPage(CPageMain.Instance);
+        }
+        catch (Exception pException)
+        {
+            string sMsg = pException.Message + "(" + pException.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + System.Environment.StackTrace;
+            CDebug.Debug(sMsg);
 
-	public void InitializeScreen()
-	{
-		throw new NotImplementedException("area: settings");
-	}
+            CDebug.Write(sMsg);
+            CDebug.SendMail("Debug report", sMsg);
+
+            CDebug.Show(sMsg, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The [S] rows show only for the service user. An install row hides once its app is installed
+    /// (the add-on only exists for four manufacturers).
+    /// </summary>
+    public void InitializeScreen()
+    {
+        try
+        {
+            bool bServiceUser = CMobile.m_pXmlUser != null && CXml.XmlToNBoolean(CMobile.m_pXmlUser.GetAttribute("bServiceUser"));
+            m_pLayout["pServiceContainer"].m_bVisible = bServiceUser;
+            m_pLayout["pSyncCheckContainer"].m_bVisible = bServiceUser;
+            m_pLayout["pFursFiscalSettingsContainer"].m_bVisible = bServiceUser;
+
+            string sManufacturer = Android.OS.Build.Manufacturer.ToLower();
+            Android.Content.PM.PackageManager pPackageManager = Application.Context.PackageManager;
+            m_pLayout["pInstallTeamViewerContainer"].m_bVisible = pPackageManager.GetLaunchIntentForPackage("com.teamviewer.quicksupport.market") == null;
+            m_pLayout["pInstallTeamViewerAddonContainer"].m_bVisible = Array.IndexOf(new string[] { "samsung", "lge", "lenovo", "huawei" }, sManufacturer) >= 0 && pPackageManager.GetLaunchIntentForPackage("com.teamviewer.quicksupport.addon." + sManufacturer) == null;
+            m_pLayout["pInstallBarcodeScannerContainer"].m_bVisible = pPackageManager.GetLaunchIntentForPackage("com.google.zxing.client.android") == null;
+        }
+        catch (Exception pException)
+        {
+            string sMsg = pException.Message + "(" + pException.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + System.Environment.StackTrace;
+            CDebug.Debug(sMsg);
+
+            CDebug.Write(sMsg);
+            CDebug.SendMail("Debug report", sMsg);
+
+            CDebug.Show(sMsg, CDebug.Error);
+        }
+    }
 }

@@ -186,23 +186,246 @@ partial class CPagePartners : CPage
 		}
 	}
 
+	bool m_bAdd;
+
 	public CPagePartners()
 	{
-		throw new NotImplementedException("area: sale");
+		try
+		{
+			if (m_pInstance != null) return;
+			m_pInstance = this;
+
+			m_pLayout = new CPanel();
+			m_pLayout.Initialize(
+				"<table bgcolor=\"#B5BDFF\">" +
+					"<tr height=\"20px\"><td width=\"*\" style=\"font-size: 10px; font-weight: bold; color: white\" bgcolor=\"#000080\">Izbira partnerja</td></tr>" +
+					"<tr height=\"30px\"><td width=\"*\" id=\"pInput\" style=\"font-size: 14px\" bgcolor=\"#FFFFFF\"></td></tr>" +
+					"<tr height=\"*\"><td width=\"*\" id=\"pDataGrid\"></td></tr>" +
+					"<tr height=\"*\"><td width=\"*\" id=\"pTouchKeyboard\"></td></tr>" +
+					"<tr height=\"1px\" bgcolor=\"#606060\"></tr>" +
+					"<tr height=\"42px\" bgcolor=\"#606060\">" +
+						"<td width=\"70px\" id=\"pCancel\"></td><td width=\"70px\" id=\"pAdd\"></td><td width=\"70px\" id=\"pUpdate\"></td>" +
+						"<td width=\"*\"></td><td width=\"70px\" id=\"pSubmit\"></td>" +
+					"</tr>" +
+				"</table>");
+			Controls.Add(m_pLayout);
+
+			m_pInput = m_pLayout["pInput"].Label;
+
+			m_pDataGrid = new CDataGrid();
+			m_pDataGrid.RowHeight = (int)(30 * CMobile.m_iSizeFactor);
+			m_pLayout["pDataGrid"].Controls.Add(m_pDataGrid);
+
+			m_pCancel = new CButton();
+			m_pCancel.Text = "Prekliči";
+			CMobile.ButtonStyle(m_pCancel, CMobile.ButtonType.Cancel);
+			m_pLayout["pCancel"].Controls.Add(m_pCancel);
+			m_pCancel.Submit += new EventHandler(OnSubmit);
+
+			m_pAdd = new CButton();
+			m_pAdd.Text = "Dodaj partnerja";
+			CMobile.ButtonStyle(m_pAdd, CMobile.ButtonType.Function);
+			m_pLayout["pAdd"].Controls.Add(m_pAdd);
+			m_pAdd.Submit += new EventHandler(OnSubmit);
+
+			m_pUpdate = new CButton();
+			m_pUpdate.Text = "Uredi partnerja";
+			CMobile.ButtonStyle(m_pUpdate, CMobile.ButtonType.Function);
+			m_pLayout["pUpdate"].Controls.Add(m_pUpdate);
+			m_pUpdate.Submit += new EventHandler(OnSubmit);
+
+			m_pSubmit = new CButton();
+			m_pSubmit.Text = "Potrdi";
+			CMobile.ButtonStyle(m_pSubmit, CMobile.ButtonType.Submit);
+			m_pLayout["pSubmit"].Controls.Add(m_pSubmit);
+			m_pSubmit.Submit += new EventHandler(OnSubmit);
+
+			InitializeColumns();
+
+			CMobile.Instance.AfterLoadRegistry += new CMobile.AfterLoadRegistryEventHandler(OnAfterLoadRegistry);
+			CMobile.Instance.AfterLoadSettings += new EventHandler(OnAfterLoadSettings);
+		}
+		catch (Exception ex)
+		{
+			String sStackTrace = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sStackTrace);
+			CDebug.Write(sStackTrace);
+			CDebug.SendMail("Debug report", sStackTrace);
+			CDebug.Show(sStackTrace, CDebug.Error);
+		}
 	}
 
+	public override bool InitializePage()
+	{
+		try
+		{
+			((CLabel)m_pInput).Text = "";
+			// The keyboard is built once its layout is loaded with the registry.
+			if (m_pTouchKeyboard == null && CMobile.Instance.m_pTouchKeyboard != null)
+			{
+				m_pTouchKeyboard = new CTouchKeyboard(CMobile.Instance.m_pTouchKeyboard.DocumentElement);
+				m_pTouchKeyboard.MouseDown += OnMouseDown;
+				m_pLayout["pTouchKeyboard"].Controls.Add(m_pTouchKeyboard);
+			}
+			InitializePartners();
+			InitializeScreen();
+			return true;
+		}
+		catch (Exception ex)
+		{
+			String sStackTrace = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sStackTrace);
+			CDebug.Write(sStackTrace);
+			CDebug.SendMail("Debug report", sStackTrace);
+			CDebug.Show(sStackTrace, CDebug.Error);
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Cancel and submit answer the return function (the partner, and its cost centre when one is
+	/// to be chosen and it has them); add and update open the partner editor.
+	/// </summary>
+	public void OnSubmit(object pSender, EventArgs pEventArgs)
+	{
+		try
+		{
+			if (pSender == m_pCancel) m_pReturnFunction(false, null);
+			else if (pSender == m_pAdd)
+			{
+				m_bAdd = true;
+				CPageAddPartner.Instance.Reset();
+				CPageAddPartner.Instance.m_sInput = ((CLabel)m_pInput).Text;
+				CPageAddPartner.Instance.m_pReturnFunction = new CPageAddPartner.ReturnFunction(UpdatePartner_Updated);
+				CWndMobile.SelectPage(CPageAddPartner.Instance, true);
+			}
+			else if (m_pDataGrid.SelectedRow < 0) CDebug.Show("Partner ni izbran.", CDebug.Error);
+			else
+			{
+				int iPartner = (int)m_pDataTable.DefaultView[m_pDataGrid.SelectedRow]["iPartner"];
+				if (pSender == m_pUpdate)
+				{
+					m_bAdd = false;
+					UpdatePartner(iPartner);
+				}
+				else if (m_bSelectCostCenter && CMobile.m_pPartnersToCostCentersIndex[iPartner] != null)
+				{
+					CPagePartnersCostCenters.Instance.m_iPartner = iPartner;
+					CPagePartnersCostCenters.Instance.m_sPartnerTitle = m_pDataTable.DefaultView[m_pDataGrid.SelectedRow]["sTitle"] as String;
+					CPagePartnersCostCenters.Instance.m_pReturnFunction = CostCenterSelected;
+					CWndMobile.SelectPage(CPagePartnersCostCenters.Instance);
+				}
+				else m_pReturnFunction(true, new object[] { iPartner });
+			}
+		}
+		catch (Exception ex)
+		{
+			String sStackTrace = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sStackTrace);
+			CDebug.Write(sStackTrace);
+			CDebug.SendMail("Debug report", sStackTrace);
+			CDebug.Show(sStackTrace, CDebug.Error);
+		}
+	}
+
+	public void CostCenterSelected(bool bDialogResult, object[] aArguments)
+	{
+		if (bDialogResult) m_pReturnFunction(true, new object[] { CPagePartnersCostCenters.Instance.m_iPartner, aArguments[0] });
+		else CWndMobile.SelectPage(Instance, false);
+	}
+
+	/// <summary>
+	/// After the editor: the list again, and the partner (aArguments[0]) is chosen when the page
+	/// submits after an add or an update.
+	/// </summary>
 	public void UpdatePartner_Updated(bool bDialogResult, object[] aArguments)
 	{
-		throw new NotImplementedException("area: sale");
+		try
+		{
+			CWndMobile.SelectPage(Instance, false);
+			if (!bDialogResult) return;
+			m_pDataTable = null;
+			InitializePartners();
+			if (aArguments != null && (m_bAdd ? m_bSubmitAfterAdd : m_bSubmitAfterUpdate)) m_pReturnFunction(true, new object[] { aArguments[0] });
+		}
+		catch (Exception ex)
+		{
+			String sStackTrace = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sStackTrace);
+			CDebug.Write(sStackTrace);
+			CDebug.SendMail("Debug report", sStackTrace);
+			CDebug.Show(sStackTrace, CDebug.Error);
+		}
 	}
 
 	public void InitializeColumns()
 	{
-		throw new NotImplementedException("area: sale");
+		try
+		{
+			if (m_pDataGrid.m_aColumns.Count > 0) return;
+
+			m_pColumnCipher = new CDataGridColumn();
+			m_pColumnCipher.HeaderText = "Šifra";
+			m_pColumnCipher.MappingName = "sCipher";
+			m_pColumnCipher.Width = (int)(50 * CMobile.m_iSizeFactor);
+			m_pDataGrid.AddColumn(m_pColumnCipher);
+
+			DataGridColumn pColumnTitle = new CDataGridColumn();
+			pColumnTitle.HeaderText = "Naziv";
+			pColumnTitle.MappingName = "sTitle";
+			pColumnTitle.m_bFill = true;
+			m_pDataGrid.AddColumn(pColumnTitle);
+		}
+		catch (Exception ex)
+		{
+			String sStackTrace = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sStackTrace);
+			CDebug.Write(sStackTrace);
+			CDebug.SendMail("Debug report", sStackTrace);
+			CDebug.Show(sStackTrace, CDebug.Error);
+		}
 	}
 
+	/// <summary>
+	/// The registry's partners by title, filtered by the typed text anywhere in the cipher, title,
+	/// address or tax number.
+	/// </summary>
 	public void InitializePartners()
 	{
-		throw new NotImplementedException("area: sale");
+		try
+		{
+			if (m_pDataTable == null)
+			{
+				m_pDataTable = new DataTable();
+				m_pDataTable.Columns.Add("iPartner", typeof(int));
+				m_pDataTable.Columns.Add("sCipher", typeof(String));
+				m_pDataTable.Columns.Add("sTitle", typeof(String));
+				m_pDataTable.Columns.Add("sPartnerInfo", typeof(String));
+				foreach (System.Xml.XmlElement pXmlPartner in CMobile.m_pPartnersIndex.Values)
+				{
+					m_pDataTable.Rows.Add(CXml.XmlToNInt32(pXmlPartner.GetAttribute("iPartner")), pXmlPartner.GetAttribute("sCipher"), pXmlPartner.GetAttribute("sTitle"),
+						pXmlPartner.GetAttribute("sCipher") + " " + pXmlPartner.GetAttribute("sTitle") + " " + pXmlPartner.GetAttribute("sAddress") + " " + pXmlPartner.GetAttribute("sTaxNumber"));
+				}
+				m_pDataTable.DefaultView.Sort = "sTitle";
+				m_pDataGridAdapter = new DataGridAdapter(m_pDataGrid, m_pDataTable);
+				m_pDataGrid.SetAdapter(m_pDataGridAdapter);
+			}
+			String sPattern = "";
+			foreach (char c in ((CLabel)m_pInput).Text ?? "")
+			{
+				sPattern += (c == '*' || c == '%' || c == '[' || c == ']') ? "[" + c + "]" : (c == '\'' ? "''" : c.ToString());
+			}
+			m_pDataTable.DefaultView.RowFilter = sPattern == "" ? "" : "sPartnerInfo LIKE '%" + sPattern + "%'";
+			m_pDataGrid.Refresh();
+			if (m_pDataTable.DefaultView.Count > 0) m_pDataGrid.SelectRow(0);
+		}
+		catch (Exception ex)
+		{
+			String sStackTrace = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sStackTrace);
+			CDebug.Write(sStackTrace);
+			CDebug.SendMail("Debug report", sStackTrace);
+			CDebug.Show(sStackTrace, CDebug.Error);
+		}
 	}
 }

@@ -3,7 +3,9 @@ using System;
 using System.Collections;
 using System.Data;
 using System.Drawing;
+using System.Globalization;
 using System.Text;
+using System.Xml;
 using System.Windows.Forms;
 
 using Android.App;
@@ -398,10 +400,24 @@ internal partial class CPagePayment : CPage, IDisposable
         }
     }
 
+    /// <summary>
+    /// The document's total, what is paid so far and the change; the discount and term buttons.
+    /// </summary>
     public void InitializeScreen()
     {
         try
         {
+            CultureInfo pCulture = new CultureInfo("sl-SI");
+            decimal iTotal = (decimal)(m_pPageCashier.m_pCurrentTable.m_iTotal ?? 0m);
+            m_iPayment = 0;
+            foreach (DataRow pRow in m_pDataTable.Rows) m_iPayment += (decimal)pRow["iAmount"];
+            m_iPayback = Math.Sign(iTotal) * (m_iPayment - iTotal) > 0 ? m_iPayment - iTotal : 0;
+            m_pLayout["pTotal"].Label.Text = "Za plačilo: " + iTotal.ToString("N2", pCulture);
+            m_pLayout["pPayment"].Label.Text = m_iPayment.ToString("N2", pCulture);
+            m_pLayout["pPayback"].Label.Text = m_iPayback.ToString("N2", pCulture);
+            m_pDiscount.Text = "Popust\r\n" + m_pPageCashier.m_pCurrentTable.m_iDiscount.ToString("0.##", pCulture) + " %";
+            m_pPaymentTerm.Text = "Rok plačila: " + (m_iPaymentTerm == null ? "ni določen" : m_iPaymentTerm + " dni");
+            m_pDataGrid.Refresh();
         }
         catch (Exception e)
         {
@@ -438,6 +454,10 @@ internal partial class CPagePayment : CPage, IDisposable
                 if (sColumn == "iAmount")
                 {
                     SetAmount(iRow);
+                }
+                else if (sColumn == "pMoveValue" && m_pDataTable.Rows[iRow]["pMoveValue"] is String)
+                {
+                    MoveValue(iRow);
                 }
             }
         }
@@ -577,31 +597,205 @@ internal partial class CPagePayment : CPage, IDisposable
         }
     }
 
-	public void OnSubmit(object pSender, EventArgs pEventArgs)
+	/// <summary>
+	/// A row per payment type (Payment.xml by iSort), in the table's own order; every amount empty.
+	/// </summary>
+	public override bool InitializePage()
 	{
-		throw new NotImplementedException("area: sale");
+		try
+		{
+			if (m_pDataTable == null)
+			{
+				DataTable pDataTable = new DataTable();
+				pDataTable.Columns.Add("iPayment", typeof(Int32));
+				pDataTable.Columns.Add("sTitle", typeof(String));
+				pDataTable.Columns.Add("iAmount", typeof(Decimal));
+				pDataTable.Columns.Add("pMoveValue", typeof(String));
+				pDataTable.Columns.Add("iSort", typeof(Int32));
+				foreach (XmlNode pNode in CMobile.m_pPayments["Packet"].ChildNodes)
+				{
+					XmlElement pXmlPayment = pNode as XmlElement;
+					if (pXmlPayment == null || CXml.XmlToNBoolean(pXmlPayment.GetAttribute("bDeleted"))) continue;
+					pDataTable.Rows.Add(CXml.XmlToNInt32(pXmlPayment.GetAttribute("iPayment")), pXmlPayment.GetAttribute("sTitle"), 0m, null, CXml.XmlToNInt32(pXmlPayment.GetAttribute("iSort")));
+				}
+				pDataTable.DefaultView.Sort = "iSort";
+				m_pDataTable = pDataTable.DefaultView.ToTable();
+				m_pDataGridAdapter = new DataGridAdapter(m_pDataGrid, m_pDataTable);
+				m_pDataGrid.SetAdapter(m_pDataGridAdapter);
+			}
+			// The "Vse sem" key shows when the settings ask for it.
+			bool bMoveValue = CXml.XmlToNBoolean(COptions.m_pOptions["Options"]["Mobile"].GetAttribute("bDisplayMoveValue"));
+			foreach (DataRow pRow in m_pDataTable.Rows)
+			{
+				pRow["iAmount"] = 0m;
+				pRow["pMoveValue"] = bMoveValue ? "Vse sem" : (object)DBNull.Value;
+			}
+			m_iPaymentTerm = null;
+			InitializeSourceDocument();
+			InitializeNotice();
+			InitializeScreen();
+			return true;
+		}
+		catch (Exception e)
+		{
+			String sMessage = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+		return false;
 	}
 
+	/// <summary>
+	/// Cancel goes back to the cashier; the discount, term, notice and source document buttons ask
+	/// for their value; finish saves the document when the payments cover its total.
+	/// </summary>
+	public void OnSubmit(object pSender, EventArgs pEventArgs)
+	{
+		try
+		{
+			if (m_pPageCashier.m_bAddingDocument) return;
+			if (pSender == m_pCancel) CWndMobile.SelectPage(CPageCashier.Instance, false);
+			else if (pSender == m_pDiscount || pSender == m_pPaymentTerm)
+			{
+				CPageInput.Instance.Reset();
+				CPageInput.Instance.m_pType = pSender == m_pDiscount ? typeof(Decimal) : typeof(Int32);
+				CPageInput.Instance.m_bAllowNull = pSender == m_pPaymentTerm;
+				CPageInput.Instance.m_sDescription = pSender == m_pDiscount ? "Vpišite procent popusta na dokument." : "Vpišite rok plačila v dneh.";
+				CPageInput.Instance.m_aArguments = new object[] { pSender };
+				CPageInput.Instance.m_pReturnFunction = SetAmount;
+				CWndMobile.SelectPage(CPageInput.Instance);
+			}
+			else if (pSender == m_pNotice)
+			{
+				String sNotice = m_pPageCashier.m_pCurrentTable.m_sNotice;
+				if (sNotice != null && !sNotice.Equals(""))
+				{
+					m_pPageCashier.SetNotice(null);
+					InitializeNotice();
+					return;
+				}
+				CPageInput.Instance.Reset();
+				CPageInput.Instance.m_sDescription = "Vpišite opombe na dokumentu.";
+				CPageInput.Instance.m_bCapsLock = null;
+				CPageInput.Instance.m_pReturnFunction = SetNotice;
+				CWndMobile.SelectPage(CPageInput.Instance);
+			}
+			else if (pSender == m_pSourceDocument)
+			{
+				CPageDocuments.Instance.Reset();
+				CPageDocuments.Instance.m_iCashier = (Int32)m_pPageCashier.m_iCashier;
+				CPageDocuments.Instance.m_bDisplaySubmit = true;
+				CPageDocuments.Instance.m_pReturnPage = Instance;
+				CPageDocuments.Instance.m_pReturnFunction = SourceDocumentSelected;
+				CWndMobile.SelectPage(CPageDocuments.Instance);
+			}
+			else if (pSender == m_pFinish)
+			{
+				InitializeScreen();
+				decimal iTotal = (decimal)m_pPageCashier.m_pCurrentTable.m_iTotal;
+				if (Math.Sign(iTotal) * (m_iPayment - iTotal) < 0)
+				{
+					CDebug.Show("Plačilo ne pokrije zneska dokumenta.", CDebug.Error);
+					return;
+				}
+				m_pPageCashier.m_bAddingDocument = true;
+				CWndProgress.SetDescription("Poteka shranjevanje dokumenta.");
+				CWndProgress.Show();
+				m_pPageCashier.AddDocument_SaveDocument();
+			}
+		}
+		catch (Exception e)
+		{
+			String sMessage = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// The typed value: the selected payment's amount (SetAmount(int) passes no arguments), or the
+	/// document's discount (every row again) or the payment term (arguments: the button).
+	/// </summary>
 	public void SetAmount(bool bDialogResult, object[] aArguments)
 	{
-		throw new NotImplementedException("area: sale");
+		try
+		{
+			CWndMobile.SelectPage(Instance, false);
+			if (!bDialogResult) return;
+			object pSender = aArguments == null ? null : aArguments[0];
+			if (pSender == m_pDiscount)
+			{
+				CPageCashier.TTable pTable = m_pPageCashier.m_pCurrentTable;
+				pTable.m_iDiscount = (decimal)CPageInput.Instance.m_pValue;
+				foreach (DataRow pRow in pTable.m_pDataTable.Rows) m_pPageCashier.InitializeTaxes(pTable, pRow);
+				m_pPageCashier.CalculateTotal();
+				m_pPageCashier.m_pDataGrid.Refresh();
+			}
+			else if (pSender == m_pPaymentTerm) m_iPaymentTerm = (Int32?)CPageInput.Instance.m_pValue;
+			else m_pDataTable.Rows[m_pDataGrid.SelectedRow]["iAmount"] = Math.Round((decimal)CPageInput.Instance.m_pValue, 2);
+			InitializeScreen();
+		}
+		catch (Exception e)
+		{
+			String sMessage = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+			CDebug.Debug(sMessage);
+			CDebug.Write(sMessage);
+			CDebug.SendMail("Debug report", sMessage);
+			CDebug.Show(sMessage, CDebug.Error);
+		}
+	}
+
+	/// <summary>
+	/// "Vse sem": the row takes what the other payments leave of the total.
+	/// </summary>
+	public void MoveValue(Int32 iRow)
+	{
+		DataRow pRow = m_pDataTable.Rows[iRow];
+		pRow["iAmount"] = 0m;
+		InitializeScreen();
+		pRow["iAmount"] = (decimal)m_pPageCashier.m_pCurrentTable.m_iTotal - m_iPayment;
+		InitializeScreen();
 	}
 
 	public void InitializeSourceDocument()
 	{
-		throw new NotImplementedException("area: sale");
+		String sSourceDocument = m_pPageCashier.m_pCurrentTable.m_sSourceDocument;
+		m_pSourceDocument.Text = "Vezni dokument" + (sSourceDocument == null || sSourceDocument.Equals("") ? "" : "\r\n" + sSourceDocument);
 	}
 
 	public void InitializeNotice()
 	{
-		throw new NotImplementedException("area: sale");
+		String sNotice = m_pPageCashier.m_pCurrentTable.m_sNotice;
+		m_pNotice.Text = sNotice == null || sNotice.Equals("") ? "Opombe" : "Odstrani opombe";
+		m_pPageCashier.InitializeNotice();
 	}
 
 	public partial class DataGridMoveValueCell : DataGridCell
 	{
 		public void OnSubmit(object pSender, EventArgs pEventArgs)
 		{
-			throw new NotImplementedException("area: sale");
+			try
+			{
+				CPagePayment.Instance.MoveValue(Row.RowIndex);
+			}
+			catch (Exception e)
+			{
+				String sMessage = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);
+			}
+		}
+
+		public override void ResetSettings()
+		{
+			m_pButton.Text = m_pDataGrid.Adapter.CellToString(Row.RowIndex, Column);
+			m_pLayout["pButtonContainer"].m_bVisible = m_pButton.Text != "";
 		}
 	}
 }

@@ -371,28 +371,4 @@ internal partial class CPagePrinters : CPage
 																	   }
 
 
-	public CPagePrinters()
-	{
-		throw new NotImplementedException("area: print");
-	}
-
-	public bool Save()
-	{
-		throw new NotImplementedException("area: print");
-	}
-
-	public void Test(CHtmlPrinter pPrinter, bool bAsciiTable, bool bTest)
-	{
-		throw new NotImplementedException("area: print");
-	}
-
-	public void ImportPrinter(string sFile)
-	{
-		throw new NotImplementedException("area: print");
-	}
-
-	public void FillPorts(bool bDiscover, bool bSelect)
-	{
-		throw new NotImplementedException("area: print");
-	}
 	}

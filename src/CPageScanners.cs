@@ -606,18 +606,136 @@ internal partial class CPageScanners : CPage
 		}
 	}
 
+	/// <summary>
+	/// The Bluetooth rows show only for a Bluetooth scanner; a new connection type starts a new
+	/// port list.
+	/// </summary>
 	public void OnValueChanged(object pSender, EventArgs pEventArgs)
 	{
-		throw new NotImplementedException("area: devices");
+		try
+		{
+			if(pSender == m_pConnectionType) FillPorts(true, false);
+			bool bBluetooth = (m_pConnectionType.m_pValue as CScanner.ConnectionType?) == CScanner.ConnectionType.Bluetooth;
+			foreach(string sId in new string[] { "pPortContainer", "pReflectionContainer", "pSecureConnectionContainer", "pPrefix", "pSuffix", "pWaitTime" })
+			{
+				m_pSettingsLayout[sId].m_bVisible = bBluetooth;
+				m_pSettingsLayout[sId.Replace("Container", "") + "EmptySpace"].m_bVisible = bBluetooth;
+			}
+			m_pSettingsLayout.PositionPanel();
+		}
+		catch (Exception pException)
+		{
+			string pStackTrace = pException.Message + "(" + pException.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(pStackTrace);
+			CDebug.Write(pStackTrace);
+			CDebug.SendMail("Debug report", pStackTrace);
+			CDebug.Show(pStackTrace, CDebug.Error);
+		}
 	}
 
+	/// <summary>
+	/// Shows the saved settings (Options/Scanner).
+	/// </summary>
+	public override bool InitializePage()
+	{
+		try
+		{
+			System.Xml.XmlElement pOptions = COptions.m_pOptions["Options"]["Scanner"] ?? COptions.m_pOptions.CreateElement("Scanner");
+			string sPort = pOptions.GetAttribute("sPort");
+			m_pSettingsLayout["pPortTitle"].Label.Text = "Naprava";
+			m_pConnectionType.m_bEventsDisabled = true;
+			m_pConnectionType.m_pValue = (CScanner.ConnectionType)CXml.XmlToNInt32(pOptions.GetAttribute("iConnectionType"));
+			m_pConnectionType.m_bEventsDisabled = false;
+			m_pPort.Items.Clear();
+			m_pPort.Items.Add(new CComboBoxItem(sPort == "" ? null : sPort, sPort));
+			m_pPort.SelectedIndex = 0;
+			FillPorts(true, false);
+			m_pUseReflection.Checked = CXml.XmlToNBoolean(pOptions.GetAttribute("bUseReflection"));
+			m_pSecureConnection.Checked = CXml.XmlToNBoolean(pOptions.GetAttribute("bSecureConnection"));
+			m_pPrefix.m_pValue = CXml.XmlToObj(typeof(byte), pOptions.GetAttribute("iPrefix"));
+			m_pSuffix.m_pValue = CXml.XmlToObj(typeof(byte), pOptions.GetAttribute("iSuffix"));
+			m_pWaitTime.m_pValue = pOptions.HasAttribute("iWaitTime") ? CXml.XmlToNInt32(pOptions.GetAttribute("iWaitTime")) : 200;
+			OnValueChanged(this, EventArgs.Empty);
+			return true;
+		}
+		catch (Exception pException)
+		{
+			string pStackTrace = pException.Message + "(" + pException.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(pStackTrace);
+			CDebug.Write(pStackTrace);
+			CDebug.SendMail("Debug report", pStackTrace);
+			CDebug.Show(pStackTrace, CDebug.Error);
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Saves the settings into Options/Scanner; a Bluetooth scanner needs a device.
+	/// </summary>
 	public bool Save()
 	{
-		throw new NotImplementedException("area: devices");
+		try
+		{
+			CScanner.ConnectionType iType = (m_pConnectionType.m_pValue as CScanner.ConnectionType?) ?? CScanner.ConnectionType.NotAvailable;
+			if(iType == CScanner.ConnectionType.Bluetooth && m_pPort.m_pValue == null)
+			{
+				CDebug.Show(CTranslator.Translate("PageScanners_561CED70", "Izberite napravo."), CDebug.Error);
+				return false;
+			}
+			System.Xml.XmlElement pOptions = COptions.m_pOptions["Options"]["Scanner"] ?? (System.Xml.XmlElement)COptions.m_pOptions["Options"].AppendChild(COptions.m_pOptions.CreateElement("Scanner"));
+			pOptions.SetAttribute("iConnectionType", CXml.ObjToXml((int)iType));
+			pOptions.SetAttribute("sPort", CXml.ObjToXml(m_pPort.m_pValue));
+			pOptions.SetAttribute("bUseReflection", CXml.ObjToXml(m_pUseReflection.Checked));
+			pOptions.SetAttribute("bSecureConnection", CXml.ObjToXml(m_pSecureConnection.Checked));
+			pOptions.SetAttribute("iPrefix", CXml.ObjToXml(m_pPrefix.m_pValue));
+			pOptions.SetAttribute("iSuffix", CXml.ObjToXml(m_pSuffix.m_pValue));
+			pOptions.SetAttribute("iWaitTime", CXml.ObjToXml(m_pWaitTime.m_pValue));
+			COptions.SaveOptions();
+			return true;
+		}
+		catch (Exception pException)
+		{
+			string pStackTrace = pException.Message + "(" + pException.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(pStackTrace);
+			CDebug.Write(pStackTrace);
+			CDebug.SendMail("Debug report", pStackTrace);
+			CDebug.Show(pStackTrace, CDebug.Error);
+		}
+		return false;
 	}
 
-	public void FillPorts(bool bDiscover, bool bSelect)
+	/// <summary>
+	/// bReset starts the list anew with the chosen device only; bDiscover searches for Bluetooth
+	/// devices, which CScannersBluetoothBroadcastReceiver adds as they are found.
+	/// </summary>
+	public void FillPorts(bool bReset, bool bDiscover)
 	{
-		throw new NotImplementedException("area: devices");
+		try
+		{
+			if(bReset)
+			{
+				CComboBoxItem pSelected = m_pPort.SelectedItem as CComboBoxItem;
+				m_pPort.Items.Clear();
+				m_pPort.Items.Add(new CComboBoxItem(null, "Izberite napravo"));
+				if(pSelected != null && pSelected.m_pValue != null) m_pPort.Items.Add(pSelected);
+				m_pPort.SelectedIndex = m_pPort.Items.Count - 1;
+			}
+			if(bDiscover && (m_pConnectionType.m_pValue as CScanner.ConnectionType?) == CScanner.ConnectionType.Bluetooth)
+			{
+				IntentFilter pFilter = new IntentFilter(BluetoothDevice.ActionFound);
+				pFilter.AddAction(BluetoothAdapter.ActionDiscoveryFinished);
+				global::Application.Context.RegisterReceiver(new ScannersBluetoothBroadcastReceiver.CScannersBluetoothBroadcastReceiver(), pFilter);
+				BluetoothAdapter.DefaultAdapter.StartDiscovery();
+			}
+			m_pPort.Refresh();
+		}
+		catch (Exception pException)
+		{
+			string pStackTrace = pException.Message + "(" + pException.StackTrace + ")\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(pStackTrace);
+			CDebug.Write(pStackTrace);
+			CDebug.SendMail("Debug report", pStackTrace);
+			CDebug.Show(pStackTrace, CDebug.Error);
+		}
 	}
 }

@@ -449,8 +449,26 @@ partial class CPageSelectDialog : CPage
         }
     }
 
-	public void InitializeColumns()
-	{
-		throw new NotImplementedException("area: inventory");
-	}
+    /// <summary>
+    /// The values stand in the middle of their rows, a little off the left edge.
+    /// </summary>
+    public void InitializeColumns()
+    {
+        try
+        {
+            foreach (DataGridColumn pColumn in m_pDataGrid.m_aColumns)
+            {
+                pColumn.TextAlign = ContentAlignment.MiddleLeft;
+                pColumn.Padding = new Padding((int)((decimal)4 * CMobile.m_iSizeFactor), 0, 0, 0);
+            }
+        }
+        catch (Exception pException)
+        {
+            String sException = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+    }
 }

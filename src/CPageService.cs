@@ -366,6 +366,48 @@ class CPageService : CPage
 	}
 
     /// <summary>
+    /// Loads the stored options into the fields, so that saving keeps what was not retyped. Proxy
+    /// mode is on when a proxy key is stored; a timeout not stored shows its "(prip.)" entry.
+    /// </summary>
+    public override bool InitializePage()
+    {
+        try
+        {
+            System.Xml.XmlElement pMobile = COptions.m_pOptions["Options"]["Mobile"];
+            m_pServiceAddress.m_pData = CXml.XmlToString(pMobile.GetAttribute("sServiceAddress"));
+            m_pProxyAppKey.m_pData = CXml.XmlToString(pMobile.GetAttribute("sProxyAppKey"));
+            m_pServiceUsername.m_pData = CXml.XmlToString(pMobile.GetAttribute("sServiceUsername"));
+            m_pServicePassword.m_pData = CXml.XmlToString(pMobile.GetAttribute("sServicePassword"));
+            m_pComputerUsername.m_pData = CXml.XmlToString(pMobile.GetAttribute("sComputerUsername"));
+            m_pComputerPassword.m_pData = CXml.XmlToString(pMobile.GetAttribute("sComputerPassword"));
+            m_pProxy.Checked = !pMobile.GetAttribute("sProxyAppKey").Equals("");
+            //
+            string[] aTimeouts = { "iTimeoutDnsResolve", "iConnectionTimeout", "iTimeoutSendHeaderAndContent", "iTimeoutReceiveOneBuffer" };
+            CComboBox[] aComboBoxes = { m_pTimeoutDnsResolve, m_pConnectionTimeout, m_pTimeoutSendHeaderAndContent, m_pTimeoutReceiveOneBuffer };
+            for (int i = 0; i < aTimeouts.Length; i++)
+            {
+                object pValue = CXml.XmlToObj(typeof(int), pMobile.GetAttribute(aTimeouts[i]));
+                foreach (CComboBoxItem pItem in aComboBoxes[i].Items)
+                {
+                    if (pValue == null && pItem.m_sValue.Contains("(prip.)")) pValue = pItem.m_pValue;
+                }
+                aComboBoxes[i].m_pValue = pValue;
+            }
+            InitializeScreen();
+            return true;
+        }
+        catch (Exception pException)
+        {
+            string sException = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + System.Environment.StackTrace;
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+        return false;
+    }
+
+    /// <summary>
     /// Return function handed to CPageInput by OnSubmit. aArguments[0] is the field button that
     /// opened the input. The parameter list must match CPageInput.ReturnFunction.
     /// </summary>

@@ -1043,8 +1043,4 @@ partial class CPageSettings : CPage
         }
     }
 
-	public void OnSubmit(object pSender, EventArgs pEventArgs)
-	{
-		throw new NotImplementedException("area: settings");
-	}
 }

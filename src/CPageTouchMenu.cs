@@ -6,6 +6,7 @@ using System.Drawing;
 using System.Globalization;
 using System.Text;
 using System.Windows.Forms;
+using System.Xml;
 
 partial class CPageTouchMenu : CPage
 {
@@ -389,6 +390,34 @@ partial class CPageTouchMenu : CPage
 			{
 				CWndMobile.SelectPage( CPageCashier.Instance, false );
 			}
+			else if ( pSender == m_pTouchMenu )
+			{
+				// A key tap: a submenu opens in place, an item is counted in multi-select or
+				// else added once (with the key's amount and discount) on the cashier.
+				CTouchMenu.CKey		pKey = m_pKey = ( pEventArgs as CTouchScreen.TouchEventArgs ).m_pKey as CTouchMenu.CKey;
+
+				if ( pKey.m_iKeyType == null ) { return; }
+
+				if ( (int)pKey.m_iKeyType == CTouchMenu.KeyType.SubMenu )
+				{
+					m_iCurrentTouchMenu = (int)pKey.m_iTouchMenu;	InitializeTouchMenu( m_iOffice, m_pTouchMenu, m_iCurrentTouchMenu );
+				}
+				else if ( pKey.m_iItem == null ) { return; }
+				else if ( m_bMultiItems == true )
+				{
+					TMultiItem		pMultiItem = m_pMultiItemsCollection[pKey] as TMultiItem;
+
+					if ( pMultiItem == null ) { pMultiItem = new TMultiItem();	pMultiItem.m_pKey = pKey;	m_pMultiItemsCollection[pKey] = pMultiItem; }
+
+					pMultiItem.m_iAmount = pMultiItem.m_iAmount + 1;	InitializeMultiItem( pKey );
+				}
+				else
+				{
+					CWndMobile.SelectPage( CPageCashier.Instance, false );
+
+					CPageCashier.Instance.AddRow( (int)pKey.m_iItem, pKey.m_iAmount == null ? 1M : (decimal)pKey.m_iAmount, pKey.m_iDiscount == null ? 0M : (decimal)pKey.m_iDiscount, false, true, true );
+				}
+			}
 			else if ( pSender == m_pMultiItems )
 			{
 				// Toggling goes through the property setter, which resets the counts and redraws
@@ -586,8 +615,84 @@ partial class CPageTouchMenu : CPage
 
 	#endregion
 
-	public void InitializeTouchMenu(int iOffice, CTouchScreen pTouchMenu, int iTouchMenu)
+	/// <summary>
+	/// Fills a touch screen with the menu's keys (TouchKey.xml: TouchMenu iTouchMenu, iOffice,
+	/// iParentTouchMenu, iRows, iColumns, bList, with Key children iRow, iColumn, iKeyType, iItem,
+	/// iTouchMenu, iAmount, iDiscount, sTitle, sBackColor, sForeColor, bBold, iFontSize, bHideTitle).
+	/// On this page a menu with bList shows its items as a list instead.
+	/// </summary>
+	public void InitializeTouchMenu( int iOffice, CTouchScreen pTouchMenu, int iTouchMenu )
 	{
-		throw new NotImplementedException("area: sale");
+		try
+		{
+			XmlElement		pXmlTouchMenu = CMobile.m_pTouchMenusIndex[iTouchMenu] as XmlElement;
+			bool			bList = pTouchMenu == m_pTouchMenu && pXmlTouchMenu != null && CXml.XmlToNBoolean( pXmlTouchMenu.GetAttribute( "bList" ) );
+			bool			bHideValues = CXml.XmlToNBoolean( COptions.m_pOptions["Options"]["Mobile"].GetAttribute( "bTouchMenuHideValues" ) );
+
+			if ( bList )
+			{
+				m_pListDataTable = new DataTable();	m_pListDataTable.Columns.Add( "iItem", typeof( int ) );	m_pListDataTable.Columns.Add( "sCipher", typeof( string ) );	m_pListDataTable.Columns.Add( "sTitle", typeof( string ) );	m_pListDataTable.Columns.Add( "iValue", typeof( decimal ) );
+			}
+			else
+			{
+				pTouchMenu.Initialize( pXmlTouchMenu == null ? 0 : CXml.XmlToNInt32( pXmlTouchMenu.GetAttribute( "iRows" ) ), pXmlTouchMenu == null ? 0 : CXml.XmlToNInt32( pXmlTouchMenu.GetAttribute( "iColumns" ) ) );
+			}
+
+			if ( pXmlTouchMenu != null )
+			{
+				foreach ( XmlElement pXmlKey in pXmlTouchMenu.SelectNodes( "Key" ) )
+				{
+					XmlElement		pXmlItem = CMobile.m_pItemsIndex[CXml.XmlToNInt32( pXmlKey.GetAttribute( "iItem" ) )] as XmlElement;
+
+					if ( bList )
+					{
+						if ( pXmlItem != null ) { m_pListDataTable.Rows.Add( CXml.XmlToNInt32( pXmlItem.GetAttribute( "iItem" ) ), pXmlItem.GetAttribute( "sCipher" ), pXmlItem.GetAttribute( "sTitle" ), CXml.XmlToNDecimal( pXmlItem.GetAttribute( "iValue" ) ) ); }
+						continue;
+					}
+
+					int		iRow = CXml.XmlToNInt32( pXmlKey.GetAttribute( "iRow" ) ), iColumn = CXml.XmlToNInt32( pXmlKey.GetAttribute( "iColumn" ) );
+
+					if ( iRow >= pTouchMenu.m_iRows || iColumn >= pTouchMenu.m_iColumns ) { continue; }
+
+					CTouchMenu.CKey		pKey = pTouchMenu.Keys( iRow, iColumn ) as CTouchMenu.CKey;
+
+					pKey.m_iKeyType = CXml.XmlToPInt32( pXmlKey.GetAttribute( "iKeyType" ) );	pKey.m_iItem = CXml.XmlToPInt32( pXmlKey.GetAttribute( "iItem" ) );	pKey.m_iTouchMenu = CXml.XmlToPInt32( pXmlKey.GetAttribute( "iTouchMenu" ) );
+					pKey.p_iAmount = CXml.XmlToPDecimal( pXmlKey.GetAttribute( "iAmount" ) );	pKey.p_iDiscount = CXml.XmlToPDecimal( pXmlKey.GetAttribute( "iDiscount" ) );
+					pKey.m_bHideTitle = CXml.XmlToNBoolean( pXmlKey.GetAttribute( "bHideTitle" ) );	pKey.m_bBold = CXml.XmlToNBoolean( pXmlKey.GetAttribute( "bBold" ) );	pKey.m_iFontSize = CXml.XmlToPInt32( pXmlKey.GetAttribute( "iFontSize" ) ) ?? pKey.m_iFontSize;
+
+					if ( pXmlKey.GetAttribute( "sBackColor" ) != "" ) { pKey.m_pBackColor = CColorTranslator.FromHtml( pXmlKey.GetAttribute( "sBackColor" ) ); }
+					if ( pXmlKey.GetAttribute( "sForeColor" ) != "" ) { pKey.m_pForeColor = CColorTranslator.FromHtml( pXmlKey.GetAttribute( "sForeColor" ) ); }
+
+					pKey.BackColor = pKey.m_pBackColor;	pKey.ForeColor = pKey.m_pForeColor;	pKey.Font = new Font( "Arial", pKey.m_iFontSize, pKey.m_bBold ? FontStyle.Bold : FontStyle.Regular, GraphicsUnit.Pixel );
+
+					string		sTitle = pXmlKey.GetAttribute( "sTitle" ) != "" || pXmlItem == null ? pXmlKey.GetAttribute( "sTitle" ) : pXmlItem.GetAttribute( "sTitle" );
+
+					pKey.Text = pKey.m_bHideTitle ? null : sTitle;
+
+					// The item's price is shown in the key's corner unless the values are hidden.
+					if ( pXmlItem != null && !bHideValues ) { pKey.m_sShortcut = CXml.XmlToNDecimal( pXmlItem.GetAttribute( "iValue" ) ).ToString( "N2", new CultureInfo( "sl-SI" ) ); }
+				}
+			}
+
+			if ( pTouchMenu != m_pTouchMenu ) { return; }
+
+			if ( bList )
+			{
+				m_pDataGridAdapter = new DataGridAdapter( m_pListDataGrid, m_pListDataTable );	m_pListDataGrid.SetAdapter( m_pDataGridAdapter );
+			}
+
+			m_pLayout["pListContainerHeader"].m_bVisible = bList;	m_pLayout["pListContainer"].m_bVisible = bList;	m_pLayout["pTouchMenuContainer"].m_bVisible = !bList;
+
+			m_pMultiItemsCollection.Clear();	InitializeScreen();
+		}
+		catch ( System.Exception pMessage )
+		{
+			string		pMessageString = pMessage.Message + "(" + pMessage.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+						CDebug.Debug( pMessageString );
+						CDebug.Write( pMessageString );
+						CDebug.SendMail( "Debug report", pMessageString );
+						CDebug.Show( pMessageString, CDebug.Error );
+		}
 	}
 }

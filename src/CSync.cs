@@ -23,6 +23,7 @@ partial class CSync
 			{
 				m_pThread = new Thread(new ThreadStart(MainLoop));
 				m_pThread.Name = "CSync::MainLoop";
+				m_pThread.IsBackground = true;
 				m_pThread.Start();
 			}
 			catch(System.Exception e)
@@ -97,8 +98,42 @@ partial class CSync
 
 	private static CFunctions.TDocumentInfo m_pDocumentInfo;
 
+	/// <summary>Seconds between two looks for documents to upload.</summary>
+	private const int SYNC_INTERVAL = 5;
+
+	/// <summary>
+	/// Uploads the documents that are not synched yet, at once and then every SYNC_INTERVAL
+	/// seconds, while the device is activated; the warning stands while documents stay unsent.
+	/// </summary>
 	private static void MainLoop()
 	{
-		throw new System.NotImplementedException("area: sync");
+		m_iStatus = Status.Running;
+		m_bImmediately = true;
+		int iSeconds = 0;
+		while (m_iStatus == Status.Running)
+		{
+			try
+			{
+				if (m_bImmediately || iSeconds >= SYNC_INTERVAL)
+				{
+					m_bImmediately = false;
+					iSeconds = 0;
+					m_aTempSyncDocuments = CFunctions.GetUnsynchedDocuments();
+					if (m_aTempSyncDocuments.Count > 0 && CFunctions.IsActivated())
+					{
+						CFunctions.SyncMainLoop(CFunctions.SyncType.Documents, false, false, false, null, null, null);
+						m_aTempSyncDocuments = CFunctions.GetUnsynchedDocuments();
+					}
+					m_bSyncWarning = m_aTempSyncDocuments.Count > 0;
+				}
+			}
+			catch(System.Exception e)
+			{
+				CDebug.Debug("CSync::MainLoop: " + e.Message);
+			}
+			Thread.Sleep(1000);
+			iSeconds++;
+		}
+		m_iStatus = Status.Stopped;
 	}
 }

@@ -6,8 +6,12 @@ using System.Security.Cryptography;
 /// </summary>
 internal class CTripleDes
 {
+	/// <summary>
+	/// Each block is a whole message: the final-block transform pads or unpads it and leaves the
+	/// transform reset, so one transform serves every block of a file.
+	/// </summary>
 	public static byte[] Transform(byte[] aData, int iOffset, int iCount, ICryptoTransform pTransform)
 	{
-		throw new NotImplementedException("area: inventory");
+		return pTransform.TransformFinalBlock(aData, iOffset, iCount);
 	}
 }

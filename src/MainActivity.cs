@@ -14,4 +14,13 @@ public class MainActivity : Activity
 		global::Application.Context = this;
 		CMobile.Instance.Initialize(this);
 	}
+
+	/// <summary>
+	/// The camera scanner app (ZXing) answers the scanner's request here.
+	/// </summary>
+	protected override void OnActivityResult(int iRequestCode, Result iResultCode, Android.Content.Intent pData)
+	{
+		base.OnActivityResult(iRequestCode, iResultCode, pData);
+		if (CMobile.m_pScanner != null) CMobile.m_pScanner.OnActivityResult(iRequestCode, iResultCode, pData);
+	}
 }

@@ -24,6 +24,8 @@ namespace Android.App
 	/// - ScreenWidth/ScreenHeight (env ANDROID_SCREEN_WIDTH/ANDROID_SCREEN_HEIGHT, default 800x1280); SetScreenSize(w, h)
 	///   changes them and lays the content out again.
 	/// - StartedActivities: intents passed to StartActivity (nothing starts); SendBroadcast(intent) reaches registered receivers.
+	///   InstallPackage(name) installs an app, as a person finishing the package installer does.
+	/// - UsbControlTransfers: the control transfers made on USB connections, each its setup packet and the data sent.
 	/// - Errors: exceptions that escaped work posted to the UI thread (after AndroidEnvironment.UnhandledExceptionRaiser).
 	/// </summary>
 	public static class ActivityHost
@@ -49,6 +51,7 @@ namespace Android.App
 		public static Dialog[] Dialogs { get { lock (s_aDialogs) return s_aDialogs.ToArray(); } }
 		public static Intent[] StartedActivities { get { lock (s_aStarted) return s_aStarted.ToArray(); } }
 		public static Exception[] Errors { get { lock (s_aErrors) return s_aErrors.ToArray(); } }
+		public static byte[][] UsbControlTransfers { get { lock (Android.Hardware.Usb.UsbDeviceConnection.s_aControlTransfers) return Android.Hardware.Usb.UsbDeviceConnection.s_aControlTransfers.ToArray(); } }
 
 		static int EnvInt(string sName, int iDefault) => int.TryParse(System.Environment.GetEnvironmentVariable(sName), out int i) ? i : iDefault;
 
@@ -273,6 +276,7 @@ namespace Android.App
 		}
 
 		internal static void StartActivity(Intent pIntent) { lock (s_aStarted) s_aStarted.Add(pIntent); }
+		public static void InstallPackage(string sPackageName) { lock (Android.Content.PM.PackageManager.s_aInstalled) Android.Content.PM.PackageManager.s_aInstalled.Add(sPackageName); }
 		internal static void RegisterReceiver(BroadcastReceiver r, IntentFilter f) { lock (s_aReceivers) s_aReceivers.Add((r, f)); }
 		internal static void UnregisterReceiver(BroadcastReceiver r)
 		{
@@ -290,11 +294,15 @@ namespace Android.App
 		}
 	}
 
+	public enum Result { Canceled = 0, Ok = -1 }
+
 	public class Activity : ContextWrapper
 	{
 		internal View m_pContentView;
 
 		protected internal virtual void OnCreate(Bundle savedInstanceState) { }
+		protected internal virtual void OnActivityResult(int requestCode, Result resultCode, Intent data) { }
+		public void StartActivityForResult(Intent pIntent, int iRequestCode) { StartActivity(pIntent); }
 
 		public View CurrentFocus { get; internal set; }
 		public bool IsFinishing { get; private set; }

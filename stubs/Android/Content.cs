@@ -68,6 +68,7 @@ namespace Android.Content
 		ActivityFlags m_iFlags;
 		public Intent PutExtra(string sName, Java.Lang.Object pValue) { m_aExtras[sName] = pValue; return this; }
 		public Java.Lang.Object GetParcelableExtra(string sName) => m_aExtras.TryGetValue(sName, out var p) ? p : null;
+		public string GetStringExtra(string sName) => GetParcelableExtra(sName)?.ToString();
 	}
 
 	public class IntentFilter : Java.Lang.Object
@@ -116,10 +117,11 @@ namespace Android.Content.Res
 
 namespace Android.Content.PM
 {
-	/// <summary>No other app is installed on the stand-in.</summary>
+	/// <summary>No other app is installed on the stand-in until the host installs one (ActivityHost.InstallPackage).</summary>
 	public sealed class PackageManager : Java.Lang.Object
 	{
 		internal static readonly PackageManager s_pInstance = new PackageManager();
-		public Intent GetLaunchIntentForPackage(string sPackageName) => null;
+		internal static readonly HashSet<string> s_aInstalled = new HashSet<string>();
+		public Intent GetLaunchIntentForPackage(string sPackageName) { lock (s_aInstalled) return s_aInstalled.Contains(sPackageName) ? new Intent("android.intent.action.MAIN") : null; }
 	}
 }

@@ -102,6 +102,10 @@ namespace Android.Graphics
 		internal Bitmap(int w, int h) { Width = w; Height = h; m_aPixels = new int[w * h]; }
 		public int Width { get; }
 		public int Height { get; }
+		public int GetPixel(int x, int y) => m_aPixels[y * Width + x];
+		public void SetPixel(int x, int y, int color) { m_aPixels[y * Width + x] = color; }
+		public Bitmap Copy(Config config, bool isMutable) { var b = new Bitmap(Width, Height); m_aPixels.CopyTo(b.m_aPixels, 0); return b; }
+		public sealed class Config : Java.Lang.Object { public static readonly Config Argb8888 = new Config(); }
 
 		public static Bitmap CreateScaledBitmap(Bitmap src, int dstWidth, int dstHeight, bool filter)
 		{

@@ -44,6 +44,14 @@ public class App
 		Android.App.ActivityHost.RunSync(() => CWndMobile.SelectPage(CPageLogin.Instance));
 	}
 
+	static string s_sBackOffice;
+
+	/// <summary>The back-office server stand-in, started once per test run (any free port); its address.</summary>
+	public static string BackOffice()
+	{
+		lock (Storage) return s_sBackOffice ??= "http://127.0.0.1:" + global::BackOffice.BackOfficeServer.Start(0) + "/";
+	}
+
 	/// <summary>Writes a registry file (root Packet) into the data folder.</summary>
 	public static void Registry(string sFile, string sRows)
 	{

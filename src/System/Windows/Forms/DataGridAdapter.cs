@@ -45,6 +45,9 @@ namespace System.Windows.Forms
 		/// </summary>
 		public string CellToString(int iRow, DataGridColumn pColumn)
 		{
+			// A column without a mapping (a spacer) shows nothing.
+			if (String.IsNullOrEmpty(pColumn.MappingName))
+				return "";
 			object pValue = m_pDataTable.DefaultView[iRow][pColumn.MappingName];
 			if (pValue == null || pValue == DBNull.Value)
 				return "";
