@@ -58,13 +58,21 @@ public static class Host
 	{
 		if (!pControl.Visible) return;
 		string sText = pControl is CTextBox || pControl is CButton || pControl is CLabel || pControl is CCheckBox ? pControl.Text : null;
-		if (!string.IsNullOrEmpty(sText) || pControl is CTextBox || pControl is CButton)
+		if (!string.IsNullOrEmpty(sText) || pControl is CTextBox || pControl is CButton || pControl is CPictureBox)
 			pText.AppendLine(pControl.GetType().Name + (string.IsNullOrEmpty(pControl.Name) ? "" : " " + pControl.Name) + ": " + (sText ?? "").Replace("\r", "").Replace("\n", " / "));
 		if (pControl is DataGrid pGrid && pGrid.Adapter != null)
 		{
 			DataTable pTable = pGrid.Adapter.m_pDataTable;
 			foreach (DataRow pRow in pTable.Rows)
 				pText.AppendLine("  row: " + string.Join(" | ", pRow.ItemArray));
+		}
+		// A browser's page as its text lines (the print preview).
+		if (pControl is WebBrowser pBrowser && pBrowser.Url != null && System.IO.File.Exists(pBrowser.Url.LocalPath))
+		{
+			string sPage = System.IO.File.ReadAllText(pBrowser.Url.LocalPath);
+			sPage = System.Text.RegularExpressions.Regex.Replace(sPage.Substring(Math.Max(0, sPage.IndexOf("<body"))).Replace("<br>", "\n"), "<[^>]*>", "");
+			foreach (string sLine in System.Net.WebUtility.HtmlDecode(sPage).Replace((char)160, (char)32).Split('\n'))
+				if (sLine.Trim().Length > 0) pText.AppendLine("  page: " + sLine.TrimEnd());
 		}
 		for (int i = 0; i < pControl.Controls.Count; i++) Walk(pControl.Controls[i], pText);
 	}

@@ -8,13 +8,23 @@ using System.Threading;
 /// </summary>
 public static class Program
 {
+	/// <summary>The stand-ins' and the program's threads end with the host.</summary>
 	public static int Main()
+	{
+		int iResult = Run();
+		Environment.Exit(iResult);
+		return iResult;
+	}
+
+	static int Run()
 	{
 		StartDevices(9701);
 		Host.Start();
 		StartBackOffice(BackOffice.BackOfficeServer.DefaultPort());
+		StartRegister(int.Parse(Environment.GetEnvironmentVariable("REGISTER_PORT") ?? "20000"));
 		StartFurs(8092);
 		StartPrinter(9100);
+		StartMaps(Maps.MapsServer.DefaultPort());
 		Console.Write(Host.Screen());
 		string sLine;
 		while ((sLine = Console.ReadLine()) != null)
@@ -34,9 +44,10 @@ public static class Program
 				case "pick": bDone = Host.Pick(sArgument); break;
 				case "wait": Thread.Sleep(int.Parse(sArgument)); break;
 				case "scan": s_pScanner.Send(sArgument); Thread.Sleep(500); break;
+				case "furs": if (sArgument == "stop") Furs.FursService.Stop(); else Furs.FursService.Start(8092); break;
 				case "show": break;
 				case "quit": return 0;
-				default: Console.WriteLine("? commands: tap, type, key, pick, wait, scan, show, quit"); continue;
+				default: Console.WriteLine("? commands: tap, type, key, pick, wait, scan, furs stop|start, show, quit"); continue;
 			}
 			if (!bDone) Console.WriteLine("(not found: " + sArgument + ")");
 			Console.Write(Host.Screen());
@@ -96,9 +107,41 @@ public static class Program
 		{
 			System.Xml.XmlElement pMobile = COptions.m_pOptions["Options"]["Mobile"];
 			if (pMobile.GetAttribute("sDownloadsAddress") == "") pMobile.SetAttribute("sDownloadsAddress", sUrl + "downloads/");
+			// The registry editors (Šifranti) log in with the service account.
+			if (pMobile.GetAttribute("sServiceUsername") == "") { pMobile.SetAttribute("sServiceUsername", "servis"); pMobile.SetAttribute("sServicePassword", "servis123"); }
 			COptions.SaveOptions();
 			if (pMobile.GetAttribute("sServiceAddress") != "") return;
 			pMobile.SetAttribute("sServiceAddress", sUrl);
+			COptions.SaveOptions();
+		});
+	}
+
+	/// <summary>
+	/// The tax-payer register stand-in in-process on loopback ($REGISTER_PORT, default 20000); the partner editor's register search
+	/// (Options/Mobile@sRpsAddress) points at it unless set.
+	/// </summary>
+	static void StartRegister(int iPort)
+	{
+		string sAddress = "127.0.0.1:" + Register.RegisterServer.Start(iPort);
+		Android.App.ActivityHost.RunSync(() =>
+		{
+			System.Xml.XmlElement pMobile = COptions.m_pOptions["Options"]["Mobile"];
+			if (pMobile.GetAttribute("sRpsAddress") == "") pMobile.SetAttribute("sRpsAddress", sAddress);
+			COptions.SaveOptions();
+		});
+	}
+
+	/// <summary>
+	/// The maps service stand-in in-process on loopback ($MAPS_PORT, default 18093); the passenger transport's
+	/// place search, place details and distance (Options/Mobile@sMapsAddress) point at it unless set.
+	/// </summary>
+	static void StartMaps(int iPort)
+	{
+		string sAddress = "http://127.0.0.1:" + Maps.MapsServer.Start(iPort);
+		Android.App.ActivityHost.RunSync(() =>
+		{
+			System.Xml.XmlElement pMobile = COptions.m_pOptions["Options"]["Mobile"];
+			if (pMobile.GetAttribute("sMapsAddress") == "") pMobile.SetAttribute("sMapsAddress", sAddress);
 			COptions.SaveOptions();
 		});
 	}

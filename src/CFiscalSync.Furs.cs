@@ -51,7 +51,6 @@ internal partial class CFiscalSync
             {
                 CDebug.Write("CFiscalSync::Verify: " + CTranslator.Translate("FiscalSync_5A1F0201", "Rezultat davčnega potrjevanja ni prišel pravočasno."));
             }
-            CPageCashier.FiscalSyncErrorCheckImmediately();
             return pTicket.m_bFinished && pTicket.m_bSuccessful;
         }
         catch (Exception pException)

@@ -921,16 +921,6 @@ internal partial class CFunctions
 
     #region Missing members
 
-    public static void FinalizeMainLoop(object pArguments)
-    {
-        throw new NotImplementedException("area: documents");
-    }
-
-    public static void FinalizeFifoMainLoop(object pArguments)
-    {
-        throw new NotImplementedException("area: documents");
-    }
-
     public static Boolean AskUpgradeVersionMainLoop_Completed(object[] aArguments)
     {
         try
@@ -951,24 +941,6 @@ internal partial class CFunctions
             CDebug.Show(sError, CDebug.Error);
         }
         return false;
-    }
-
-    public static void PrintDocument(TDocumentInfo pDocumentInfo, Boolean bPreview, Boolean bCopy, CPage pReturnPage,
-        QuareTra.CPagePrintPreview.ReturnFunction pReturnFunctionPositive, QuareTra.CPagePrintPreview.ReturnFunction pReturnFunctionNegative,
-        QuareTra.CPagePrintPreview.ReturnFunction pReturnFunctionImportCashier, QuareTra.CPagePrintPreview.ReturnFunction pReturnFunctionCopyDocument,
-        object[] aArguments)
-    {
-        throw new NotImplementedException("area: documents");
-    }
-
-    public static void IncrementCopy(TDocumentInfo pDocumentInfo)
-    {
-        throw new NotImplementedException("area: documents");
-    }
-
-    public static TDocumentInfo StornoDocument(TDocumentInfo pDocumentInfo, String sReason)
-    {
-        throw new NotImplementedException("area: documents");
     }
 
     #endregion

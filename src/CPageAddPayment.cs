@@ -425,18 +425,150 @@ internal partial class CPageAddPayment: CPage
 	/// </summary>
 	public delegate void ReturnFunction(bool bDialogResult, object[] aArguments);
 
+	/// <summary>
+	/// A new payment starts empty; an existing one (m_iPayment) is read from the server.
+	/// </summary>
+	public override bool InitializePage()
+	{
+		try
+		{
+			if (this.m_pType.Items.Count == 0)
+			{
+				this.m_pType.Items.Add(new CComboBoxItem(null, "Izberite tip plačila"));
+				this.m_pType.Items.Add(new CComboBoxItem(1, "Gotovina"));
+				this.m_pType.Items.Add(new CComboBoxItem(2, "Kartica"));
+				this.m_pType.Items.Add(new CComboBoxItem(3, "Transakcijski račun"));
+				this.m_pType.Items.Add(new CComboBoxItem(4, "Drugo"));
+			}
+			this.Fill(CPageRegistry.NewRow("Payment", "iSort", 1, "iNumCopies", 1));
+			if (this.m_iPayment != null)
+			{
+				XmlElement pXmlPayment = null;
+				CPageRegistry.Request(delegate { pXmlPayment = CPageRegistry.Row(this.m_pServiceSession, "Payment.xml", "Payment", this.m_iPayment); }, delegate
+				{
+					if (pXmlPayment == null) { CDebug.Show("Plačilo ne obstaja.", CDebug.Error); this.InitializePage_Failed(); return; }
+					this.Fill(pXmlPayment);
+				}, this.InitializePage_Failed);
+			}
+			return true;
+		}
+		catch (Exception ex)
+		{
+			string str = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(str);
+			CDebug.Write(str);
+			CDebug.SendMail("Debug report", str);
+			CDebug.Show(str, CDebug.Error);
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Shows a payment row in the fields.
+	/// </summary>
+	public void Fill(XmlElement pXmlPayment)
+	{
+		this.m_pType.m_pValue = CXml.XmlToPInt32(pXmlPayment.GetAttribute("iType"));
+		this.m_pDefault.Checked = CXml.XmlToNBoolean(pXmlPayment.GetAttribute("bDefault"));
+		this.m_pTitle.m_pData = pXmlPayment.GetAttribute("sTitle");
+		this.m_pTitle.Text = pXmlPayment.GetAttribute("sTitle");
+		this.m_pValue.m_pData = CXml.XmlToPDecimal(pXmlPayment.GetAttribute("iValue"));
+		this.m_pValue.Text = this.m_pValue.m_pData == null ? null : ((decimal)this.m_pValue.m_pData).ToString("0.0000#", new System.Globalization.CultureInfo("sl-SI"));
+		this.m_pSort.m_pValue = CXml.XmlToNInt32(pXmlPayment.GetAttribute("iSort"));
+		this.m_pShowCurrency.Checked = CXml.XmlToNBoolean(pXmlPayment.GetAttribute("bShowCurrency"));
+		this.m_pNumCopies.m_pValue = CXml.XmlToNInt32(pXmlPayment.GetAttribute("iNumCopies"));
+		this.m_pCashDrawer.Checked = CXml.XmlToNBoolean(pXmlPayment.GetAttribute("bCashDrawer"));
+		this.OnValueChanged(this.m_pType, null);
+	}
+
+	/// <summary>
+	/// Only a cash payment can be the basic cash payment.
+	/// </summary>
 	public void OnValueChanged(object pSender, EventArgs pEventArgs)
 	{
-		throw new NotImplementedException("area: registry");
+		try
+		{
+			if (pSender == this.m_pType)
+			{
+				this.m_pSettingsLayout["pDefaultContainer"].m_bVisible = (this.m_pType.m_pValue as int?) == 1;
+				if ((this.m_pType.m_pValue as int?) != 1)
+				{
+					this.m_pDefault.Checked = false;
+				}
+			}
+		}
+		catch (Exception ex)
+		{
+			string str = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(str);
+			CDebug.Write(str);
+			CDebug.SendMail("Debug report", str);
+			CDebug.Show(str, CDebug.Error);
+		}
 	}
 
+	/// <summary>
+	/// The type and the title are required. The payment is stored on the server, then the caller
+	/// gets its id.
+	/// </summary>
 	public void Submit()
 	{
-		throw new NotImplementedException("area: registry");
+		try
+		{
+			string sTitle = this.m_pTitle.m_pData as string;
+			if (this.m_pType.m_pValue == null)
+			{
+				CDebug.Show("Tip plačila ni izbran.", CDebug.Error);
+				return;
+			}
+			if (sTitle == null || sTitle.Trim().Equals(""))
+			{
+				CDebug.Show("Naziv plačila ni vpisan.", CDebug.Error);
+				return;
+			}
+			XmlElement pXmlPayment = CPageRegistry.NewRow("Payment", "iPayment", this.m_iPayment, "iType", this.m_pType.m_pValue, "bDefault", this.m_pDefault.Checked, "sTitle", sTitle.Trim(),
+				"iValue", this.m_pValue.m_pData, "iSort", this.m_pSort.m_pValue, "bShowCurrency", this.m_pShowCurrency.Checked, "iNumCopies", this.m_pNumCopies.m_pValue, "bCashDrawer", this.m_pCashDrawer.Checked);
+			int iPayment = 0;
+			CPageRegistry.Request(delegate { iPayment = CPageRegistry.Save(this.m_pServiceSession, "Payment.xml", pXmlPayment); }, delegate
+			{
+				if (this.m_pReturnFunction == null) return;
+				CPageAddPayment.ReturnFunction pReturnFunction = this.m_pReturnFunction;
+				this.m_pReturnFunction = null;
+				pReturnFunction(true, new object[] { iPayment });
+			}, null);
+		}
+		catch (Exception ex)
+		{
+			string str = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(str);
+			CDebug.Write(str);
+			CDebug.SendMail("Debug report", str);
+			CDebug.Show(str, CDebug.Error);
+		}
 	}
 
+	/// <summary>
+	/// Return point from CPageInput: aArguments[0] is the field's button, which takes the value.
+	/// </summary>
 	public void SetValue(bool bDialogResult, object[] aArguments)
 	{
-		throw new NotImplementedException("area: registry");
+		try
+		{
+			CWndMobile.SelectPage(CPageAddPayment.Instance, false);
+			if (bDialogResult)
+			{
+				CButton pButton = aArguments[0] as CButton;
+				pButton.m_pData = CPageInput.Instance.m_pValue;
+				pButton.Text = pButton.m_pData is decimal ? ((decimal)pButton.m_pData).ToString("0.0000#", new System.Globalization.CultureInfo("sl-SI")) : pButton.m_pData as string;
+			}
+		}
+		catch (Exception ex)
+		{
+			string str = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(str);
+			CDebug.Write(str);
+			CDebug.SendMail("Debug report", str);
+			CDebug.Show(str, CDebug.Error);
+		}
 	}
 }

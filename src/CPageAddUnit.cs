@@ -271,8 +271,71 @@ internal partial class CPageAddUnit : CPage
 		}
 	}
 
+	/// <summary>
+	/// A new unit starts empty; an existing one (m_iUnit) is read from the server.
+	/// </summary>
+	[return: MarshalAs(UnmanagedType.U1)]
+	public override bool InitializePage()
+	{
+		try
+		{
+			m_pTitle.m_pData = null;
+			m_pTitle.Text = null;
+			m_pWeight.Checked = false;
+			if (m_iUnit != null)
+			{
+				XmlElement pXmlUnit = null;
+				CPageRegistry.Request(delegate { pXmlUnit = CPageRegistry.Row(m_pServiceSession, "Units.xml", "Unit", m_iUnit); }, delegate
+				{
+					if (pXmlUnit == null) { CDebug.Show("Enota ne obstaja.", CDebug.Error); InitializePage_Failed(); return; }
+					m_pTitle.m_pData = pXmlUnit.GetAttribute("sTitle");
+					m_pTitle.Text = pXmlUnit.GetAttribute("sTitle");
+					m_pWeight.Checked = CXml.XmlToNBoolean(pXmlUnit.GetAttribute("bWeight"));
+				}, InitializePage_Failed);
+			}
+			return true;
+		}
+		catch (Exception pException)
+		{
+			string d = pException.Message + "(" + pException.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(d);
+			CDebug.Write(d);
+			CDebug.SendMail("Debug report", d);
+			CDebug.Show(d, CDebug.Error);
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// The title is required. The unit is stored on the server, then the caller gets its id.
+	/// </summary>
 	public void Submit()
 	{
-		throw new NotImplementedException("area: registry");
+		try
+		{
+			string sTitle = m_pTitle.m_pData as string;
+			if (sTitle == null || sTitle.Trim().Equals(""))
+			{
+				CDebug.Show("Naziv enote ni vpisan.", CDebug.Error);
+				return;
+			}
+			XmlElement pXmlUnit = CPageRegistry.NewRow("Unit", "iUnit", m_iUnit, "sTitle", sTitle.Trim(), "bWeight", m_pWeight.Checked);
+			int iUnit = 0;
+			CPageRegistry.Request(delegate { iUnit = CPageRegistry.Save(m_pServiceSession, "Units.xml", pXmlUnit); }, delegate
+			{
+				if (m_pReturnFunction == null) return;
+				ReturnFunction pReturnFunction = m_pReturnFunction;
+				m_pReturnFunction = null;
+				pReturnFunction(true, new object[] { iUnit });
+			}, null);
+		}
+		catch (Exception pException)
+		{
+			string d = pException.Message + "(" + pException.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(d);
+			CDebug.Write(d);
+			CDebug.SendMail("Debug report", d);
+			CDebug.Show(d, CDebug.Error);
+		}
 	}
 }

@@ -422,13 +422,176 @@ partial class CPageAddUser : CPage
 
     #endregion
 
-	public void OnSubmit(object pSender, EventArgs pEventArgs)
-	{
-		throw new NotImplementedException("area: registry");
-	}
+    #region Page
 
-	public void InitializeScreen()
-	{
-		throw new NotImplementedException("area: registry");
-	}
+    /// <summary>
+    /// A new user starts empty; an existing one (m_iUser) is read from the server.
+    /// </summary>
+    public override bool InitializePage()
+    {
+        try
+        {
+            Fill(CPageRegistry.NewRow("User", "bFursAllowCreateReceipt", true, "bFursSlovenianOperator", true));
+            if (m_iUser != null)
+            {
+                System.Xml.XmlElement pXmlUser = null;
+                CPageRegistry.Request(delegate { pXmlUser = CPageRegistry.Row(m_pServiceSession, "User.xml", "User", m_iUser); }, delegate
+                {
+                    if (pXmlUser == null) { CDebug.Show("Uporabnik ne obstaja.", CDebug.Error); InitializePage_Failed(); return; }
+                    Fill(pXmlUser);
+                }, InitializePage_Failed);
+            }
+            return true;
+        }
+        catch (Exception e)
+        {
+            string sStackTrace = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sStackTrace);
+            CDebug.Write(sStackTrace);
+            CDebug.SendMail("Debug report", sStackTrace);
+            CDebug.Show(sStackTrace, CDebug.Error);
+        }
+        return false;
+    }
+
+    /// <summary>
+    /// Shows a user row in the fields.
+    /// </summary>
+    public void Fill(System.Xml.XmlElement pXmlUser)
+    {
+        m_pTitle.m_pData = pXmlUser.GetAttribute("sTitle");
+        m_pUsername.m_pData = pXmlUser.GetAttribute("sUsername");
+        m_pPassword.m_pData = pXmlUser.GetAttribute("sPassword");
+        m_pFursOperatorTaxNumber.m_pData = pXmlUser.GetAttribute("sFursOperatorTaxNumber");
+        m_pFursAllowCreateReceipt.m_pValue = CXml.XmlToNBoolean(pXmlUser.GetAttribute("bFursAllowCreateReceipt"));
+        m_pFursSlovenianOperator.m_pValue = CXml.XmlToNBoolean(pXmlUser.GetAttribute("bFursSlovenianOperator"));
+        InitializeScreen();
+    }
+
+    /// <summary>
+    /// The fields' texts (the password as bullets); the operator's Slovenian tax number is asked
+    /// only of a user who issues receipts.
+    /// </summary>
+    public void InitializeScreen()
+    {
+        try
+        {
+            string sPassword = m_pPassword.m_pData as string;
+            m_pTitle.Text = m_pTitle.m_pData as string;
+            m_pUsername.Text = m_pUsername.m_pData as string;
+            m_pPassword.Text = (sPassword != null && !sPassword.Equals("") ? CFormat.Format("", CFormat.Left, "•", sPassword.Length) : null);
+            m_pFursOperatorTaxNumber.Text = m_pFursOperatorTaxNumber.m_pData as string;
+
+            bool bAllowCreateReceipt = m_pFursAllowCreateReceipt.m_pValue as bool? == true;
+            m_pSettingsLayout["pFursSlovenianOperatorContainer"].m_bVisible = bAllowCreateReceipt;
+            m_pSettingsLayout["pFursOperatorTaxNumberContainer"].m_bVisible = bAllowCreateReceipt && m_pFursSlovenianOperator.m_pValue as bool? == true;
+        }
+        catch (Exception e)
+        {
+            string sStackTrace = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sStackTrace);
+            CDebug.Write(sStackTrace);
+            CDebug.SendMail("Debug report", sStackTrace);
+            CDebug.Show(sStackTrace, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// Potrdi stores, Prekliči answers false; a field button opens the input page with its value.
+    /// </summary>
+    public void OnSubmit(object pSender, EventArgs pEventArgs)
+    {
+        try
+        {
+            if (pSender == m_pSubmit)
+            {
+                Submit();
+            }
+
+            if (pSender == m_pCancel && m_pReturnFunction != null)
+            {
+                ReturnFunction pReturnFunction = m_pReturnFunction;
+                m_pReturnFunction = null;
+                pReturnFunction(false, null);
+            }
+
+            if (pSender == m_pTitle || pSender == m_pUsername || pSender == m_pPassword || pSender == m_pFursOperatorTaxNumber)
+            {
+                CPageInput.Instance.Reset();
+                CPageInput.Instance.m_pType = typeof(string);
+                CPageInput.Instance.m_pValue = (pSender as CButton).m_pData;
+                if (pSender == m_pTitle) CPageInput.Instance.m_sDescription = "Vnesite naziv uporabnika";
+                if (pSender == m_pUsername) CPageInput.Instance.m_sDescription = "Vnesite uporabniško ime";
+                if (pSender == m_pPassword)
+                {
+                    CPageInput.Instance.m_sDescription = "Vnesite geslo uporabnika";
+                    CPageInput.Instance.m_bPassword = true;
+                    CPageInput.Instance.m_bCapsLock = false;
+                }
+                if (pSender == m_pFursOperatorTaxNumber)
+                {
+                    CPageInput.Instance.m_sDescription = "Vnesite davčno številko uporabnika";
+                    CPageInput.Instance.m_bForceKeypad = true;
+                }
+                CPageInput.Instance.m_pReturnFunction = SetValue;
+                CPageInput.Instance.m_aArguments = new object[] { pSender };
+                CWndMobile.SelectPage(CPageInput.Instance);
+            }
+        }
+        catch (Exception e)
+        {
+            string sStackTrace = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sStackTrace);
+            CDebug.Write(sStackTrace);
+            CDebug.SendMail("Debug report", sStackTrace);
+            CDebug.Show(sStackTrace, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The title, and the tax number of an operator with a Slovenian one, are required. The user is
+    /// stored on the server, then the caller gets its id.
+    /// </summary>
+    public void Submit()
+    {
+        try
+        {
+            string sTitle = m_pTitle.m_pData as string;
+            string sTaxNumber = m_pSettingsLayout["pFursOperatorTaxNumberContainer"].m_bVisible ? m_pFursOperatorTaxNumber.m_pData as string : null;
+            if (sTitle == null || sTitle.Trim().Equals(""))
+            {
+                CDebug.Show("Naziv uporabnika ni vpisan.", CDebug.Error);
+                return;
+            }
+            if (m_pSettingsLayout["pFursOperatorTaxNumberContainer"].m_bVisible && (sTaxNumber == null || sTaxNumber.Trim().Equals("")))
+            {
+                CDebug.Show("Davčna številka uporabnika ni vpisana.", CDebug.Error);
+                return;
+            }
+            System.Xml.XmlElement pXmlUser = CPageRegistry.NewRow("User", "iUser", m_iUser, "sTitle", sTitle.Trim(), "sUsername", m_pUsername.m_pData, "sPassword", m_pPassword.m_pData,
+                "bFursAllowCreateReceipt", m_pFursAllowCreateReceipt.m_pValue, "bFursSlovenianOperator", m_pFursSlovenianOperator.m_pValue, "sFursOperatorTaxNumber", sTaxNumber);
+            int iUser = 0;
+            CPageRegistry.Request(delegate { iUser = CPageRegistry.Save(m_pServiceSession, "User.xml", pXmlUser); }, delegate
+            {
+                if (m_pReturnFunction == null) return;
+                ReturnFunction pReturnFunction = m_pReturnFunction;
+                m_pReturnFunction = null;
+                pReturnFunction(true, new object[] { iUser });
+            }, null);
+        }
+        catch (Exception e)
+        {
+            string sStackTrace = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sStackTrace);
+            CDebug.Write(sStackTrace);
+            CDebug.SendMail("Debug report", sStackTrace);
+            CDebug.Show(sStackTrace, CDebug.Error);
+        }
+    }
+
+    #endregion
 }

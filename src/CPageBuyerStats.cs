@@ -193,6 +193,7 @@ class CPageBuyerStats : CPage
 			foreach (DictionaryEntry pBuyerStatLayoutEntry in m_pBuyerStatsLayouts)
 			{
 				TBuyerStatLayout pBuyerStatLayout = pBuyerStatLayoutEntry.Value as TBuyerStatLayout;
+				if (pBuyerStatLayout.m_pControl == pOwner) m_pBuyerStats[pBuyerStatLayout.m_iBuyerStat] = pKey.m_pData;
 			}
 		}
 		catch (Exception e)
@@ -261,8 +262,120 @@ class CPageBuyerStats : CPage
 		;
 	}
 
+	/// <summary>
+	/// One row per buyer statistic (BuyerStat.xml: iBuyerStat, sTitle, iOffice empty for every
+	/// office) that has values (BuyerStVa.xml: BuyerStatValue iBuyerStatValue, iBuyerStat, sTitle),
+	/// a key per value; each display starts with no answer.
+	/// </summary>
+	public override bool InitializePage()
+	{
+		String sException;
+
+		try
+		{
+			if (m_pSettingsLayout != null) m_pScrollablePanel.Controls.Remove(m_pSettingsLayout);
+			m_bRecreateControls = false;
+			m_pBuyerStats = new Hashtable();
+			m_pBuyerStatsLayouts = new Hashtable();
+
+			ArrayList aBuyerStats = new ArrayList();
+			String sRows = "";
+			foreach (XmlElement pXmlBuyerStat in CMobile.m_pBuyerStats["Packet"].SelectNodes("BuyerStat"))
+			{
+				int iBuyerStat = CXml.XmlToNInt32(pXmlBuyerStat.GetAttribute("iBuyerStat"));
+				if (CMobile.m_pBuyerStatsIndex[iBuyerStat] != pXmlBuyerStat) continue;
+				if (pXmlBuyerStat.GetAttribute("iOffice") != "" && CXml.XmlToNInt32(pXmlBuyerStat.GetAttribute("iOffice")) != m_iOffice) continue;
+				XmlNodeList aValues = CMobile.m_pBuyerStatsValues["Packet"].SelectNodes("BuyerStatValue[@iBuyerStat='" + iBuyerStat + "' and not(@bDeleted='1')]");
+				if (aValues.Count == 0) continue;
+				aBuyerStats.Add(new Object[] { pXmlBuyerStat, aValues });
+				sRows += "<tr height=\"" + (24 + 44 * ((aValues.Count + 2) / 3)) + "px\"><td width=\"*\" id=\"pBuyerStat" + aBuyerStats.Count + "\"></td></tr>";
+			}
+
+			m_pSettingsLayout = new CPanel();
+			m_pSettingsLayout.Initialize("<table cellspacing=\"3px\"><tr height=\"0px\" id=\"pMainContainer\"><td width=\"*\"><table id=\"pContainer\" cellspacing=\"2px\">" +
+				sRows + "</table></td><td width=\"8px\"></td></tr></table>");
+			(m_pSettingsLayout["pContainer"].m_pPanel as CPanel).TotalHeightChanged += new EventHandler(OnTotalHeightChanged);
+
+			for (int i = 0; i < aBuyerStats.Count; i++)
+			{
+				XmlElement pXmlBuyerStat = (aBuyerStats[i] as Object[])[0] as XmlElement;
+				XmlNodeList aValues = (aBuyerStats[i] as Object[])[1] as XmlNodeList;
+				TBuyerStatLayout pBuyerStatLayout = new TBuyerStatLayout();
+				pBuyerStatLayout.m_iBuyerStat = CXml.XmlToNInt32(pXmlBuyerStat.GetAttribute("iBuyerStat"));
+				pBuyerStatLayout.m_pXmlBuyerStat = pXmlBuyerStat;
+				pBuyerStatLayout.m_pLayout = new CPanel();
+				pBuyerStatLayout.m_pLayout.Initialize("<table><tr height=\"20px\"><td width=\"*\" id=\"pTitle\" style=\"font-size: 10px; font-weight: bold;\"></td></tr><tr height=\"*\"><td width=\"*\" id=\"pValues\"></td></tr></table>");
+				pBuyerStatLayout.m_pLayout["pTitle"].Label.Text = pXmlBuyerStat.GetAttribute("sTitle");
+
+				CTouchScreen pTouchScreen = new CTouchScreen((aValues.Count + 2) / 3, Math.Min(aValues.Count, 3), typeof(CTouchScreen.CKey));
+				for (int j = 0; j < aValues.Count; j++)
+				{
+					XmlElement pXmlValue = aValues[j] as XmlElement;
+					CPageCashier.TBuyerStatValue pValue = new CPageCashier.TBuyerStatValue();
+					pValue.m_pValue = CXml.XmlToNInt32(pXmlValue.GetAttribute("iBuyerStatValue"));
+					pValue.m_sValue = pXmlValue.GetAttribute("sTitle");
+					CTouchScreen.CKey pKey = pTouchScreen.Keys(j / 3, j % 3);
+					pKey.m_pData = pValue;
+					pKey.Text = pValue.m_sValue;
+					pKey.BackColor = System.Drawing.Color.DarkGray;
+					pKey.ForeColor = System.Drawing.Color.Black;
+				}
+				pTouchScreen.Submit += new CTouchScreen.TouchEventHandler(OnSubmit);
+				pBuyerStatLayout.m_pLayout["pValues"].Controls.Add(pTouchScreen);
+				pBuyerStatLayout.m_pControl = pTouchScreen;
+				m_pSettingsLayout["pBuyerStat" + (i + 1)].Controls.Add(pBuyerStatLayout.m_pLayout);
+				m_pBuyerStatsLayouts[pBuyerStatLayout.m_iBuyerStat] = pBuyerStatLayout;
+			}
+
+			m_pScrollablePanel.Controls.Add(m_pSettingsLayout);
+			m_pSettingsLayout.PositionPanel();
+			m_pSettingsLayout["pMainContainer"].m_iHeight = (int)((m_pSettingsLayout["pContainer"].m_pOwner as CPanel).m_iTotalHeight);
+			return true;
+		}
+		catch (Exception e)
+		{
+			sException = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sException);
+			CDebug.Write(sException);
+			CDebug.SendMail("Debug report", sException);
+			CDebug.Show(sException, CDebug.Error);
+		}
+		return false;
+	}
+
+	/// <summary>
+	/// Cancel answers false; submit answers true once every statistic has its value in m_pBuyerStats
+	/// (iBuyerStat -> CPageCashier.TBuyerStatValue).
+	/// </summary>
 	public void OnSubmit(object pSender, EventArgs pEventArgs)
 	{
-		throw new NotImplementedException("area: sale-more");
+		String sException;
+
+		try
+		{
+			if (pSender == m_pCancel)
+			{
+				m_pReturnFunction(false, m_aArguments);
+				return;
+			}
+			foreach (DictionaryEntry pBuyerStatLayoutEntry in m_pBuyerStatsLayouts)
+			{
+				TBuyerStatLayout pBuyerStatLayout = pBuyerStatLayoutEntry.Value as TBuyerStatLayout;
+				if (m_pBuyerStats[pBuyerStatLayout.m_iBuyerStat] == null)
+				{
+					CDebug.Show("Izberite vrednost: " + pBuyerStatLayout.m_pXmlBuyerStat.GetAttribute("sTitle") + ".", CDebug.Error);
+					return;
+				}
+			}
+			m_pReturnFunction(true, m_aArguments);
+		}
+		catch (Exception e)
+		{
+			sException = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(sException);
+			CDebug.Write(sException);
+			CDebug.SendMail("Debug report", sException);
+			CDebug.Show(sException, CDebug.Error);
+		}
 	}
 }

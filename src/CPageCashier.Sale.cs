@@ -151,7 +151,11 @@ partial class CPageCashier : CPage
                 CPageMenuCashier.Instance.m_iDocumentType = m_pCurrentTable.m_iDocumentType;
                 CWndMobile.SelectPage(CPageMenuCashier.Instance);
             }
-            else if (pSender == m_pTable) CWndMobile.SelectPage(CPageTables.Instance);
+            else if (pSender == m_pTable)
+            {
+                CPageTables.Instance.m_pReturnFunction = SetTable;
+                CWndMobile.SelectPage(CPageTables.Instance);
+            }
             else if (pSender == m_pPrintLastDocument) PrintLastDocument(Instance, PrintLastDocument_Complete);
             else if (pSender == m_pPartner)
             {
@@ -270,6 +274,7 @@ partial class CPageCashier : CPage
     {
         try
         {
+            if (m_bAddingDocument) return;
             XmlElement pXmlItem = CMobile.m_pItemsIndex[iItem] as XmlElement;
             if (pXmlItem == null)
             {
@@ -393,6 +398,10 @@ partial class CPageCashier : CPage
             if ((decimal)pRow["iDiscount"] != 0) sTitle += " (-" + ((decimal)pRow["iDiscount"]).ToString("0.##", p_pCulture) + " %)";
             String sDescription = pRow["sDescription"] as String;
             if (sDescription != null && !sDescription.Equals("")) sTitle += "\r\n" + sDescription;
+            System.Collections.Hashtable pBuyerStats = pRow["pBuyerStats"] as System.Collections.Hashtable;
+            List<String> aBuyerStats = new List<String>();
+            if (pBuyerStats != null) foreach (TBuyerStatValue pValue in new System.Collections.SortedList(pBuyerStats).Values) aBuyerStats.Add(pValue.m_sValue);
+            if (aBuyerStats.Count > 0) sTitle += "\r\n" + String.Join(", ", aBuyerStats);
             pRow["sVisibleTitle"] = sTitle;
         }
         catch (Exception pException) { Report(pException); }
@@ -469,7 +478,8 @@ partial class CPageCashier : CPage
                 m_pTablesById[pTable.m_sId] = pTable;
             }
             m_pCurrentTable = pTable;
-            m_pTable.Text = sTable;
+            m_pTable.Text = "Miza";
+            m_pTable.m_sShortcut = sTable;
             InitializeScreen();
             m_pDataGridAdapter = new DataGridAdapter(m_pDataGrid, pTable.m_pDataTable);
             m_pDataGrid.SetAdapter(m_pDataGridAdapter);
@@ -595,6 +605,7 @@ partial class CPageCashier : CPage
             m_pCashierShortcuts["pDecrementAmountOne"].m_bVisible = Option("bDisplayDecrementAmountOne");
             m_pCashierShortcuts["pIncrementAmountOne"].m_bVisible = Option("bDisplayIncrementAmountOne");
             m_pLayout["pLastDocument"].m_bVisible = Option("bDisplayLastDocument");
+            m_pLayout["pTable"].m_bVisible = CCommon.HasModule("TS_MobileTables", m_pXmlCashier);
             m_pLayout["pCipherTitleContainer"].m_bVisible = Option("bDisplayCipher");
             m_pColumnCipher.Width = Option("bDisplayCipher") ? (int)(50 * CMobile.m_iSizeFactor) : 0;
         }
@@ -697,6 +708,7 @@ partial class CPageCashier : CPage
             XmlElement pHeader = pDocument["Packet"]["Document"];
             pHeader.RemoveAttribute("sZOI");
             pHeader.RemoveAttribute("sEOR");
+            pHeader.RemoveAttribute("iCopy");
             pHeader.SetAttribute("pCreated", CXml.ObjToXml(DateTime.Now));
             pHeader.SetAttribute("iUser", CMobile.m_pXmlUser == null ? "" : CMobile.m_pXmlUser.GetAttribute("iUser"));
             CFunctions.TDocumentInfo pDocumentInfo = Instance.SaveDocument(pDocument);
@@ -722,7 +734,7 @@ partial class CPageCashier : CPage
         {
             XmlElement pXmlRow = pHeader.AppendChild(pDocument.CreateElement("Row")) as XmlElement;
             foreach (DataColumn pColumn in pTable.m_pDataTable.Columns)
-                if (pColumn.DataType != typeof(Object) && pRow[pColumn] != DBNull.Value) pXmlRow.SetAttribute(pColumn.ColumnName, CXml.ObjToXml(pRow[pColumn]));
+                if (pColumn.DataType != typeof(Object) && pColumn.ColumnName != "sVisibleTitle" && pRow[pColumn] != DBNull.Value) pXmlRow.SetAttribute(pColumn.ColumnName, CXml.ObjToXml(pRow[pColumn]));
             iTotalNett += (decimal)pRow["iTotalNett"];
             iOutputTaxTotal += (decimal)pRow["iOutputTaxTotal"];
         }
@@ -792,7 +804,7 @@ partial class CPageCashier : CPage
     /// Gives the document its sequence (after the index's and the last sequence file's) and number,
     /// writes its file, the last sequence and last document files and its index row.
     /// </summary>
-    CFunctions.TDocumentInfo SaveDocument(XmlDocument pDocument)
+    internal CFunctions.TDocumentInfo SaveDocument(XmlDocument pDocument)
     {
         XmlElement pHeader = pDocument["Packet"]["Document"];
         int iComputer = (int)CMobile.m_iComputer;

@@ -1102,7 +1102,7 @@ partial class CPageCashier : CPage
                             String sApiKey = "YOUR_GOOGLE_MAPS_API_KEY";
                             
                             // GET /maps/api/place/details/xml?placeid=7cf242029054191f44261aca6119ac772e09edd1&key=REGISTERED_API_KEY
-                            String sUrl = "https://maps.googleapis.com/maps/api/place/details/xml" + "?" +
+                            String sUrl = CPagePlaces.MapsAddress() + "/maps/api/place/details/xml" + "?" +
                                 "placeid=" + sPlace3 + "&" +
                                 "key=" + sApiKey;
                                 
@@ -1138,7 +1138,7 @@ partial class CPageCashier : CPage
                             String sApiKey = "YOUR_GOOGLE_MAPS_API_KEY";
                             
                             // GET /maps/api/place/details/xml?placeid=7cf242029054191f44261aca6119ac772e09edd1&key=REGISTERED_API_KEY
-                            String sUrl = "https://maps.googleapis.com/maps/api/place/details/xml" + "?" +
+                            String sUrl = CPagePlaces.MapsAddress() + "/maps/api/place/details/xml" + "?" +
                                 "placeid=" + sPlace4 + "&" +
                                 "key=" + sApiKey;
                                 
@@ -1180,7 +1180,7 @@ partial class CPageCashier : CPage
                             String sApiKey = "YOUR_GOOGLE_MAPS_API_KEY";
                             
                             // GET /maps/api/distancematrix/xml?origins=Boston,MA|Charlestown,MA&destinations=Lexington,MA|Concord,MA&key=REGISTERED_API_KEY
-                            String sUrl = "https://maps.googleapis.com/maps/api/distancematrix/xml" + 
+                            String sUrl = CPagePlaces.MapsAddress() + "/maps/api/distancematrix/xml" + 
                                 "?origins=" + sSourceLatitude + "," + sSourceLongitude +
                                 "&destinations=" + sTargetLatitude + "," + sTargetLongitude +
                                 "&key=" + sApiKey;

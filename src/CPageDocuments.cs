@@ -1099,29 +1099,4 @@ internal partial class CPageDocuments : CPage
         }
     }
     #endregion
-
-	public void OnSubmit(object pSender, EventArgs pEventArgs)
-	{
-		throw new NotImplementedException("area: documents");
-	}
-
-	public void OnItemClicked(object pSender, DialogClickEventArgs pEventArgs)
-	{
-		throw new NotImplementedException("area: documents");
-	}
-
-	public void InitializeColumns()
-	{
-		throw new NotImplementedException("area: documents");
-	}
-
-	public void PrintMainLoop(object pArguments)
-	{
-		throw new NotImplementedException("area: documents");
-	}
-
-	public void InitializeDocumentsMainLoop()
-	{
-		throw new NotImplementedException("area: documents");
-	}
 }

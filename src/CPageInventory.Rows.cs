@@ -432,15 +432,6 @@ internal partial class CPageInventory
       m_pDataGrid.Refresh();
       LastRow();
 
-      // The scanner's barcodes come in through ProcessScanner, which takes them only while the
-      // page is shown.
-      if (m_pScannerDelegate == null) m_pScannerDelegate = ProcessScanner;
-      if (CMobile.m_pScanner != null)
-      {
-        CMobile.m_pScanner.RemoveDelegate(m_pScannerDelegate);
-        CMobile.m_pScanner.AddDelegate(m_pScannerDelegate, "CPageInventory");
-      }
-
       if (!CFile.Exists(pSettings.m_sInventoryFile)) SaveInventoryFileInNewThread();
     }
     catch (Exception pException) { String sMessage = pException.Message + "(" + pException.StackTrace + ")" + Constants.vbLf + Constants.vbLf + "STACK TRACE: " + Constants.vbLf + System.Environment.StackTrace; CDebug.Debug(sMessage); CDebug.Write(sMessage); CDebug.SendMail("Debug report", sMessage); CDebug.Show(sMessage, CDebug.Error); }

@@ -397,23 +397,203 @@ using QuareTra;
 		}
  		#endregion
 
-	public CPageItemsRegistry()
-	{
-		throw new NotImplementedException("area: registry");
-	}
+		public CPageItemsRegistry()
+		{
+			try
+			{
+				if(m_pInstance!=null) return;
+				m_pInstance=this;
 
-	public void InitializeItemsMainLoop()
-	{
-		throw new NotImplementedException("area: registry");
-	}
+				m_pLayout=new CPanel();
+				m_pLayout.Initialize(	"<table bgcolor=\"#B5BDFF\">" +
+											"<tr height=\"20px\"><td width=\"*\" style=\"font-size: 10px; font-weight: bold; color: white\" bgcolor=\"#000080\">Urejanje artiklov</td></tr>" +
+											"<tr height=\"42px\" id=\"pOffice\"><td width=\"80px\" style=\"font-size: 10px;\">Poslovalnica</td><td width=\"*\" style=\"max-width: 300px\" id=\"iOffice\"></td></tr>" +
+											"<tr height=\"30px\"><td width=\"*\" id=\"pInput\" style=\"font-size: 14px\" bgcolor=\"#FFFFFF\"></td></tr>" +
+											"<tr height=\"*\"><td width=\"*\" id=\"pDataGrid\"></td></tr>" +
+											"<tr height=\"*\"><td width=\"*\" id=\"pTouchKeyboard\"></td></tr>" +
+											"<tr height=\"1px\" bgcolor=\"#606060\"></tr>" +
+											"<tr height=\"42px\" bgcolor=\"#606060\">" +
+												"<td width=\"20%\" style=\"max-width: 70px\" id=\"pClose\"></td>" +
+												"<td width=\"20%\" style=\"max-width: 70px; padding-left: 1px\" id=\"pAdd\"></td>" +
+												"<td width=\"20%\" style=\"max-width: 70px; padding-left: 1px\" id=\"pUpdate\"></td>" +
+												"<td width=\"20%\" style=\"max-width: 70px; padding-left: 1px\" id=\"pDelete\"></td>" +
+												"<td width=\"*\"></td>" +
+												"<td width=\"20%\" style=\"max-width: 70px\" id=\"pSubmit\"></td>" +
+											"</tr>" +
+										"</table>");
+				Controls.Add(m_pLayout);
 
-	public void AddItem(bool bDialogResult, object[] aArguments)
-	{
-		throw new NotImplementedException("area: registry");
-	}
+				m_pInput=m_pLayout["pInput"].Label;
 
-	public bool Delete(object[] aArguments)
-	{
-		throw new NotImplementedException("area: registry");
-	}
-	}
+				m_pOffice=new CComboBox();
+				m_pOffice.ValueChanged+=new EventHandler(OnValueChanged);
+				m_pLayout["iOffice"].Controls.Add(m_pOffice);
+
+				m_pClose=AddButton("pClose", "", CMobile.ButtonType.Function);
+				m_pAdd=AddButton("pAdd", "Dodaj nov artikel", CMobile.ButtonType.Function);
+				m_pUpdate=AddButton("pUpdate", "Uredi artikel", CMobile.ButtonType.Function);
+				m_pDelete=AddButton("pDelete", "Izbriši artikel", CMobile.ButtonType.Delete);
+				m_pSubmit=AddButton("pSubmit", "Potrdi", CMobile.ButtonType.Submit);
+
+				m_pDataGrid=new CDataGrid();
+				m_pDataGrid.RowHeight=(int)(CMobile.m_iSizeFactor*30);
+				m_pLayout["pDataGrid"].Controls.Add(m_pDataGrid);
+				DataGridColumn pColumn=new CDataGridColumn();
+				pColumn.HeaderText="Šifra";
+				pColumn.MappingName="sCipher";
+				pColumn.Width=(int)(CMobile.m_iSizeFactor*50);
+				m_pDataGrid.AddColumn(pColumn);
+				pColumn=new CDataGridColumn();
+				pColumn.HeaderText="Naziv";
+				pColumn.MappingName="sTitle";
+				pColumn.m_bFill=true;
+				m_pDataGrid.AddColumn(pColumn);
+				pColumn=new CDataGridColumn();
+				pColumn.HeaderText="Cena";
+				pColumn.MappingName="iValue";
+				pColumn.Width=(int)(CMobile.m_iSizeFactor*60);
+				pColumn.Format="N2";
+				pColumn.FormatInfo=new System.Globalization.CultureInfo("sl-SI");
+				pColumn.TextAlign=System.Drawing.ContentAlignment.TopRight;
+				m_pDataGrid.AddColumn(pColumn);
+			}
+			catch (System.Exception pException)
+			{
+				string sMessage=pException.Message+"("+pException.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+				
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);		
+			}
+		}
+
+		private CButton AddButton(string sCell, string sText, CMobile.ButtonType iType)
+		{
+			CButton pButton=new CButton();
+			pButton.Text=sText;
+			CMobile.ButtonStyle(pButton, iType);
+			pButton.Submit+=new EventHandler(OnSubmit);
+			m_pLayout[sCell].Controls.Add(pButton);
+			return pButton;
+		}
+
+		/// <summary>
+		/// The office picker lists "all offices" (the price the cashier uses) and each office; in pick
+		/// mode Close becomes a cancel and Submit shows. The list is read from the server.
+		/// </summary>
+		public override bool InitializePage()
+		{
+			try
+			{
+				m_pInput.Text="";
+				if(m_pReturnFunction!=null) { m_pClose.Text="Prekliči"; CMobile.ButtonStyle(m_pClose, CMobile.ButtonType.Cancel); }
+				else { m_pClose.Text="Zapri"; CMobile.ButtonStyle(m_pClose, CMobile.ButtonType.Function); }
+				m_pLayout["pSubmit"].m_bVisible=m_pReturnFunction!=null;
+
+				if(m_pOffice.Items.Count==0)
+				{
+					m_pOffice.m_bEventsDisabled=true;
+					m_pOffice.Items.Add(new CComboBoxItem(null, "Vse poslovalnice"));
+					foreach(System.Xml.XmlElement pXmlOffice in CMobile.m_pOfficesIndex.Values) m_pOffice.Items.Add(new CComboBoxItem(CXml.XmlToNInt32(pXmlOffice.GetAttribute("iOffice")), pXmlOffice.GetAttribute("sTitle")));
+					m_pOffice.SelectedIndex=0;
+					m_pOffice.m_bEventsDisabled=false;
+				}
+				if(m_pTouchKeyboard==null && CMobile.Instance.m_pTouchKeyboard!=null)
+				{
+					m_pTouchKeyboard=new CTouchKeyboard(CMobile.Instance.m_pTouchKeyboard.DocumentElement);
+					m_pTouchKeyboard.MouseDown+=OnMouseDown;
+					m_pLayout["pTouchKeyboard"].Controls.Add(m_pTouchKeyboard);
+				}
+				InitializeItems();
+				return true;
+			}
+			catch (System.Exception pException)
+			{
+				string sMessage=pException.Message+"("+pException.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+				
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);		
+			}
+			return false;
+		}
+
+		/// <summary>
+		/// Takes the registry page's session and reads the items that the server holds, with the
+		/// chosen office's price (an item's Office row) or else the price the cashier uses.
+		/// </summary>
+		public void InitializeItemsMainLoop()
+		{
+			try
+			{
+				m_pServiceSession=CPageRegistry.Instance.m_pServiceSession;
+				object iOffice=m_pOffice.m_pValue;
+				DataTable pDataTable=new DataTable();
+				pDataTable.Columns.Add("iItem", typeof(int));
+				pDataTable.Columns.Add("sCipher", typeof(string));
+				pDataTable.Columns.Add("sTitle", typeof(string));
+				pDataTable.Columns.Add("iValue", typeof(decimal));
+				foreach(System.Xml.XmlElement pXmlItem in CPageRegistry.Rows(m_pServiceSession, "Item.xml").SelectNodes("Item"))
+				{
+					System.Xml.XmlElement pXmlValue=iOffice==null ? pXmlItem : pXmlItem.SelectSingleNode("Office[@iOffice='"+iOffice+"']") as System.Xml.XmlElement;
+					pDataTable.Rows.Add(CXml.XmlToNInt32(pXmlItem.GetAttribute("iItem")), pXmlItem.GetAttribute("sCipher"), pXmlItem.GetAttribute("sTitle"), pXmlValue==null ? null : CXml.XmlToPDecimal(pXmlValue.GetAttribute("iValue")));
+				}
+				pDataTable.DefaultView.Sort="sCipher";
+				m_pDataTable=pDataTable;
+				Application.Context.RunOnUiThread(InitializeItems_Completed);
+			}
+			catch(Exception pException)
+			{
+				CDebug.Debug("CPageItemsRegistry::InitializeItemsMainLoop: "+pException.Message);
+				CDebug.Show(pException.Message, CDebug.Error);
+				Application.Context.RunOnUiThread(InitializeItems_Failed);
+			}
+		}
+
+		/// <summary>
+		/// After the item editor: a stored item is synced back with the registry page and the list is
+		/// read again; otherwise the list shows as it was.
+		/// </summary>
+		public void AddItem(bool bDialogResult, object[] aArguments)
+		{
+			try
+			{
+				CWndMobile.SelectPage(Instance, bDialogResult);
+				if(bDialogResult) CPageRegistry.Instance.m_iSyncType|=CFunctions.SyncType.Items;
+			}
+			catch (System.Exception pException)
+			{
+				string sMessage=pException.Message+"("+pException.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+				
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);		
+			}
+		}
+
+		/// <summary>
+		/// The confirmed delete: aArguments[0] is the item's id.
+		/// </summary>
+		public bool Delete(object[] aArguments)
+		{
+			try
+			{
+				int iItem=(int)aArguments[0];
+				CPageRegistry.Request(delegate { CPageRegistry.Delete(m_pServiceSession, "Item.xml", "Item", iItem); }, delegate { AddItem(true, null); }, null);
+				return true;
+			}
+			catch (System.Exception pException)
+			{
+				string sMessage=pException.Message+"("+pException.StackTrace+")\n\nSTACK TRACE: \n"+Environment.StackTrace;
+				
+				CDebug.Debug(sMessage);
+				CDebug.Write(sMessage);
+				CDebug.SendMail("Debug report", sMessage);
+				CDebug.Show(sMessage, CDebug.Error);		
+			}
+			return false;
+		}
+}

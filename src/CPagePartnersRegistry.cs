@@ -471,23 +471,150 @@ internal partial class CPagePartnersRegistry : CPage
     /// </summary>
     public delegate void ReturnFunction(bool bDialogResult, object[] aArguments);
 
-	public CPagePartnersRegistry()
-	{
-		throw new NotImplementedException("area: registry");
-	}
+    public CPagePartnersRegistry()
+    {
+        try
+        {
+            if (m_pInstance != null)
+                return;
+            m_pInstance = this;
 
-	public void InitializePartnersMainLoop()
-	{
-		throw new NotImplementedException("area: registry");
-	}
+            m_pLayout = new CPanel();
+            m_pLayout.Initialize(
+                "<table bgcolor=\"#B5BDFF\">" +
+                    "<tr height=\"20px\"><td width=\"*\" style=\"font-size: 10px; font-weight: bold; color: white\" bgcolor=\"#000080\">Urejanje partnerjev</td></tr>" +
+                    "<tr height=\"30px\"><td width=\"*\" id=\"pInput\" style=\"font-size: 14px\" bgcolor=\"#FFFFFF\"></td></tr>" +
+                    "<tr height=\"*\"><td width=\"*\" id=\"pDataGrid\"></td></tr>" +
+                    "<tr height=\"*\"><td width=\"*\" id=\"pTouchKeyboard\"></td></tr>" +
+                    "<tr height=\"1px\" bgcolor=\"#606060\"></tr>" +
+                    "<tr height=\"42px\" bgcolor=\"#606060\">" +
+                        "<td width=\"20%\" style=\"max-width: 70px\" id=\"pClose\"></td>" +
+                        "<td width=\"20%\" style=\"max-width: 70px; padding-left: 1px\" id=\"pAdd\"></td>" +
+                        "<td width=\"20%\" style=\"max-width: 70px; padding-left: 1px\" id=\"pUpdate\"></td>" +
+                        "<td width=\"20%\" style=\"max-width: 70px; padding-left: 1px\" id=\"pDelete\"></td>" +
+                        "<td width=\"*\"></td>" +
+                        "<td width=\"20%\" style=\"max-width: 70px\" id=\"pSubmit\"></td>" +
+                    "</tr>" +
+                "</table>");
+            Controls.Add(m_pLayout);
 
-	public void AddPartner(bool bDialogResult, object[] aArguments)
-	{
-		throw new NotImplementedException("area: registry");
-	}
+            m_pInput = m_pLayout["pInput"].Label;
 
-	public bool Delete(object[] aArguments)
-	{
-		throw new NotImplementedException("area: registry");
-	}
+            m_pClose = AddButton("pClose", "", CMobile.ButtonType.Function);
+            m_pAdd = AddButton("pAdd", "Dodaj novega partnerja", CMobile.ButtonType.Function);
+            m_pUpdate = AddButton("pUpdate", "Uredi partnerja", CMobile.ButtonType.Function);
+            m_pDelete = AddButton("pDelete", "Izbriši partnerja", CMobile.ButtonType.Delete);
+            m_pSubmit = AddButton("pSubmit", "Potrdi", CMobile.ButtonType.Submit);
+
+            m_pDataGrid = new CDataGrid();
+            m_pDataGrid.RowHeight = (int)(CMobile.m_iSizeFactor * 30);
+            m_pLayout["pDataGrid"].Controls.Add(m_pDataGrid);
+            DataGridColumn pColumn = new CDataGridColumn();
+            pColumn.HeaderText = "Partner";
+            pColumn.MappingName = "sPartnerInfo";
+            pColumn.m_bFill = true;
+            m_pDataGrid.AddColumn(pColumn);
+
+            // The keyboard needs its layout from the registry (the keyboard files).
+            if (CMobile.Instance.m_pTouchKeyboard != null)
+            {
+                m_pTouchKeyboard = new CTouchKeyboard(CMobile.Instance.m_pTouchKeyboard.DocumentElement);
+                m_pTouchKeyboard.MouseDown += OnMouseDown;
+                m_pLayout["pTouchKeyboard"].Controls.Add(m_pTouchKeyboard);
+            }
+        }
+        catch (Exception err)
+        {
+            string sException = err.Message + "(" + err.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+    }
+
+    private CButton AddButton(string sCell, string sText, CMobile.ButtonType iType)
+    {
+        CButton pButton = new CButton();
+        pButton.Text = sText;
+        CMobile.ButtonStyle(pButton, iType);
+        pButton.Submit += new EventHandler(OnSubmit);
+        m_pLayout[sCell].Controls.Add(pButton);
+        return pButton;
+    }
+
+    /// <summary>
+    /// Takes the registry page's session and reads the partners that the server holds; each row's
+    /// sPartnerInfo (cipher, title, address, post, tax number) is what the typed text filters.
+    /// </summary>
+    public void InitializePartnersMainLoop()
+    {
+        try
+        {
+            m_pServiceSession = CPageRegistry.Instance.m_pServiceSession;
+            DataTable pDataTable = new DataTable();
+            pDataTable.Columns.Add("iPartner", typeof(int));
+            pDataTable.Columns.Add("sPartnerInfo", typeof(string));
+            foreach (System.Xml.XmlElement pXmlPartner in CPageRegistry.Rows(m_pServiceSession, "Partners.xml").SelectNodes("Partner"))
+            {
+                pDataTable.Rows.Add(CXml.XmlToNInt32(pXmlPartner.GetAttribute("iPartner")), CPageAddPartner.PartnerInfo(pXmlPartner));
+            }
+            pDataTable.DefaultView.Sort = "sPartnerInfo";
+            m_pDataTable = pDataTable;
+            Application.Context.RunOnUiThread(InitializePartners_Completed);
+        }
+        catch (Exception err)
+        {
+            CDebug.Debug("CPagePartnersRegistry::InitializePartnersMainLoop: " + err.Message);
+            CDebug.Show(err.Message, CDebug.Error);
+            Application.Context.RunOnUiThread(InitializePartners_Failed);
+        }
+    }
+
+    /// <summary>
+    /// After the partner editor: a stored partner is synced back with the registry page and the
+    /// list is read again; otherwise the list shows as it was.
+    /// </summary>
+    public void AddPartner(bool bDialogResult, object[] aArguments)
+    {
+        try
+        {
+            CWndMobile.SelectPage(Instance, bDialogResult);
+            if (bDialogResult)
+                CPageRegistry.Instance.m_iSyncType |= CFunctions.SyncType.Partners;
+        }
+        catch (Exception err)
+        {
+            string sException = err.Message + "(" + err.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+    }
+
+    /// <summary>
+    /// The confirmed delete: aArguments[0] is the partner's id.
+    /// </summary>
+    public bool Delete(object[] aArguments)
+    {
+        try
+        {
+            int iPartner = (int)aArguments[0];
+            CPageRegistry.Request(delegate { CPageRegistry.Delete(m_pServiceSession, "Partners.xml", "Partner", iPartner); }, delegate { AddPartner(true, null); }, null);
+            return true;
+        }
+        catch (Exception err)
+        {
+            string sException = err.Message + "(" + err.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace;
+
+            CDebug.Debug(sException);
+            CDebug.Write(sException);
+            CDebug.SendMail("Debug report", sException);
+            CDebug.Show(sException, CDebug.Error);
+        }
+        return false;
+    }
 }

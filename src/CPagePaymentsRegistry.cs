@@ -484,23 +484,103 @@ internal partial class CPagePaymentsRegistry : CPage
         }
     }
 
-	public void InitializeColumns()
-	{
-		throw new NotImplementedException("area: registry");
-	}
+    /// <summary>
+    /// Sizes the grid with the screen's size factor.
+    /// </summary>
+    public void InitializeColumns()
+    {
+        try
+        {
+            m_pDataGrid.RowHeight = (int)(CMobile.m_iSizeFactor * 30);
+            m_pDataGrid.m_aColumns[0].Width = (int)(CMobile.m_iSizeFactor * 50);
+            m_pDataGrid.m_aColumns[1].Width = (int)(CMobile.m_iSizeFactor * 60);
+            m_pDataGrid.m_aColumns[2].Width = (int)(CMobile.m_iSizeFactor * 60);
+        }
+        catch (Exception b)
+        {
+            string sReport = b.Message + "(" + b.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + System.Environment.StackTrace;
+            CDebug.Debug(sReport);
+            CDebug.Write(sReport);
+            CDebug.SendMail("Debug report", sReport);
+            CDebug.Show(sReport, CDebug.Error);
+        }
+    }
 
-	public void SelectPageMainLoop()
-	{
-		throw new NotImplementedException("area: registry");
-	}
+    /// <summary>
+    /// Takes the registry page's session and reads the payments that the server holds, in their
+    /// order in the cashier.
+    /// </summary>
+    public void SelectPageMainLoop()
+    {
+        try
+        {
+            m_pServiceSession = CPageRegistry.Instance.m_pServiceSession;
+            DataTable pDataTable = new DataTable();
+            pDataTable.Columns.Add("iPayment", typeof(int));
+            pDataTable.Columns.Add("sTitle", typeof(string));
+            pDataTable.Columns.Add("iSort", typeof(int));
+            pDataTable.Columns.Add("iValue", typeof(decimal));
+            foreach (System.Xml.XmlElement pXmlPayment in CPageRegistry.Rows(m_pServiceSession, "Payment.xml").SelectNodes("Payment"))
+            {
+                pDataTable.Rows.Add(CXml.XmlToNInt32(pXmlPayment.GetAttribute("iPayment")), pXmlPayment.GetAttribute("sTitle"), CXml.XmlToNInt32(pXmlPayment.GetAttribute("iSort")), CXml.XmlToNDecimal(pXmlPayment.GetAttribute("iValue")));
+            }
+            pDataTable.DefaultView.Sort = "iSort, sTitle";
+            m_pDataTable = pDataTable;
+            Application.Context.RunOnUiThread(SelectPage_Successful);
+        }
+        catch (Exception b)
+        {
+            CDebug.Debug("CPagePaymentsRegistry::SelectPageMainLoop: " + b.Message);
+            CDebug.Show(b.Message, CDebug.Error);
+            Application.Context.RunOnUiThread(SelectPage_Failed);
+        }
+    }
 
-	public void AddPayment(bool bDialogResult, object[] aArguments)
-	{
-		throw new NotImplementedException("area: registry");
-	}
+    /// <summary>
+    /// After the payment editor: a stored payment is synced back with the registry page and the
+    /// list is read again; otherwise the list shows as it was.
+    /// </summary>
+    public void AddPayment(bool bDialogResult, object[] aArguments)
+    {
+        try
+        {
+            if (!bDialogResult)
+            {
+                CWndMobile.SelectPage(Instance, false);
+                return;
+            }
+            CPageRegistry.Instance.m_iSyncType |= CFunctions.SyncType.Payments;
+            SelectPage();
+        }
+        catch (Exception b)
+        {
+            string sReport = b.Message + "(" + b.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + System.Environment.StackTrace;
+            CDebug.Debug(sReport);
+            CDebug.Write(sReport);
+            CDebug.SendMail("Debug report", sReport);
+            CDebug.Show(sReport, CDebug.Error);
+        }
+    }
 
-	public bool Delete(object[] aArguments)
-	{
-		throw new NotImplementedException("area: registry");
-	}
+    /// <summary>
+    /// The confirmed delete: aArguments[0] is the payment's id.
+    /// </summary>
+    public bool Delete(object[] aArguments)
+    {
+        try
+        {
+            int iPayment = (int)aArguments[0];
+            CPageRegistry.Request(delegate { CPageRegistry.Delete(m_pServiceSession, "Payment.xml", "Payment", iPayment); }, delegate { AddPayment(true, null); }, null);
+            return true;
+        }
+        catch (Exception b)
+        {
+            string sReport = b.Message + "(" + b.StackTrace + ")" + "\n\n" + "STACK TRACE: " + "\n" + System.Environment.StackTrace;
+            CDebug.Debug(sReport);
+            CDebug.Write(sReport);
+            CDebug.SendMail("Debug report", sReport);
+            CDebug.Show(sReport, CDebug.Error);
+        }
+        return false;
+    }
 }

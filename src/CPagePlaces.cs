@@ -162,7 +162,7 @@ partial class CPagePlaces : CPage {
 			if(sWord!=null && !sWord.Equals("")) {
 				CDebug.Debug("CPagePlaces::InitializePlacesMainLoop: Searching for [" + sWord + "]");
 				sKey = "YOUR_GOOGLE_API_KEY";
-				sUrl = "https://maps.googleapis.com/maps/api/place/autocomplete/xml?input=" + sWord + "&key=" + sKey;
+				sUrl = CPagePlaces.MapsAddress() + "/maps/api/place/autocomplete/xml?input=" + sWord + "&key=" + sKey;
 				pHttpWebRequest = (CHttpWebRequest)CHttpWebRequest.Create(sUrl);
 				pHttpWebRequest.Method = "GET";
 				pHttpWebRequest.m_iTimeoutDnsResolve = 30000;
@@ -387,18 +387,134 @@ partial class CPagePlaces : CPage {
 	}
 
 
+	/// <summary>
+	/// The search text (touch keyboard) above the places found; a search runs when the keys pause.
+	/// </summary>
 	public CPagePlaces()
 	{
-		throw new System.NotImplementedException("area: sale-more");
+		string sMsg;
+		try {
+			if(CPagePlaces.m_pInstance!=null)
+				return;
+			CPagePlaces.m_pInstance = this;
+			m_pLayout = new CPanel();
+			m_pLayout.Initialize(
+				"<table bgcolor=\"#B5BDFF\">" +
+					"<tr height=\"20px\"><td width=\"*\" id=\"pTitle\" style=\"font-size: 10px; font-weight: bold; color: white\" bgcolor=\"#000080\"></td></tr>" +
+					"<tr height=\"30px\"><td width=\"*\" id=\"pInput\" style=\"font-size: 14px\" bgcolor=\"#FFFFFF\"></td></tr>" +
+					"<tr height=\"*\"><td width=\"*\" id=\"pDataGrid\"></td></tr>" +
+					"<tr height=\"*\"><td width=\"*\" id=\"pTouchKeyboard\"></td></tr>" +
+					"<tr height=\"1px\" bgcolor=\"#606060\"></tr>" +
+					"<tr height=\"42px\" bgcolor=\"#606060\">" +
+						"<td width=\"70px\" id=\"pCancel\"></td><td width=\"70px\" id=\"pCurrentLocation\" style=\"display: none\"></td>" +
+						"<td width=\"*\"></td><td width=\"70px\" id=\"pSubmit\"></td>" +
+					"</tr>" +
+				"</table>");
+			Controls.Add(m_pLayout);
+			m_pInput = m_pLayout["pInput"].Label;
+			m_pDataGrid = new CDataGrid();
+			m_pLayout["pDataGrid"].Controls.Add(m_pDataGrid);
+			this.InitializeColumns();
+			if(CMobile.Instance.m_pTouchKeyboard!=null) {
+				m_pTouchKeyboard = new CTouchKeyboard(CMobile.Instance.m_pTouchKeyboard.DocumentElement);
+				m_pTouchKeyboard.MouseDown += OnMouseDown;
+				m_pLayout["pTouchKeyboard"].Controls.Add(m_pTouchKeyboard);
+			}
+			m_pCancel = new CButton();
+			m_pCancel.Text = "Prekliči";
+			CMobile.ButtonStyle(m_pCancel, CMobile.ButtonType.Cancel);
+			m_pLayout["pCancel"].Controls.Add(m_pCancel);
+			m_pCancel.Submit += new System.EventHandler(OnSubmit);
+			m_pCurrentLocation = new CButton();
+			m_pCurrentLocation.Text = "Trenutna lokacija";
+			CMobile.ButtonStyle(m_pCurrentLocation, CMobile.ButtonType.Function);
+			m_pLayout["pCurrentLocation"].Controls.Add(m_pCurrentLocation);
+			m_pCurrentLocation.Submit += new System.EventHandler(OnSubmit);
+			m_pSubmit = new CButton();
+			m_pSubmit.Text = "Potrdi";
+			CMobile.ButtonStyle(m_pSubmit, CMobile.ButtonType.Submit);
+			m_pLayout["pSubmit"].Controls.Add(m_pSubmit);
+			m_pSubmit.Submit += new System.EventHandler(OnSubmit);
+			m_pTimer = new System.Windows.Forms.Timer();
+			m_pTimer.Interval = 500;
+			m_pTimer.Tick += new System.EventHandler(OnTick);
+			CMobile.Instance.AfterLoadSettings += new System.EventHandler(OnAfterLoadSettings);
+		}
+		catch(System.Exception pException) {
+			sMsg = pException.Message+"("+pException.StackTrace+")"+"\n\n"+"STACK TRACE: "+"\n"+System.Environment.StackTrace;
+			CDebug.Debug(sMsg); CDebug.Write(sMsg); CDebug.SendMail("Debug report", sMsg); CDebug.Show(sMsg, CDebug.Error);
+		}
 	}
 
+	/// <summary>
+	/// The maps service's address (Options/Mobile@sMapsAddress), Google's when none is set.
+	/// </summary>
+	public static string MapsAddress()
+	{
+		string sAddress = COptions.m_pOptions["Options"]["Mobile"].GetAttribute("sMapsAddress");
+		return sAddress.Equals("") ? "https://maps.googleapis.com" : sAddress.TrimEnd('/');
+	}
+
+	/// <summary>
+	/// The device's last known position as the one place to pick: the address that the maps
+	/// service gives for it (GeocodeResponse/result: formatted_address, place_id).
+	/// </summary>
 	public void CurrentLocation()
 	{
-		throw new System.NotImplementedException("area: sale-more");
+		CHttpWebRequest pHttpWebRequest;
+		System.Xml.XmlDocument pXmlDocument;
+		System.Xml.XmlElement pXmlResult;
+		System.Xml.XmlElement pXmlPrediction;
+		System.Globalization.CultureInfo pCulture = System.Globalization.CultureInfo.InvariantCulture;
+		try {
+			if(CMobile.m_iLocationLatitude==null || CMobile.m_iLocationLongitude==null) {
+				CDebug.Show("Trenutna lokacija ni znana.", CDebug.Error);
+				return;
+			}
+			pHttpWebRequest = CHttpWebRequest.Create(CPagePlaces.MapsAddress() + "/maps/api/geocode/xml?latlng=" + ((double)CMobile.m_iLocationLatitude).ToString(pCulture) + "," + ((double)CMobile.m_iLocationLongitude).ToString(pCulture) + "&key=" + "YOUR_GOOGLE_API_KEY");
+			pHttpWebRequest.Method = "GET";
+			pHttpWebRequest.ContentType = "text/xml";
+			pHttpWebRequest.m_sUserAgent = "TS Mobile " + CMobile.Version();
+			pXmlDocument = new System.Xml.XmlDocument();
+			pXmlDocument.XmlResolver = null;
+			pXmlDocument.Load(pHttpWebRequest.GetResponse().GetResponseStream());
+			pXmlResult = pXmlDocument["GeocodeResponse"]["result"];
+			if(pXmlResult==null) {
+				CDebug.Show("Trenutna lokacija ni znana.", CDebug.Error);
+				return;
+			}
+			pXmlPrediction = pXmlDocument.CreateElement("prediction");
+			pXmlPrediction.AppendChild(pXmlDocument.CreateElement("description")).InnerText = pXmlResult["formatted_address"].InnerText;
+			pXmlPrediction.AppendChild(pXmlDocument.CreateElement("place_id")).InnerText = pXmlResult["place_id"].InnerText;
+			m_pDataTable = m_pDataTable.Clone();
+			m_pDataTable.Rows.Add(new object[] { pXmlPrediction, pXmlResult["formatted_address"].InnerText });
+			this.InitializePlaces_Completed();
+		}
+		catch(System.Exception pException) {
+			this.InitializePlaces_Failed(new object[] { pException.Message });
+		}
 	}
 
+	/// <summary>
+	/// The places' one column; the row height follows the size factor of the settings.
+	/// </summary>
 	public void InitializeColumns()
 	{
-		throw new System.NotImplementedException("area: sale-more");
+		string sMsg;
+		System.Windows.Forms.DataGridColumn pColumn;
+		try {
+			m_pDataGrid.RowHeight = (int)(30 * CMobile.m_iSizeFactor);
+			if(m_pDataGrid.m_aColumns.Count>0)
+				return;
+			pColumn = new CDataGridColumn();
+			pColumn.HeaderText = "Lokacija";
+			pColumn.MappingName = "sPlaceInfo";
+			pColumn.m_bFill = true;
+			m_pDataGrid.AddColumn(pColumn);
+		}
+		catch(System.Exception pException) {
+			sMsg = pException.Message+"("+pException.StackTrace+")"+"\n\n"+"STACK TRACE: "+"\n"+System.Environment.StackTrace;
+			CDebug.Debug(sMsg); CDebug.Write(sMsg); CDebug.SendMail("Debug report", sMsg); CDebug.Show(sMsg, CDebug.Error);
+		}
 	}
 }

@@ -2,6 +2,7 @@ using System;
 using System.Drawing;
 using System.Threading;
 using System.Windows.Forms;
+using System.Xml;
 
 
 
@@ -617,6 +618,93 @@ internal class CPageRegistry : CPage
             CDebug.SendMail("Debug report", sException);
             CDebug.Show(sException, CDebug.Error);
         }
+    }
+
+    /// <summary>
+    /// The rows of a registry file on the server that are not deleted, in the answer's Packet.
+    /// </summary>
+    public static XmlElement Rows(TSession pSession, string sFile)
+    {
+        CCommunicationDocument pRequest = new CCommunicationDocument();
+        pRequest["Packet"].SetAttribute("sType", "RegistryRows");
+        pRequest["Packet"].SetAttribute("sFile", sFile);
+        return CMobile.Send(pSession.m_sServiceAddress, pSession, pRequest)["Packet"];
+    }
+
+    /// <summary>
+    /// One row of a registry file on the server by its id (i + the row's name), or null.
+    /// </summary>
+    public static XmlElement Row(TSession pSession, string sFile, string sRow, object iId)
+    {
+        return Rows(pSession, sFile).SelectSingleNode(sRow + "[@i" + sRow + "='" + CXml.ObjToXml(iId) + "']") as XmlElement;
+    }
+
+    /// <summary>
+    /// A row named sRow with the attributes of the name and value pairs, written by CXml.ObjToXml.
+    /// </summary>
+    public static XmlElement NewRow(string sRow, params object[] aValues)
+    {
+        XmlElement pRow = new XmlDocument().CreateElement(sRow);
+        for (int i = 0; i < aValues.Length; i += 2)
+        {
+            pRow.SetAttribute((string)aValues[i], CXml.ObjToXml(aValues[i + 1]));
+        }
+        return pRow;
+    }
+
+    /// <summary>
+    /// Stores the row on the server (its attributes, and its children when it has any); a row
+    /// without its id is added. Returns the row's id.
+    /// </summary>
+    public static int Save(TSession pSession, string sFile, XmlElement pRow)
+    {
+        CCommunicationDocument pRequest = new CCommunicationDocument();
+        pRequest["Packet"].SetAttribute("sType", "RegistrySave");
+        pRequest["Packet"].SetAttribute("sFile", sFile);
+        pRequest["Packet"].AppendChild(pRequest.ImportNode(pRow, true));
+        return CXml.XmlToInt32(CMobile.Send(pSession.m_sServiceAddress, pSession, pRequest)["Packet"].GetAttribute("iId"));
+    }
+
+    /// <summary>
+    /// Marks the row deleted on the server.
+    /// </summary>
+    public static void Delete(TSession pSession, string sFile, string sRow, int iId)
+    {
+        CCommunicationDocument pRequest = new CCommunicationDocument();
+        pRequest["Packet"].SetAttribute("sType", "RegistryDelete");
+        pRequest["Packet"].SetAttribute("sFile", sFile);
+        pRequest["Packet"].AppendChild(pRequest.ImportNode(NewRow(sRow, "i" + sRow, iId), true));
+        CMobile.Send(pSession.m_sServiceAddress, pSession, pRequest);
+    }
+
+    /// <summary>
+    /// Runs pRequest (a talk with the server) on a worker thread behind the progress window, then
+    /// pCompleted on the UI thread. A failure shows its message, then pFailed (if any) runs on the
+    /// UI thread.
+    /// </summary>
+    public static void Request(Action pRequest, Action pCompleted, Action pFailed)
+    {
+        CWndProgress.Show();
+        Thread oThread = new Thread(delegate ()
+        {
+            try
+            {
+                pRequest();
+                Application.Context.RunOnUiThread(delegate { CWndProgress.Hide(); pCompleted(); });
+            }
+            catch (System.Exception oException)
+            {
+                CDebug.Debug("CPageRegistry::Request: " + oException.Message);
+                CWndProgress.Hide();
+                CDebug.Show(oException.Message, CDebug.Error);
+                if (pFailed != null)
+                {
+                    Application.Context.RunOnUiThread(pFailed);
+                }
+            }
+        });
+        oThread.Name = "CPageRegistry::Request";
+        oThread.Start();
     }
     #endregion
 }

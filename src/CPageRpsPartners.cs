@@ -522,13 +522,62 @@ internal partial class CPageRpsPartners: CPage
 	/// </summary>
 	public delegate void ReturnFunction(bool bDialogResult, object[] aArguments);
 
+	/// <summary>
+	/// Sizes the grid with the screen's size factor (again after the settings are loaded).
+	/// </summary>
 	public void InitializeColumns()
 	{
-		throw new NotImplementedException("area: registry");
+		try
+		{
+			this.m_pDataGrid.RowHeight = (int)(CMobile.m_iSizeFactor * 30m);
+			this.m_pDataGrid.m_aColumns[0].Width = (int)(CMobile.m_iSizeFactor * 50m);
+			this.m_pDataGrid.m_aColumns[0].Padding = new System.Windows.Forms.Padding(0, 0, (int)(CMobile.m_iSizeFactor * 10m), 0);
+		}
+		catch (Exception ex)
+		{
+			string str = ex.Message + "(" + ex.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+			CDebug.Debug(str);
+			CDebug.Write(str);
+			CDebug.SendMail("Debug report", str);
+			CDebug.Show(str, CDebug.Error);
+		}
 	}
 
+	/// <summary>
+	/// Asks the tax-payer register (Options/Mobile@sRpsAddress) for the partners with the tax number
+	/// m_sId or the title m_sSearchTitle: a Packet sType="Search" sTaxNumber sTitle, answered by a
+	/// Packet of TaxPayer rows (sTaxNumber, sTitle, sAddress, sPostNumber, sCity, sCountry, bTaxPayer).
+	/// </summary>
 	public void InitializePartnersMainLoop()
 	{
-		throw new NotImplementedException("area: registry");
+		try
+		{
+			CCommunicationDocument pRequest = new CCommunicationDocument();
+			pRequest["Packet"].SetAttribute("sType", "Search");
+			pRequest["Packet"].SetAttribute("sTaxNumber", CXml.ObjToXml(this.m_sId));
+			pRequest["Packet"].SetAttribute("sTitle", CXml.ObjToXml(this.m_sSearchTitle));
+			XmlDocument pAnswer = CPageRpsPartners.Send(CXml.XmlToString(COptions.m_pOptions["Options"]["Mobile"].GetAttribute("sRpsAddress")), pRequest);
+			if (pAnswer == null || pAnswer["Packet"] == null || CXml.XmlToNInt32(pAnswer["Packet"].GetAttribute("iResult")) != CCommunication.Successful)
+			{
+				CDebug.Show("Napaka pri povezavi na register zavezancev.", CDebug.Error);
+				Application.Context.RunOnUiThread(this.InitializePartners_Failed);
+				return;
+			}
+			DataTable pDataTable = new DataTable();
+			pDataTable.Columns.Add("sPartnerInfo", typeof(string));
+			pDataTable.Columns.Add("pXmlRps", typeof(object));
+			foreach (XmlElement pXmlRps in pAnswer["Packet"].SelectNodes("TaxPayer"))
+			{
+				pDataTable.Rows.Add(CPageAddPartner.PartnerInfo(pXmlRps), pXmlRps);
+			}
+			this.m_pDataTable = pDataTable;
+			Application.Context.RunOnUiThread(this.InitializePartners_Completed);
+		}
+		catch (Exception ex)
+		{
+			CDebug.Debug("CPageRpsPartners::InitializePartnersMainLoop: " + ex.Message);
+			CDebug.Show(ex.Message, CDebug.Error);
+			Application.Context.RunOnUiThread(this.InitializePartners_Failed);
+		}
 	}
 }

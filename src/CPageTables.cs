@@ -389,13 +389,122 @@ partial class CPageTables : CPage {
 	}
 
 
+	/// <summary>
+	/// The table's name typed (touch keypad or keyboard when their layouts are loaded, else the
+	/// system keyboard) or picked from the open tables with their items beside them.
+	/// </summary>
 	public CPageTables()
 	{
-		throw new System.NotImplementedException("area: sale-more");
+		string sMsg;
+		System.Windows.Forms.DataGridColumn pColumn;
+		try {
+			if(CPageTables.m_pInstance!=null)
+				return;
+			CPageTables.m_pInstance = this;
+			m_pLayout = new CPanel();
+			m_pLayout.Initialize(
+				"<table bgcolor=\"#B5BDFF\">" +
+					"<tr height=\"20px\"><td width=\"*\" style=\"font-size: 10px; font-weight: bold; color: white\" bgcolor=\"#000080\">Izbira mize</td></tr>" +
+					"<tr height=\"41px\" id=\"pInputContainer\"><td width=\"*\" id=\"pInput\"></td></tr>" +
+					"<tr height=\"*\" id=\"pTouchKeypadContainer\"><td width=\"*\" id=\"pTouchKeypad\"></td></tr>" +
+					"<tr height=\"*\" id=\"pTouchKeyboardContainer\"><td width=\"*\" id=\"pTouchKeyboard\"></td></tr>" +
+					"<tr height=\"*\" id=\"pOpenTablesContainer\">" +
+						"<td width=\"35%\" id=\"pOpenTables\"></td>" +
+						"<td width=\"*\" id=\"pTableItemsContainer\" style=\"display: none; padding-left: 2px\"></td>" +
+					"</tr>" +
+					"<tr height=\"1px\" bgcolor=\"#606060\"></tr>" +
+					"<tr height=\"42px\" bgcolor=\"#606060\">" +
+						"<td width=\"70px\" id=\"pClose\"></td><td width=\"70px\" id=\"pKeypad\"></td><td width=\"70px\" id=\"pKeyboard\"></td>" +
+						"<td width=\"70px\" id=\"pSelectOpenTables\"></td><td width=\"*\"></td><td width=\"70px\" id=\"pSubmit\"></td>" +
+					"</tr>" +
+				"</table>");
+			Controls.Add(m_pLayout);
+
+			m_pInput = new CTextBox(typeof(string));
+			m_pInput.Name = "sTable";
+			m_pLayout["pInput"].Controls.Add(m_pInput);
+			if(CMobile.Instance.m_pTouchKeypad!=null) {
+				m_pTouchKeypad = new CTouchKeyboard(CMobile.Instance.m_pTouchKeypad.DocumentElement);
+				m_pTouchKeypad.MouseDown += OnMouseDown;
+				m_pLayout["pTouchKeypad"].Controls.Add(m_pTouchKeypad);
+			}
+			if(CMobile.Instance.m_pTouchKeyboard!=null) {
+				m_pTouchKeyboard = new CTouchKeyboard(CMobile.Instance.m_pTouchKeyboard.DocumentElement);
+				m_pTouchKeyboard.MouseDown += OnMouseDown;
+				m_pLayout["pTouchKeyboard"].Controls.Add(m_pTouchKeyboard);
+			}
+			m_pInput.SystemKeyboardEnabled = (m_pTouchKeypad==null);
+
+			m_pOpenTables = new CDataGrid();
+			m_pOpenTables.RowHeight = (int)(30 * CMobile.m_iSizeFactor);
+			m_pOpenTables.CellClick += new System.Windows.Forms.DataGridCellClickEventHandler(OnCellClick);
+			m_pLayout["pOpenTables"].Controls.Add(m_pOpenTables);
+			pColumn = new CDataGridColumn();
+			pColumn.HeaderText = "Miza";
+			pColumn.MappingName = "sTable";
+			pColumn.m_bFill = true;
+			m_pOpenTables.AddColumn(pColumn);
+
+			m_pTableItems = new CDataGrid();
+			m_pTableItems.RowHeight = (int)(30 * CMobile.m_iSizeFactor);
+			m_pLayout["pTableItemsContainer"].Controls.Add(m_pTableItems);
+
+			string[] aButtons = { "pClose", "Prekliči", "pKeypad", "Številke", "pKeyboard", "Tipkovnica", "pSelectOpenTables", "Odprte mize", "pSubmit", "Potrdi" };
+			CButton[] aControls = new CButton[aButtons.Length/2];
+			for(int i=0;i<aControls.Length;i++) {
+				aControls[i] = new CButton();
+				aControls[i].Text = aButtons[2*i+1];
+				CMobile.ButtonStyle(aControls[i], i==0 ? CMobile.ButtonType.Cancel : (i==aControls.Length-1 ? CMobile.ButtonType.Submit : CMobile.ButtonType.Function));
+				m_pLayout[aButtons[2*i]].Controls.Add(aControls[i]);
+				aControls[i].Submit += new System.EventHandler(OnSubmit);
+			}
+			m_pClose = aControls[0];
+			m_pKeypad = aControls[1];
+			m_pKeyboard = aControls[2];
+			m_pSelectOpenTables = aControls[3];
+			m_pSubmit = aControls[4];
+			this.SelectContainer(CPageTables.TContainer.Keypad);
+		}
+		catch(System.Exception pException) {
+			sMsg = pException.Message+"("+pException.StackTrace+")"+"\n\n"+"STACK TRACE: "+"\n"+System.Environment.StackTrace;
+			CDebug.Debug(sMsg); CDebug.Write(sMsg); CDebug.SendMail("Debug report", sMsg); CDebug.Show(sMsg, CDebug.Error);
+		}
 	}
 
+	/// <summary>
+	/// The chosen table's rows as the cashier shows them: title, amount and total (added once).
+	/// </summary>
 	public void InitializeTableItemsColumns()
 	{
-		throw new System.NotImplementedException("area: sale-more");
+		string sMsg;
+		System.Windows.Forms.DataGridColumn pColumn;
+		try {
+			if(m_pTableItems.m_aColumns.Count>0)
+				return;
+			pColumn = new CDataGridColumn();
+			pColumn.HeaderText = "Naziv";
+			pColumn.MappingName = "sVisibleTitle";
+			pColumn.m_bFill = true;
+			m_pTableItems.AddColumn(pColumn);
+			pColumn = new CDataGridColumn();
+			pColumn.HeaderText = "Količina";
+			pColumn.MappingName = "iAmount";
+			pColumn.Width = (int)(50 * CMobile.m_iSizeFactor);
+			pColumn.Format = "0.####";
+			pColumn.FormatInfo = new System.Globalization.CultureInfo("sl-SI");
+			m_pTableItems.AddColumn(pColumn);
+			pColumn = new CDataGridColumn();
+			pColumn.HeaderText = "Znesek";
+			pColumn.MappingName = "iTotal";
+			pColumn.Width = (int)(55 * CMobile.m_iSizeFactor);
+			pColumn.Format = "N2";
+			pColumn.FormatInfo = new System.Globalization.CultureInfo("sl-SI");
+			pColumn.TextAlign = System.Drawing.ContentAlignment.TopRight;
+			m_pTableItems.AddColumn(pColumn);
+		}
+		catch(System.Exception pException) {
+			sMsg = pException.Message+"("+pException.StackTrace+")"+"\n\n"+"STACK TRACE: "+"\n"+System.Environment.StackTrace;
+			CDebug.Debug(sMsg); CDebug.Write(sMsg); CDebug.SendMail("Debug report", sMsg); CDebug.Show(sMsg, CDebug.Error);
+		}
 	}
 }

@@ -437,23 +437,98 @@ partial class CPageUnitsRegistry : CPage
   /// </summary>
   public delegate void ReturnFunction([MarshalAs(UnmanagedType.U1)] bool bDialogResult, object[] aArguments);
 
-	public void InitializeColumns()
-	{
-		throw new NotImplementedException("area: registry");
-	}
+  /// <summary>
+  /// Sizes the grid with the screen's size factor.
+  /// </summary>
+  public void InitializeColumns()
+  {
+    try
+    {
+      m_pDataGrid.RowHeight = (int)(CMobile.m_iSizeFactor * 30);
+      m_pDataGrid.m_aColumns[0].Width = (int)(CMobile.m_iSizeFactor * 50);
+    }
+    catch(Exception e)
+    {
+      string sMessage = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(sMessage);
+      CDebug.Write(sMessage);
+      CDebug.SendMail("Debug report", sMessage);
+      CDebug.Show(sMessage, CDebug.Error);
+    }
+  }
 
-	public void SelectPageMainLoop()
-	{
-		throw new NotImplementedException("area: registry");
-	}
+  /// <summary>
+  /// Takes the registry page's session and reads the units that the server holds.
+  /// </summary>
+  public void SelectPageMainLoop()
+  {
+    try
+    {
+      m_pServiceSession = CPageRegistry.Instance.m_pServiceSession;
+      DataTable pDataTable = new DataTable();
+      pDataTable.Columns.Add("iUnit", typeof(int));
+      pDataTable.Columns.Add("sTitle", typeof(string));
+      foreach(System.Xml.XmlElement pXmlUnit in CPageRegistry.Rows(m_pServiceSession, "Units.xml").SelectNodes("Unit"))
+      {
+        pDataTable.Rows.Add(CXml.XmlToNInt32(pXmlUnit.GetAttribute("iUnit")), pXmlUnit.GetAttribute("sTitle"));
+      }
+      pDataTable.DefaultView.Sort = "sTitle";
+      m_pDataTable = pDataTable;
+      Application.Context.RunOnUiThread(SelectPage_Successful);
+    }
+    catch(Exception e)
+    {
+      CDebug.Debug("CPageUnitsRegistry::SelectPageMainLoop: " + e.Message);
+      CDebug.Show(e.Message, CDebug.Error);
+      Application.Context.RunOnUiThread(SelectPage_Failed);
+    }
+  }
 
-	public void AddUnit(bool bDialogResult, object[] aArguments)
-	{
-		throw new NotImplementedException("area: registry");
-	}
+  /// <summary>
+  /// After the unit editor: a stored unit is synced back with the registry page and the list is
+  /// read again; otherwise the list shows as it was.
+  /// </summary>
+  public void AddUnit(bool bDialogResult, object[] aArguments)
+  {
+    try
+    {
+      if(!bDialogResult)
+      {
+        CWndMobile.SelectPage(Instance, false);
+        return;
+      }
+      CPageRegistry.Instance.m_iSyncType |= CFunctions.SyncType.Units;
+      SelectPage();
+    }
+    catch(Exception e)
+    {
+      string sMessage = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(sMessage);
+      CDebug.Write(sMessage);
+      CDebug.SendMail("Debug report", sMessage);
+      CDebug.Show(sMessage, CDebug.Error);
+    }
+  }
 
-	public bool Delete(object[] aArguments)
-	{
-		throw new NotImplementedException("area: registry");
-	}
+  /// <summary>
+  /// The confirmed delete: aArguments[0] is the unit's id.
+  /// </summary>
+  public bool Delete(object[] aArguments)
+  {
+    try
+    {
+      int iUnit = (int)aArguments[0];
+      CPageRegistry.Request(delegate { CPageRegistry.Delete(m_pServiceSession, "Units.xml", "Unit", iUnit); }, delegate { AddUnit(true, null); }, null);
+      return true;
+    }
+    catch(Exception e)
+    {
+      string sMessage = e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace;
+      CDebug.Debug(sMessage);
+      CDebug.Write(sMessage);
+      CDebug.SendMail("Debug report", sMessage);
+      CDebug.Show(sMessage, CDebug.Error);
+    }
+    return false;
+  }
 }

@@ -404,23 +404,103 @@ partial class CPageUsersRegistry : CPage
 
    public TSession m_pServiceSession;
 
-	public void InitializeColumns()
-	{
-		throw new NotImplementedException("area: registry");
-	}
-
-	public void SelectPageMainLoop()
-	{
-		throw new NotImplementedException("area: registry");
-	}
-
-	public void AddUser(bool bDialogResult, object[] aArguments)
-	{
-		throw new NotImplementedException("area: registry");
-	}
-
-	public bool Delete(object[] aArguments)
-	{
-		throw new NotImplementedException("area: registry");
-	}
+   //InitializeColumns () {
+   public void InitializeColumns()
+   {
+      try
+      {
+         m_pDataGrid.RowHeight = (int)(CMobile.m_iSizeFactor * new decimal(30));
+         m_pDataGrid.m_aColumns[0].Width = (int)(CMobile.m_iSizeFactor * new decimal(50));
+      }
+      catch(Exception e)
+      {
+         String sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\n" +
+            "STACK TRACE: " + "\n" + Environment.StackTrace;
+         CDebug.Debug(sMessage);
+         CDebug.Write(sMessage);
+         CDebug.SendMail("Debug report", sMessage);
+         CDebug.Show(sMessage, CDebug.Error);
+      }
+   }
+   //} InitializeColumns ()
+   //SelectPageMainLoop () {
+   /// <summary>
+   /// Takes the registry page's session and reads the users that the server holds.
+   /// </summary>
+   public void SelectPageMainLoop()
+   {
+      try
+      {
+         m_pServiceSession = CPageRegistry.Instance.m_pServiceSession;
+         DataTable pDataTable = new DataTable();
+         pDataTable.Columns.Add("iUser", typeof(int));
+         pDataTable.Columns.Add("sTitle", typeof(string));
+         foreach(System.Xml.XmlElement pXmlUser in CPageRegistry.Rows(m_pServiceSession, "User.xml").SelectNodes("User"))
+         {
+            pDataTable.Rows.Add(CXml.XmlToNInt32(pXmlUser.GetAttribute("iUser")), pXmlUser.GetAttribute("sTitle"));
+         }
+         pDataTable.DefaultView.Sort = "sTitle";
+         m_pDataTable = pDataTable;
+         Application.Context.RunOnUiThread(SelectPage_Successful);
+      }
+      catch(Exception e)
+      {
+         CDebug.Debug("CPageUsersRegistry::SelectPageMainLoop: " + e.Message);
+         CDebug.Show(e.Message, CDebug.Error);
+         Application.Context.RunOnUiThread(SelectPage_Failed);
+      }
+   }
+   //} SelectPageMainLoop ()
+   //AddUser () {
+   /// <summary>
+   /// After the user editor: a stored user is synced back with the registry page and the list is
+   /// read again; otherwise the list shows as it was.
+   /// </summary>
+   public void AddUser(bool bDialogResult, Object[] aArguments)
+   {
+      try
+      {
+         if(!bDialogResult)
+         {
+            CWndMobile.SelectPage(Instance, false);
+            return;
+         }
+         CPageRegistry.Instance.m_iSyncType |= CFunctions.SyncType.Users;
+         SelectPage();
+      }
+      catch(Exception e)
+      {
+         String sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\n" +
+            "STACK TRACE: " + "\n" + Environment.StackTrace;
+         CDebug.Debug(sMessage);
+         CDebug.Write(sMessage);
+         CDebug.SendMail("Debug report", sMessage);
+         CDebug.Show(sMessage, CDebug.Error);
+      }
+   }
+   //} AddUser ()
+   //Delete () {
+   /// <summary>
+   /// The confirmed delete: aArguments[0] is the user's id.
+   /// </summary>
+   public bool Delete(Object[] aArguments)
+   {
+      try
+      {
+         int iUser = (int)aArguments[0];
+         CPageRegistry.Request(delegate { CPageRegistry.Delete(m_pServiceSession, "User.xml", "User", iUser); }, delegate { AddUser(true, null); }, null);
+         return true;
+      }
+      catch(Exception e)
+      {
+         String sMessage = e.Message + "(" + e.StackTrace + ")" + "\n\n" +
+            "STACK TRACE: " + "\n" + Environment.StackTrace;
+         CDebug.Debug(sMessage);
+         CDebug.Write(sMessage);
+         CDebug.SendMail("Debug report", sMessage);
+         CDebug.Show(sMessage, CDebug.Error);
+      }
+      return false;
+   }
+   //} Delete ()
 }

@@ -850,9 +850,55 @@ namespace QuareTra
             }
         }
 
+        /// <summary>
+        /// The page as the caller set it: the button texts, the print button unless submit is
+        /// disallowed, the import and copy buttons when there is a callback for them and the
+        /// settings show them, the notice in its colours; then the preview of the output.
+        /// </summary>
+        public override bool InitializePage()
+        {
+            try
+            {
+                System.Xml.XmlElement pOptions = COptions.m_pOptions["Options"]["Mobile"];
+                m_pSubmit.Text = m_sSubmitText;
+                m_pCancel.Text = m_sCancelText;
+                m_pLayout["pSubmit"].m_bVisible = !m_bDisallowSubmit;
+                m_pLayout["pImportCashier"].m_bVisible = m_pReturnFunctionImportCashier != null && CXml.XmlToNBoolean(pOptions.GetAttribute("bDisplayImportCashier"));
+                m_pLayout["pCopyDocument"].m_bVisible = m_pReturnFunctionCopyDocument != null && CXml.XmlToNBoolean(pOptions.GetAttribute("bDisplayCopyDocument"));
+                m_pLayout["pNoticeContainer"].m_bVisible = !string.IsNullOrEmpty(m_sNotice);
+                m_pLayout["pNoticeContainer"].m_iHeight = m_iNoticeHeight;
+                m_pLayout["pNotice"].m_pBackColor = m_pNoticeBackColor;
+                m_pLayout["pNotice"].Label.ForeColor = m_pNoticeForeColor;
+                m_pLayout["pNotice"].Label.Text = m_sNotice;
+                InitializePreview(true);
+                m_bReset = false;
+                return true;
+            }
+            catch (Exception e)
+            {
+                string sErrorMessage = e.Message + "(" + e.StackTrace + ")" + "\n\n" + "STACK TRACE: \n" + Environment.StackTrace;
+                CDebug.Debug(sErrorMessage);
+                CDebug.Write(sErrorMessage);
+                CDebug.SendMail("Debug report", sErrorMessage);
+                CDebug.Show(sErrorMessage, CDebug.Error);
+            }
+            return false;
+        }
+
+        /// <summary>
+        /// The style of the printed page: a receipt in a fixed-width font, an A4 document in a
+        /// proportional one; paragraphs apart by the line space in the unit given. The preview
+        /// gets a white page without a selection.
+        /// </summary>
         public static string GetCss(HtmlPrinterType iPrinterType, bool bPreview, string sUnit, decimal iLineSpace)
         {
-            throw new NotImplementedException("area: documents");
+            string sLineSpace = iLineSpace.ToString(System.Globalization.CultureInfo.InvariantCulture) + sUnit;
+            string sCss =
+                "body { margin: 0" + sUnit + "; font-family: " + (iPrinterType == HtmlPrinterType.Raw ? "'courier new', monospace; font-size: 12px" : "arial, sans-serif; font-size: 10pt") + "; }" +
+                "p { margin: 0" + sUnit + "; margin-bottom: " + sLineSpace + "; }" +
+                "table { border-collapse: collapse; }";
+            if (bPreview) sCss += "body { background-color: white; color: black; -webkit-user-select: none; }";
+            return sCss;
         }
     }
 }

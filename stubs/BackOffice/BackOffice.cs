@@ -190,11 +190,12 @@ public partial class BackOfficeServer
 		return Session().m_iComputer ?? throw new Exception("Zahteva je mogoča le s prijavo naprave.");
 	}
 
-	/// <summary>A data file (an empty Packet when there is none).</summary>
+	/// <summary>A data file, as the registry editors left it in the store (Registry.cs) or else the sample (an empty Packet when there is none).</summary>
 	public XmlDocument Load(string sFile)
 	{
 		XmlDocument pDocument = new XmlDocument();
-		if (File.Exists(Path.Combine(m_sData, sFile))) pDocument.Load(Path.Combine(m_sData, sFile));
+		if (File.Exists(Path.Combine(m_sStore, "registry", sFile))) pDocument.Load(Path.Combine(m_sStore, "registry", sFile));
+		else if (File.Exists(Path.Combine(m_sData, sFile))) pDocument.Load(Path.Combine(m_sData, sFile));
 		else pDocument.AppendChild(pDocument.CreateElement("Packet"));
 		return pDocument;
 	}

@@ -16,7 +16,11 @@ public class DevicesTests
 		File.Copy(Path.Combine(AppContext.BaseDirectory, "Display.xml"), sDownloads + "/Display.xml", true);
 		App.Registry("Computer.xml", "<Computer iComputer=\"1\" sPin=\"abc\"/>");
 		App.Registry("User.xml", "<User iUser=\"5\" sUsername=\"eva\" sPassword=\"5555\" sTitle=\"Eva\"/>");
-		App.Registry("Item.xml", "<Item iItem=\"1\" sCipher=\"A1\" sTitle=\"Mleko\" sUnit=\"KOS\"/>");
+		App.Registry("Cashier.xml", "<Cashier iCashier=\"4\" iComputer=\"1\" iOffice=\"1\" sTitle=\"Blagajna 4\"/>");
+		App.Registry("Office.xml", "<Office iOffice=\"1\" iCompany=\"1\" sTitle=\"Trgovina\"/>");
+		App.Registry("Company.xml", "<Company iCompany=\"1\" sTitle=\"Podjetje d.o.o.\"/>");
+		App.Registry("Taxes.xml", "<Tax iTax=\"1\" iOutputTaxPercent=\"22\"/>");
+		App.Registry("Item.xml", "<Item iItem=\"1\" sCipher=\"A1\" sTitle=\"Mleko\" sUnit=\"KOS\" iTax=\"1\" iValue=\"1.20\"/>");
 		App.Registry("Barcodes.xml", "<Barcode iItem=\"1\" sBarcode=\"3830001\" iMultiplier=\"1\"/>");
 		App.Registry("data/inventorystorages/Storages.xml", "<InventoryStorage sCompanyTitle=\"Podjetje\" sStorageId=\"S1\" sStorageTitle=\"Glavno skladišče\"/>");
 		ActivityHost.RunSync(() => CMobile.Instance.LoadRegistry(CMobile.LoadRegistryType.All));
@@ -96,6 +100,22 @@ public class DevicesTests
 		Host.Tap("Potrdi");
 		Assert.Contains("Mleko", Host.Screen());
 		Assert.Contains(CPageInventory.Instance.m_pDataTable.Rows.Cast<System.Data.DataRow>(), pRow => pRow["sBarcode"] as string == "3830001" && (decimal)pRow["iAmount"] == 4m);
+	}
+
+	[Fact]
+	public void V1_ScannedCode_AddsItsItemInTheCashier()
+	{
+		Devices.Scanner pScanner = new Devices.Scanner();
+		UseScanner(Bluetooth("00:11:22:33:44:5B", pScanner.Start(0)), "");
+		ActivityHost.RunSync(() => CPageCashier.Instance.OpenTables());
+		Login();
+		Assert.True(Host.Tap("Blagajna 4"));
+		while (Host.Tap("V REDU")) { }
+		Wait(() => CMobile.m_pScanner.IsConnected());
+		pScanner.Send("3830001");
+		Wait(() => ActivityHost.RunSync(() => CPageCashier.Instance.m_pCurrentTable.m_pDataTable.Rows.Count) == 1);
+		Assert.Equal(1, ActivityHost.RunSync(() => CPageCashier.Instance.m_pCurrentTable.m_pDataTable.Rows[0]["iItem"]));
+		Assert.Contains("ZAKLJUČI / 1,20", Host.Screen());
 	}
 
 	static void NewInventory()

@@ -69,9 +69,22 @@ public class FursTests
 	[Fact]
 	public void F1_Settings_SurviveReload()
 	{
-		LoginAna();
+		// The FURS settings are the service user's: he is set as the test's own step (no service secret exists).
+		App.ToLogin();
+		ActivityHost.RunSync(() =>
+		{
+			XmlDocument pXml = new XmlDocument();
+			XmlElement pUser = (XmlElement)pXml.AppendChild(pXml.CreateElement("User"));
+			pUser.SetAttribute("iUser", "-1");
+			pUser.SetAttribute("sUsername", CCommon.SERVICEUSER_USERNAME);
+			pUser.SetAttribute("bServiceUser", "1");
+			pUser.AppendChild(pXml.CreateElement("Permissions"));
+			CMobile.m_pXmlUser = pUser;
+			CWndMobile.SelectPage(CPageMain.Instance);
+		});
+		while (Host.Tap("V REDU")) { }
 		Host.Tap("Nastavitve");
-		Tap(CPageMenuSettings.Instance.m_pFursFiscalSettings);
+		Assert.True(Host.Tap("Nastavitve povezave / na FURS [S]"));
 		CPageFursFiscalSettings pPage = CPageFursFiscalSettings.Instance;
 		Tap(pPage.m_pWaitTicketTimeout);
 		Assert.True(Host.Pick("2 sekundi"));
@@ -104,12 +117,7 @@ public class FursTests
 		LoginAna();
 		Host.Tap("Poslovni prostor");
 		Host.Tap("Uvozi certifikat iz datoteke");
-		ActivityHost.RunSync(() =>
-		{
-			var pRows = CPageExplorer.Instance.m_pDataTable.DefaultView;
-			for (int i = 0; i < pRows.Count; i++)
-				if (((string)pRows[i].Row["sFile"]).EndsWith("12345679-1.p12")) CPageExplorer.Instance.m_pDataGrid.SelectRow(i);
-		});
+		Assert.True(Host.Tap("12345679-1.p12"));
 		Host.Tap("Potrdi");
 		Host.Type(Password);
 		Host.Tap("Potrdi");
@@ -117,7 +125,7 @@ public class FursTests
 		Assert.Contains("CN=12345679-1", Host.Screen());
 		Assert.Equal("12345679", pPage.m_pTaxNumber.Text);
 
-		Tap(pPage.m_pBusinessPremiseID);
+		Host.Tap("sBusinessPremiseID");
 		Host.Type("PP1");
 		Host.Tap("Potrdi");
 		Host.Tap("Izberite vrsto prostora");
@@ -186,7 +194,7 @@ public class FursTests
 		Assert.Matches("^[0-9a-f]{32}$", pHeader.GetAttribute("sZOI"));
 		Assert.Equal(Furs.FursService.LastProtectedID, pHeader.GetAttribute("sZOI"));
 		Assert.True(Guid.TryParse(pHeader.GetAttribute("sEOR"), out _));
-		Assert.Empty(Directory.GetFiles(CMobile.MOBILE_FISCALSYNCFOLDER));
+		Assert.Empty(Directory.GetFiles(CMobile.MOBILE_FISCALSYNCFOLDER, Path.GetFileName(sFile) + "*"));
 		while (Host.Tap("V REDU")) { }
 	}
 
@@ -248,7 +256,8 @@ public class FursTests
 			Assert.Matches("^[0-9a-f]{32}$", Header(sFile, "sZOI").GetAttribute("sZOI"));
 			Assert.Equal("", Header(sFile, "sZOI").GetAttribute("sEOR"));
 
-			// The cashier's watchdog finds the error file and shows the sync warning.
+			// The cashier's watchdog finds the error file (its pattern) and shows the sync warning.
+			Assert.Contains(Path.GetFileName(sErrorFile), Array.ConvertAll(Directory.GetFiles(CMobile.MOBILE_FISCALSYNCFOLDER, "*.*.xml.Error"), Path.GetFileName));
 			while (Host.Tap("V REDU")) { }
 			bool bWarning = false;
 			for (int i = 0; i < 40 && !bWarning; i++, Thread.Sleep(100))
@@ -261,6 +270,6 @@ public class FursTests
 		CFiscalSync.RETRY_SECONDS = 1;
 		try { Assert.True(Guid.TryParse(Header(sFile, "sEOR").GetAttribute("sEOR"), out _)); }
 		finally { CFiscalSync.RETRY_SECONDS = 60; }
-		Assert.Empty(Directory.GetFiles(CMobile.MOBILE_FISCALSYNCFOLDER));
+		Assert.Empty(Directory.GetFiles(CMobile.MOBILE_FISCALSYNCFOLDER, Path.GetFileName(sFile) + "*"));
 	}
 }

@@ -65,9 +65,10 @@ public class SaleTests
 	{
 		Assert.True(Host.Tap(sFinish));
 		Host.Tap("Vse sem");
+		int iLast = ReadSequence();
 		Host.Tap("Zaključi");
-		CIndex.TIndexRow pIndexRow = null;
-		for (int i = 0; i < 100 && pIndexRow == null; i++, Thread.Sleep(50)) pIndexRow = CIndex.GetIndexRow(1, ReadSequence());
+		for (int i = 0; i < 100 && ReadSequence() == iLast; i++) Thread.Sleep(50);
+		CIndex.TIndexRow pIndexRow = CIndex.GetIndexRow(1, ReadSequence());
 		Assert.NotNull(pIndexRow);
 		Assert.Contains("Pozor ! Licenca", Host.Screen());
 		while (Host.Tap("V REDU")) { }
