@@ -44,7 +44,10 @@ public partial class BackOfficeServer
 		MemoryStream pStream = new MemoryStream();
 		using (ZipArchive pZip = new ZipArchive(pStream, ZipArchiveMode.Create, true))
 		{
-			using (StreamWriter pWriter = new StreamWriter(pZip.CreateEntry("README.txt").Open()))
+			// A fixed entry time, so the same package is the same bytes whenever it is made.
+			ZipArchiveEntry pEntry = pZip.CreateEntry("README.txt");
+			pEntry.LastWriteTime = new DateTimeOffset(2026, 1, 1, 0, 0, 0, TimeSpan.Zero);
+			using (StreamWriter pWriter = new StreamWriter(pEntry.Open()))
 				pWriter.Write("Stand-in package " + sName + " of the back-office server stand-in; it installs nothing.");
 			if (sName == "TSMobileDroid.apk")
 				pZip.CreateEntryFromFile(typeof(BackOfficeServer).Assembly.Location, "assemblies/TSMobile.dll");
