@@ -40,7 +40,7 @@ public class App
 	/// <summary>Closes the messages and shows the login page.</summary>
 	public static void ToLogin()
 	{
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		Android.App.ActivityHost.RunSync(() => CWndMobile.SelectPage(CPageLogin.Instance));
 	}
 

@@ -39,7 +39,7 @@ public class DevicesTests
 		Host.Tap("Eva");
 		Host.Type("5555");
 		Host.Tap("Potrdi");
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 	}
 
 	static void OpenSettings(string sButton, string sTitle)
@@ -110,7 +110,7 @@ public class DevicesTests
 		ActivityHost.RunSync(() => CPageCashier.Instance.OpenTables());
 		Login();
 		Assert.True(Host.Tap("Blagajna 4"));
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		Wait(() => CMobile.m_pScanner.IsConnected());
 		pScanner.Send("3830001");
 		Wait(() => ActivityHost.RunSync(() => CPageCashier.Instance.m_pCurrentTable.m_pDataTable.Rows.Count) == 1);

@@ -41,9 +41,9 @@ public class DocumentsTests
 		Host.Tap("Dora");
 		Host.Type("4444");
 		Host.Tap("Potrdi");
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		Host.Tap("Blagajna 4");
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		if (s_aSales == null) s_aSales = new[] { Sale("3830011", "ZAKLJUČI / 1,20"), Sale("3830012", "ZAKLJUČI / 5,00") };
 	}
 
@@ -56,7 +56,7 @@ public class DocumentsTests
 		Host.Tap("Vse sem");
 		Host.Tap("Zaključi");
 		CIndex.TIndexRow pRow = WaitForDocument(iSequence);
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		return pRow;
 	}
 

@@ -58,7 +58,7 @@ public class FursTests
 		Host.Tap("Ana");
 		Host.Type("1234");
 		Host.Tap("Potrdi");
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 	}
 
 	static X509Certificate2 Certificate()
@@ -82,7 +82,7 @@ public class FursTests
 			CMobile.m_pXmlUser = pUser;
 			CWndMobile.SelectPage(CPageMain.Instance);
 		});
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		Host.Tap("Nastavitve");
 		Assert.True(Host.Tap("Nastavitve povezave / na FURS [S]"));
 		CPageFursFiscalSettings pPage = CPageFursFiscalSettings.Instance;
@@ -140,7 +140,7 @@ public class FursTests
 		Host.Tap("Shrani");
 		Assert.True(Host.Tap("Da"));
 		Assert.Contains("Glavni meni", Host.Screen());
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		Assert.Contains("sBusinessPremiseID=\"PP1\"", File.ReadAllText(App.Data + "/FursOffc.xml"));
 
 		// Registered: the premise opens locked.
@@ -162,7 +162,7 @@ public class FursTests
 		});
 		LoginAna();
 		Host.Tap("Blagajna 9");
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		Host.Type("3830011");
 		Host.Key("Enter");
 		string sSequenceFile = App.Data + "/data/lastseq/1";
@@ -195,7 +195,7 @@ public class FursTests
 		Assert.Equal(Furs.FursService.LastProtectedID, pHeader.GetAttribute("sZOI"));
 		Assert.True(Guid.TryParse(pHeader.GetAttribute("sEOR"), out _));
 		Assert.Empty(Directory.GetFiles(CMobile.MOBILE_FISCALSYNCFOLDER, Path.GetFileName(sFile) + "*"));
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 	}
 
 	[Fact]
@@ -258,7 +258,7 @@ public class FursTests
 
 			// The cashier's watchdog finds the error file (its pattern) and shows the sync warning.
 			Assert.Contains(Path.GetFileName(sErrorFile), Array.ConvertAll(Directory.GetFiles(CMobile.MOBILE_FISCALSYNCFOLDER, "*.*.xml.Error"), Path.GetFileName));
-			while (Host.Tap("V REDU")) { }
+			for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 			bool bWarning = false;
 			for (int i = 0; i < 40 && !bWarning; i++, Thread.Sleep(100))
 				ActivityHost.RunSync(() => bWarning = CPageCashier.Instance.m_pLayout["pSyncWarning"].m_bVisible);

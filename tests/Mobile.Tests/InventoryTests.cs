@@ -29,7 +29,7 @@ public class InventoryTests
 		Host.Tap("Iva");
 		Host.Type("2222");
 		Host.Tap("Potrdi");
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		Host.Tap(sButton);
 		Assert.True(Host.Pick(sNew));
 		Host.Tap("Izberite podjetje");
@@ -108,7 +108,7 @@ public class InventoryTests
 		finally
 		{
 			Point("", "", "");
-			while (Host.Tap("V REDU")) { }
+			for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		}
 
 		XmlElement pPacket = Saved(sFile, 3);

@@ -30,7 +30,7 @@ public class PrintTests
 		Host.Tap("Pia");
 		Host.Type("1111");
 		Host.Tap("Potrdi");
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		Assert.True(Host.Tap("Nastavitve"));
 		Assert.True(Host.Tap("Tiskalniki"));
 		Assert.Contains("Nastavitve tiskalnika", Host.Screen());

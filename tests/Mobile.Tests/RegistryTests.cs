@@ -36,7 +36,7 @@ public class RegistryTests : IDisposable
 		Host.Tap("Urednik");
 		Host.Type("8");
 		Host.Tap("Potrdi");
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		Host.Tap("Šifranti");
 		WaitFor("TOUCH TIPKOVNICE");
 	}
@@ -44,7 +44,7 @@ public class RegistryTests : IDisposable
 	public void Dispose()
 	{
 		Options("sServiceAddress", "", "sServiceUsername", "", "sServicePassword", "");
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 	}
 
 	static void Options(params string[] aValues)

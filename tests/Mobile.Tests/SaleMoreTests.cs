@@ -46,10 +46,10 @@ public class SaleMoreTests
 		Host.Tap("Mojca");
 		Host.Type("2222");
 		Host.Tap("Potrdi");
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		Host.Tap("Blagajna 8");
 		Assert.Contains("Licenca za uporabo blagajne ni veljavna", Host.Screen());
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 	}
 
 	static void Scan(string sCode)
@@ -65,7 +65,7 @@ public class SaleMoreTests
 		Host.Tap("sTable");
 		Host.Type(sTable);
 		Host.Tap("Potrdi");
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 	}
 
 	static DataRowCollection Rows => CPageCashier.Instance.m_pCurrentTable.m_pDataTable.Rows;

@@ -37,10 +37,10 @@ public class SaleTests
 		Host.Tap("Eva");
 		Host.Type("3333");
 		Host.Tap("Potrdi");
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		Host.Tap("Blagajna 9");
 		Assert.Contains("Licenca za uporabo blagajne ni veljavna", Host.Screen());
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 	}
 
 	static void Options(params string[] aOptions)
@@ -71,7 +71,7 @@ public class SaleTests
 		CIndex.TIndexRow pIndexRow = CIndex.GetIndexRow(1, ReadSequence());
 		Assert.NotNull(pIndexRow);
 		Assert.Contains("Pozor ! Licenca", Host.Screen());
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		XmlDocument pDocument = new XmlDocument();
 		pDocument.Load(new CFunctions.TDocumentInfo() { m_iComputer = 1, m_iSequence = pIndexRow.m_iSequence }.m_sRealDocumentFile);
 		XmlElement pHeader = pDocument["Packet"]["Document"];
@@ -252,7 +252,7 @@ public class SaleTests
 		decimal[] aAmounts = new[] { "+1", "-1", "-1", "1/2", "1/4", "-1" }.Select(s =>
 		{
 			Host.Tap(s);
-			while (Host.Tap("V REDU")) { }
+			for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 			return (decimal)Rows[0]["iAmount"];
 		}).ToArray();
 		Assert.Equal(new[] { 2m, 1m, 1m, 0.5m, 0.25m, -0.75m }, aAmounts);
@@ -278,7 +278,7 @@ public class SaleTests
 		int iSequence = ReadSequence();
 		Host.Tap("Zaključi");
 		for (int i = 0; i < 100 && ReadSequence() == iSequence; i++) Thread.Sleep(50);
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		XmlDocument pDocument = new XmlDocument();
 		pDocument.Load(new CFunctions.TDocumentInfo() { m_iComputer = 1, m_iSequence = iSequence + 1 }.m_sRootDocumentFile);
 		Assert.Equal("4.80", pDocument["Packet"]["Document"].GetAttribute("iPayback"));

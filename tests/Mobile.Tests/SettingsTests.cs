@@ -29,7 +29,7 @@ public class SettingsTests
 		Host.Tap("Tina");
 		Host.Type("6666");
 		Host.Tap("Potrdi");
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		Assert.True(Host.Tap("Nastavitve"));
 		Assert.Contains("Osnovne nastavitve", Host.Screen());
 	}
@@ -50,7 +50,7 @@ public class SettingsTests
 			CMobile.m_pXmlUser = pXml["User"];
 			CWndMobile.SelectPage(CPageMain.Instance);
 		});
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		Assert.True(Host.Tap("Nastavitve"));
 	}
 

@@ -39,7 +39,7 @@ public class SyncTests : IDisposable
 	public void Dispose()
 	{
 		Point("", false);
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 	}
 
 	static void Until(Func<bool> pCondition)
@@ -64,7 +64,7 @@ public class SyncTests : IDisposable
 		Host.Tap("Stari");
 		Host.Type("9");
 		Host.Tap("Potrdi");
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 	}
 
 	/// <summary>A document of computer 1 as the cashier leaves it: not synched yet.</summary>
@@ -196,7 +196,7 @@ public class SyncTests : IDisposable
 			CMobile.m_pXmlUser = pXml.DocumentElement;
 			CWndMobile.SelectPage(CPageMain.Instance);
 		});
-		while (Host.Tap("V REDU")) { }
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		Host.Tap("Nastavitve");
 		Assert.True(Host.Tap("Preverjanje / sinhronizacije [S]"));
 		Host.Tap("Potrdi");
