@@ -34,7 +34,11 @@ public static class Host
 
 	static int s_iStarted;
 
-	/// <summary>Each visible control with a text or a name (kind, name, text), grids' rows, the shown dialogs, then the activities started since.</summary>
+	/// <summary>
+	/// Each visible control with a text or a name (kind, name, text; a check box's state as [x] or [ ]; a button or check
+	/// box with neither, by the label beside it in parentheses), grids' rows as the page shows them, the shown dialogs,
+	/// then the activities started since.
+	/// </summary>
 	public static string Screen()
 	{
 		Settle();
@@ -58,13 +62,15 @@ public static class Host
 	{
 		if (!pControl.Visible) return;
 		string sText = pControl is CTextBox || pControl is CButton || pControl is CLabel || pControl is CCheckBox ? pControl.Text : null;
-		if (!string.IsNullOrEmpty(sText) || pControl is CTextBox || pControl is CButton || pControl is CPictureBox)
-			pText.AppendLine(pControl.GetType().Name + (string.IsNullOrEmpty(pControl.Name) ? "" : " " + pControl.Name) + ": " + (sText ?? "").Replace("\r", "").Replace("\n", " / "));
+		string sBeside = Beside(pControl);
+		if (!string.IsNullOrEmpty(sText) || pControl is CTextBox || pControl is CButton || pControl is CPictureBox || pControl is CCheckBox)
+			pText.AppendLine(pControl.GetType().Name + (string.IsNullOrEmpty(pControl.Name) ? "" : " " + pControl.Name) + (sBeside == null ? "" : " (" + sBeside + ")") + ": " + (sText ?? "").Replace("\r", "").Replace("\n", " / ") + (pControl is CCheckBox pCheckBox ? (pCheckBox.Checked ? "[x]" : "[ ]") : ""));
+		// A check box's own box is part of it.
+		if (pControl is CCheckBox) return;
 		if (pControl is DataGrid pGrid && pGrid.Adapter != null)
 		{
-			DataTable pTable = pGrid.Adapter.m_pDataTable;
-			foreach (DataRow pRow in pTable.Rows)
-				pText.AppendLine("  row: " + string.Join(" | ", pRow.ItemArray));
+			foreach (DataRowView pRow in pGrid.Adapter.m_pDataTable.DefaultView)
+				pText.AppendLine("  row: " + string.Join(" | ", pRow.Row.ItemArray));
 		}
 		// A browser's page as its text lines (the print preview).
 		if (pControl is WebBrowser pBrowser && pBrowser.Url != null && System.IO.File.Exists(pBrowser.Url.LocalPath))
@@ -77,29 +83,61 @@ public static class Host
 		for (int i = 0; i < pControl.Controls.Count; i++) Walk(pControl.Controls[i], pText);
 	}
 
-	static void Find(Control pControl, string sTarget, List<Control> aFound)
+	/// <summary>
+	/// For a button or check box with no text and no name: the text of the label in the same row of its table (the
+	/// nearest one), else null.
+	/// </summary>
+	static string Beside(Control pControl)
+	{
+		if (!(pControl is CButton || pControl is CCheckBox) || !string.IsNullOrEmpty(pControl.Text) || !string.IsNullOrEmpty(pControl.Name) || pControl.Parent is CCheckBox) return null;
+		for (Control pCell = pControl; pCell.Parent != null; pCell = pCell.Parent)
+		{
+			string sLabel = null;
+			int iDistance = int.MaxValue;
+			for (int i = 0; i < pCell.Parent.Controls.Count; i++)
+				if (pCell.Parent.Controls[i] is Control pOther && pOther != pCell && pOther.Visible && pOther.Top == pCell.Top && pOther.Controls.Count == 1 && pOther.Controls[0] is CLabel pLabel && !string.IsNullOrEmpty(pLabel.Text) && Math.Abs(pOther.Left - pCell.Left) < iDistance)
+				{
+					sLabel = pLabel.Text.Replace("\r", "").Replace("\n", " / ").Trim();
+					iDistance = Math.Abs(pOther.Left - pCell.Left);
+				}
+			if (sLabel != null) return sLabel;
+		}
+		return null;
+	}
+
+	static void Find(Control pControl, string sTarget, List<Control> aFound, List<Control> aBeside)
 	{
 		if (!pControl.Visible) return;
 		if (sTarget.Equals(pControl.Name, StringComparison.OrdinalIgnoreCase) || ((pControl is CButton || pControl is CTextBox || pControl is CCheckBox || pControl is CLabel) && sTarget.Equals((pControl.Text ?? "").Replace("\r", "").Replace("\n", " / ").Trim(), StringComparison.OrdinalIgnoreCase)))
 			aFound.Add(pControl);
-		for (int i = 0; i < pControl.Controls.Count; i++) Find(pControl.Controls[i], sTarget, aFound);
+		if (sTarget.Equals(Beside(pControl), StringComparison.OrdinalIgnoreCase))
+			aBeside.Add(pControl);
+		for (int i = 0; i < pControl.Controls.Count; i++) Find(pControl.Controls[i], sTarget, aFound, aBeside);
 	}
 
-	/// <summary>Taps the top-most visible control with that text or name (a text box also gets the focus), else a grid row's cell with that text.</summary>
+	/// <summary>
+	/// Taps the top-most visible control with that text or name (a text box also gets the focus; a button or check box
+	/// without either by the label beside it first), else a grid row's cell with that text. "TEXT #N" taps the N-th
+	/// of them from the top of the screen.
+	/// </summary>
 	public static bool Tap(string sTarget)
 	{
 		Settle();
-		List<Control> aFound = new List<Control>();
-		ActivityHost.RunSync(() => { if (CWndMobile.m_pInstance != null) Find(CWndMobile.m_pInstance, sTarget.Trim(), aFound); });
+		System.Text.RegularExpressions.Match pNth = System.Text.RegularExpressions.Regex.Match(sTarget, @"^(.*) #(\d+)$");
+		int iNth = pNth.Success ? int.Parse(pNth.Groups[2].Value) : 0;
+		if (pNth.Success) sTarget = pNth.Groups[1].Value;
+		List<Control> aFound = new List<Control>(), aBeside = new List<Control>();
+		ActivityHost.RunSync(() => { if (CWndMobile.m_pInstance != null) Find(CWndMobile.m_pInstance, sTarget.Trim(), aFound, aBeside); });
+		if (aBeside.Count > 0) aFound = aBeside;
 		if (aFound.Count == 0)
 		{
 			bool bRow = ActivityHost.RunSync(() => CWndMobile.m_pInstance != null && TapRow(CWndMobile.m_pInstance, sTarget.Trim()));
 			Settle();
 			return bRow;
 		}
-		Control pTarget = aFound[aFound.Count - 1];
+		Control pTarget = aFound[iNth > 0 && iNth <= aFound.Count ? iNth - 1 : aFound.Count - 1];
 		if (pTarget is CTextBox pBox) ActivityHost.RunSync(() => pBox.m_pEditText.RequestFocus());
-		ActivityHost.Tap(pTarget is CTextBox pText ? (View)pText.m_pEditText : pTarget.m_pAbsoluteLayout);
+		ActivityHost.Tap(pTarget is CTextBox pText ? (View)pText.m_pEditText : pTarget is CCheckBox pCheckBox ? pCheckBox.m_pBox.m_pAbsoluteLayout : pTarget.m_pAbsoluteLayout);
 		Settle();
 		return true;
 	}

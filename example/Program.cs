@@ -21,7 +21,6 @@ public static class Program
 		StartDevices(9701);
 		Host.Start();
 		StartBackOffice(BackOffice.BackOfficeServer.DefaultPort());
-		ShowShortcuts();
 		StartRegister(int.Parse(Environment.GetEnvironmentVariable("REGISTER_PORT") ?? "20000"));
 		StartFurs(8092);
 		StartPrinter(9100);
@@ -143,21 +142,6 @@ public static class Program
 		{
 			System.Xml.XmlElement pMobile = COptions.m_pOptions["Options"]["Mobile"];
 			if (pMobile.GetAttribute("sMapsAddress") == "") pMobile.SetAttribute("sMapsAddress", sAddress);
-			COptions.SaveOptions();
-		});
-	}
-
-	/// <summary>
-	/// A fresh device shows the payment's "Vse sem" key and the print preview's shortcuts (import into the
-	/// cashier, copy of the document): settings whose check boxes the host can't find, as they have no text.
-	/// </summary>
-	static void ShowShortcuts()
-	{
-		Android.App.ActivityHost.RunSync(() =>
-		{
-			System.Xml.XmlElement pMobile = COptions.m_pOptions["Options"]["Mobile"];
-			foreach (string sOption in new[] { "bDisplayMoveValue", "bDisplayImportCashier", "bDisplayCopyDocument" })
-				if (pMobile.GetAttribute(sOption) == "") pMobile.SetAttribute(sOption, "1");
 			COptions.SaveOptions();
 		});
 	}

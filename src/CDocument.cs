@@ -243,9 +243,9 @@ internal partial class CDocument
 	/// The printed form of a saved document (Packet/Document with its Row and Payment elements, as the cashier saves
 	/// it): company and office, the boxed title with the number, date, cashier, seller and partner, the rows, the
 	/// total, the payments, the taxes by rate, the notice, payment term and reference, ZOI and EOR, the office's
-	/// "Footer" quote and the footer. It is written in the raw printer's tags, iRawWidth characters wide; for an HTML
-	/// platform (no printer, an HTML printer, or iType: an HtmlPrinterType that overrides the printer's) in their HTML
-	/// form, 48 wide. pSettings, a TFinalizeSettings, may force the title and adds its period. sResult gets the
+	/// "Footer" quote and the footer (a close's traffic by users follows the taxes). It is written in the raw
+	/// printer's tags, iRawWidth characters wide; for an HTML platform (no printer, an HTML printer, or iType: an
+	/// HtmlPrinterType that overrides the printer's) in their HTML form, 48 wide. pSettings, a TFinalizeSettings, may force the title and adds its period. sResult gets the
 	/// document's name, its title and number.
 	/// </summary>
 	public static void GetDocumentString(CCommunicationDocument pDocument, System.ValueType iType, CHtmlPrinter pPrinter, System.Text.StringBuilder pOutput, ref string sResult, object pSettings)
@@ -321,6 +321,14 @@ internal partial class CDocument
 			foreach (System.Collections.DictionaryEntry pTax in pTaxes)
 				p.Append(CFormat.Format(((decimal)pTax.Key).ToString("0.##", pCulture), CFormat.Left, " ", iWidth - 2 * iColumn) + CFormat.Format(((decimal[])pTax.Value)[0].ToString("N2", pCulture), CFormat.Right, " ", iColumn) + CFormat.Format(((decimal[])pTax.Value)[1].ToString("N2", pCulture), CFormat.Right, " ", iColumn) + "<cr><lf>");
 			p.Append(sRule);
+			// A close's traffic by users: each user's total, with the count of their documents.
+			System.Xml.XmlNodeList aUsers = pHeader.SelectNodes("User");
+			if (aUsers.Count > 0)
+			{
+				Text("Promet po uporabnikih");
+				foreach (System.Xml.XmlElement pUser in aUsers) Pair(pUser.GetAttribute("sTitle") + " (" + pUser.GetAttribute("iCount") + ")", Value(pUser.GetAttribute("iTotal")));
+				p.Append(sRule);
+			}
 
 			Text(pHeader.GetAttribute("sNotice"));
 			if (pHeader.GetAttribute("iPaymentTerm") != "")

@@ -25,7 +25,7 @@ internal partial class CFiscalSync
     /// </summary>
     public static int RETRY_SECONDS = 60;
 
-    private static string QueueFile(int iComputer, int iSequence)
+    internal static string QueueFile(int iComputer, int iSequence)
     {
         return String.Format("{0}/{1}.{2:00000000}.xml", CMobile.MOBILE_FISCALSYNCFOLDER, iComputer, iSequence);
     }

@@ -10,7 +10,8 @@ using QuareTra;
 /// Saved documents after the sale: the printed form and its preview, the copy counter, the storno
 /// (a new document of the same type with the amounts negated, linked to the cancelled one) and the
 /// daily close (a document of its own type that sums the day's documents: rows by item or by tax
-/// rate, payments by payment type; the info close only shows the sums of the hours set).
+/// rate, payments by payment type, and when asked a User element per user who issued documents:
+/// iUser, sTitle, iTotal, iCount; the info close only shows the sums of the hours set).
 /// </summary>
 internal partial class CFunctions
 {
@@ -137,7 +138,7 @@ internal partial class CFunctions
                         aDocuments.Add(new TDocumentInfo() { m_iComputer = pIndexRow.m_iComputer, m_iSequence = pIndexRow.m_iSequence });
             }
             finally { CIndex.ReleaseMutex(); }
-            CCommunicationDocument pDocument = SumDocuments(aDocuments, pFinalize.m_iCashier, FINALIZE_DOCUMENT_TYPE, CPageMenuCashier.Instance.m_pFinalizeItems.Checked);
+            CCommunicationDocument pDocument = SumDocuments(aDocuments, pFinalize.m_iCashier, FINALIZE_DOCUMENT_TYPE, CPageMenuCashier.Instance.m_pFinalizeItems.Checked, CPageMenuCashier.Instance.m_pFinalizeTrafficByUsers.Checked);
             XmlElement pHeader = pDocument["Packet"]["Document"];
             pHeader.SetAttribute("pFromDate", CXml.ObjToXml(pFrom));
             pHeader.SetAttribute("pToDate", CXml.ObjToXml(pTo));
@@ -171,9 +172,10 @@ internal partial class CFunctions
 
     /// <summary>
     /// One document of the type that sums the given documents of the cashier: a row per item (or
-    /// per tax rate) with its amount and totals, a payment per payment type, and the totals.
+    /// per tax rate) with its amount and totals, a payment per payment type, with bUsers the total
+    /// and count of each user's documents, and the totals.
     /// </summary>
-    internal static CCommunicationDocument SumDocuments(ArrayList aDocuments, int iCashier, int iType, Boolean bItems)
+    internal static CCommunicationDocument SumDocuments(ArrayList aDocuments, int iCashier, int iType, Boolean bItems, Boolean bUsers)
     {
         CCommunicationDocument pDocument = new CCommunicationDocument();
         XmlElement pHeader = pDocument["Packet"].AppendChild(pDocument.CreateElement("Document")) as XmlElement;
@@ -185,7 +187,7 @@ internal partial class CFunctions
             if (!"".Equals(aHeader[i + 1])) pHeader.SetAttribute((String)aHeader[i], CXml.ObjToXml(aHeader[i + 1]));
         foreach (String sTotal in new String[] { "iTotalNett", "iOutputTaxTotal", "iTotal" }) AddValue(pHeader, sTotal, "0");
 
-        SortedList pRows = new SortedList(), pPayments = new SortedList();
+        SortedList pRows = new SortedList(), pPayments = new SortedList(), pUsers = new SortedList();
         foreach (TDocumentInfo pDocumentInfo in aDocuments)
         {
             XmlDocument pXmlDocument = new XmlDocument();
@@ -216,6 +218,20 @@ internal partial class CFunctions
                 }
                 AddValue(pPayment, "iAmount", pXmlPayment.GetAttribute("iAmount"));
             }
+            if (bUsers)
+            {
+                String sUser = pXmlHeader.GetAttribute("iUser");
+                XmlElement pUser = pUsers[sUser] as XmlElement;
+                if (pUser == null)
+                {
+                    pUsers[sUser] = pUser = pDocument.CreateElement("User");
+                    XmlElement pXmlUser = CMobile.m_pUsersIndex[CXml.XmlToNInt32(sUser)] as XmlElement;
+                    pUser.SetAttribute("iUser", sUser);
+                    pUser.SetAttribute("sTitle", pXmlUser == null ? sUser : pXmlUser.GetAttribute("sTitle"));
+                }
+                AddValue(pUser, "iTotal", pXmlHeader.GetAttribute("iTotal"));
+                AddValue(pUser, "iCount", "1");
+            }
         }
         foreach (XmlElement pRow in pRows.Values)
         {
@@ -225,6 +241,7 @@ internal partial class CFunctions
             pHeader.AppendChild(pRow);
         }
         foreach (XmlElement pPayment in pPayments.Values) pHeader.AppendChild(pPayment);
+        foreach (XmlElement pUser in pUsers.Values) pHeader.AppendChild(pUser);
         return pDocument;
     }
 

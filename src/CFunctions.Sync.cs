@@ -181,7 +181,8 @@ internal partial class CFunctions
             try
             {
                 String sFile = pDocumentInfo.m_sRealDocumentFile;
-                if (sFile != null && !pDocumentInfo.m_bSynched)
+                // A document that waits for its fiscal verification goes once it has its EOR.
+                if (sFile != null && !pDocumentInfo.m_bSynched && !CFile.Exists(CFiscalSync.QueueFile(pDocumentInfo.m_iComputer, pDocumentInfo.m_iSequence)))
                 {
                     CCommunicationDocument pRequest = new CCommunicationDocument();
                     pRequest["Packet"].SetAttribute("iComputer", CXml.ObjToXml(pDocumentInfo.m_iComputer));

@@ -173,9 +173,9 @@ internal partial class CPageAddFursOffice : CPage
     }
 
     /// <summary>
-    /// Registers the saved premise with FURS (signed business premise request). On success the
-    /// premise is locked and saved again (the page then shows it locked); on failure FURS's error is
-    /// shown and the page stays.
+    /// Registers the saved premise with FURS (signed business premise request), on SendMainLoop's
+    /// thread. On success the premise is locked and saved again (the page then shows it locked); on
+    /// failure FURS's error is shown and the page stays.
     /// </summary>
     public bool Send()
     {
@@ -218,7 +218,7 @@ internal partial class CPageAddFursOffice : CPage
             m_bLocked = true;
             m_pXmlFursOffice.SetAttribute("bLocked", CXml.ObjToXml(true));
             CXml.Save(CMobile.m_pFursOffices, CMobile.MOBILE_FURSOFFICESFILE);
-            CMobile.Instance.LoadRegistry(CMobile.LoadRegistryType.FursOffices);
+            global::Application.RunOnUiThread(() => CMobile.Instance.LoadRegistry(CMobile.LoadRegistryType.FursOffices));
             return true;
         }
         catch (Exception e)

@@ -568,13 +568,40 @@ internal partial class CPageAddFursOffice : CPage
         }
     }
     
+    /// <summary>
+    /// The report runs off the UI thread with the progress window (SendMainLoop), as the page's other
+    /// network steps do; Send_Completed takes the result on the UI thread.
+    /// </summary>
     public void Send_Positive()
+    {
+        try
+        {
+            var thread = new System.Threading.Thread(SendMainLoop);
+            thread.Name = "CPageAddFursOffice::SendMainLoop";
+            thread.Start();
+        }
+        catch (Exception e)
+        {
+            CDebug.Debug("" + e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace);
+            CDebug.Write(e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace);
+            CDebug.SendMail("Debug report", "" + e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace);
+            CDebug.Show("" + e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace, CDebug.Error);
+        }
+    }
+
+    public void SendMainLoop()
+    {
+        bool bSent = Send();
+        global::Application.RunOnUiThread(() => Send_Completed(bSent));
+    }
+
+    public void Send_Completed(bool bSent)
     {
         try
         {
             // If the report fails, the page stays open so the data can be corrected. On success
             // the app returns to the main page and synchronises the premises.
-            if (!Send())
+            if (!bSent)
             {
                 return;
             }
@@ -1171,6 +1198,7 @@ internal partial class CPageAddFursOffice : CPage
 
                 if (m_sCertificate == null || m_sCertificate.Equals(""))
                 {
+                    CWndProgress.Hide();
                     CDebug.Show("Certifikat ni izbran.", CDebug.Error);
                     return;
                 }

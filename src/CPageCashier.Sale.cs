@@ -19,7 +19,8 @@ using System.Xml;
 /// iTotalNett, iOutputTaxTotal, iTotal, iPayment, iPayback), one Row element per row (an attribute
 /// per typed column of TTable: iItem, sCipher, sTitle, sDescription, sUnit, bNett, bService,
 /// iAmount, iOriginalValue(Nett), iDiscount, iDiscountTotal, iExtraDiscount, iValue(Nett),
-/// iOutputTaxPercent, iOutputTaxTotal, iOriginalTotal(Nett), iTotalNett, iTotal) and one Payment
+/// iOutputTaxPercent, iOutputTaxTotal, iOriginalTotal(Nett), iTotalNett, iTotal; in it one BuyerStat
+/// element per answered buyer statistic: iBuyerStat, sTitle, iBuyerStatValue, sValue) and one Payment
 /// element per paid payment type (iPayment, sTitle, iAmount).
 /// </summary>
 partial class CPageCashier : CPage
@@ -735,6 +736,18 @@ partial class CPageCashier : CPage
             XmlElement pXmlRow = pHeader.AppendChild(pDocument.CreateElement("Row")) as XmlElement;
             foreach (DataColumn pColumn in pTable.m_pDataTable.Columns)
                 if (pColumn.DataType != typeof(Object) && pColumn.ColumnName != "sVisibleTitle" && pRow[pColumn] != DBNull.Value) pXmlRow.SetAttribute(pColumn.ColumnName, CXml.ObjToXml(pRow[pColumn]));
+            System.Collections.Hashtable pBuyerStats = pRow["pBuyerStats"] as System.Collections.Hashtable;
+            if (pBuyerStats != null)
+                foreach (System.Collections.DictionaryEntry pEntry in new System.Collections.SortedList(pBuyerStats))
+                {
+                    XmlElement pXmlBuyerStat = pXmlRow.AppendChild(pDocument.CreateElement("BuyerStat")) as XmlElement;
+                    XmlElement pXmlQuestion = CMobile.m_pBuyerStatsIndex[pEntry.Key] as XmlElement;
+                    TBuyerStatValue pValue = pEntry.Value as TBuyerStatValue;
+                    pXmlBuyerStat.SetAttribute("iBuyerStat", CXml.ObjToXml(pEntry.Key));
+                    pXmlBuyerStat.SetAttribute("sTitle", pXmlQuestion == null ? "" : pXmlQuestion.GetAttribute("sTitle"));
+                    pXmlBuyerStat.SetAttribute("iBuyerStatValue", CXml.ObjToXml(pValue.m_pValue));
+                    pXmlBuyerStat.SetAttribute("sValue", pValue.m_sValue);
+                }
             iTotalNett += (decimal)pRow["iTotalNett"];
             iOutputTaxTotal += (decimal)pRow["iOutputTaxTotal"];
         }

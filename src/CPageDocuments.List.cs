@@ -208,7 +208,7 @@ internal partial class CPageDocuments
             foreach (DataRow pRow in m_pDataTable.Rows)
                 if (iType == null ? (int)pRow["iType"] != CFunctions.FINALIZE_DOCUMENT_TYPE : (int)pRow["iType"] == (int)iType)
                     aDocuments.Add(new CFunctions.TDocumentInfo() { m_iComputer = (int)pRow["iComputer"], m_iSequence = (int)pRow["iSequence"] });
-            CCommunicationDocument pDocument = CFunctions.SumDocuments(aDocuments, m_iCashier, iType == null ? 0 : (int)iType, true);
+            CCommunicationDocument pDocument = CFunctions.SumDocuments(aDocuments, m_iCashier, iType == null ? 0 : (int)iType, true, false);
             CDocument.TFinalizeSettings pSettings = new CDocument.TFinalizeSettings();
             pSettings.m_sForceTitle = "Seštevek dokumentov" + (iType == null ? "" : ": " + CFunctions.DocumentTitle((int)iType));
             pSettings.m_pForceFromDate = m_bPeriod ? m_pFromDate : m_pCurrentDate;

@@ -146,13 +146,14 @@ internal partial class CPageItems : CPage
         {
           m_pFullDataTable.Rows.Add(CXml.XmlToNInt32(pXmlItem.GetAttribute("iItem")), pXmlItem.GetAttribute("sCipher"), pXmlItem.GetAttribute("sTitle"));
         }
-        string sOrderBy = COptions.m_pOptions["Options"]["Mobile"].GetAttribute("sOrderBy");
-        m_pFullDataTable.DefaultView.Sort = sOrderBy == "" ? "sCipher" : sOrderBy;
         m_pDataTable = m_pFullDataTable;
         m_pDataGridAdapter = new DataGridAdapter(m_pDataGrid, m_pDataTable);
         m_pDataGrid.SetAdapter(m_pDataGridAdapter);
         m_iPreviousOffice = m_iOffice;
       }
+      // The sort follows the setting as it is now, so a changed setting holds from the next opening.
+      string sOrderBy = COptions.m_pOptions["Options"]["Mobile"].GetAttribute("sOrderBy");
+      m_pDataTable.DefaultView.Sort = sOrderBy == "" ? "sCipher" : sOrderBy;
 
       // The typed text is matched literally: LIKE's wildcards and quotes are escaped.
       string sPattern = "";

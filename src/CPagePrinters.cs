@@ -133,8 +133,8 @@ internal partial class CPagePrinters : CPage
 																	   }
 
 	/// <summary>
-	/// Runs on the worker thread started by Test. The progress window is shown here and hidden only
-	/// by Test_Completed.
+	/// Runs on the worker thread started by Test. The progress window is shown here and hidden by
+	/// Test_Completed, also when the test ends early with a message.
 	/// </summary>
 	public				void										TestMainLoop()
 																	   {
@@ -143,13 +143,17 @@ internal partial class CPagePrinters : CPage
 																	   CWndProgress.SetDescription("Izvajam test tiskanja. Prosim počakajte.");
 																	   CWndProgress.Show();
 		// Settings are saved and the printers rebuilt before the lookup, so the test uses what is
-		// on screen. A failed save ends the test silently.
-		if (!Save()) return;
+		// on screen. A failed save ends the test.
+		if (!Save())												   {
+																	   global::Application.RunOnUiThread(Test_Completed);
+		return;
+																	   }
 																	   InitializePrinters();
 		// The selected port is the key into the printer dictionary. A null or empty port is
 		// reported as no printer available.
 		string														t = m_pPort.m_pValue as string;
 		if (t == null || t.Equals(""))								   {
+																	   global::Application.RunOnUiThread(Test_Completed);
 																	   CDebug.Show("Tiskalnik ni na voljo.", CDebug.Error);
 		return;
 																	   }
@@ -158,6 +162,7 @@ internal partial class CPagePrinters : CPage
 																	   Test(printer, m_bAsciiTable, m_bTest);
 																	   }
 		else														   {
+																	   global::Application.RunOnUiThread(Test_Completed);
 																	   CDebug.Show("Ne najdem nastavitev tiskalnika.", CDebug.Error);
 																	   }
 																	   }

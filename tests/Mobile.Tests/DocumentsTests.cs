@@ -188,9 +188,10 @@ public class DocumentsTests
 	{
 		TwoSales();
 		decimal iTotal = 0;
+		int iCount = 0;
 		CIndex.WaitMutex();
 		foreach (CIndex.TIndexRow p in CIndex.m_aDocumentsByDate.Values)
-			if (p.m_iCashier == 4 && p.m_pCreated.Date == DateTime.Today && new[] { 1, 13, 6, 21, 30 }.Contains(p.m_iType)) iTotal += (decimal)p.m_iTotal;
+			if (p.m_iCashier == 4 && p.m_pCreated.Date == DateTime.Today && new[] { 1, 13, 6, 21, 30 }.Contains(p.m_iType)) { iTotal += (decimal)p.m_iTotal; iCount++; }
 		CIndex.ReleaseMutex();
 		string sTotal = " " + iTotal.ToString("N2", s_pCulture);
 
@@ -212,8 +213,18 @@ public class DocumentsTests
 		Assert.Equal(pFinalize.m_iSequence, CIndex.LastSequence(1, true));
 
 		Host.Tap("Info zaključek");
-		Assert.EndsWith(sTotal, Line(WaitFor("page: SKUPAJ EUR"), "page: SKUPAJ EUR").TrimEnd());
+		sScreen = WaitFor("page: SKUPAJ EUR");
+		Assert.EndsWith(sTotal, Line(sScreen, "page: SKUPAJ EUR").TrimEnd());
+		Assert.DoesNotContain("Promet po uporabnikih", sScreen);
 		Host.Tap("Zapri");
+
+		// By users: the one user who sold, with the count of the documents.
+		ActivityHost.Tap(CPageMenuCashier.Instance.m_pFinalizeTrafficByUsers.m_pBox.m_pAbsoluteLayout);
+		Host.Tap("Info zaključek");
+		sScreen = WaitFor("page: Promet po uporabnikih");
+		Assert.EndsWith(sTotal, Line(sScreen, "page: Dora (" + iCount + ")").TrimEnd());
+		Host.Tap("Zapri");
+		ActivityHost.Tap(CPageMenuCashier.Instance.m_pFinalizeTrafficByUsers.m_pBox.m_pAbsoluteLayout);
 
 		Host.Tap("Zadnji / račun");
 		Assert.Contains("Račun " + CIndex.LastDocumentByDate(4, 1, false).m_sDocument, Host.Screen());

@@ -106,25 +106,23 @@ public class FursTests
 	}
 
 	[Fact]
-	public void F2_PremiseWithCertificateFromFile_PassesEchoAndRegisters()
+	public void F2_PremiseWithCertificateFromFile_PassesEchoAndRegisters_ForeignCertificateRefused()
 	{
 		string sDownloads = Android.OS.Environment.GetExternalStoragePublicDirectory(Android.OS.Environment.DirectoryDownloads).AbsolutePath;
 		Directory.CreateDirectory(sDownloads);
-		File.WriteAllBytes(sDownloads + "/12345679-1.p12", Furs.FursService.IssueCertificate("12345679-1", Password));
+		foreach (string sReference in new[] { "12345679-1", "10039856-1" })
+			File.WriteAllBytes(sDownloads + "/" + sReference + ".p12", Furs.FursService.IssueCertificate(sReference, Password));
 		App.Registry("FursOffc.xml", "");
 		ActivityHost.RunSync(() => CMobile.Instance.LoadRegistry(CMobile.LoadRegistryType.FursOffices));
 
 		LoginAna();
 		Host.Tap("Poslovni prostor");
-		Host.Tap("Uvozi certifikat iz datoteke");
-		Assert.True(Host.Tap("12345679-1.p12"));
-		Host.Tap("Potrdi");
-		Host.Type(Password);
-		Host.Tap("Potrdi");
+		Host.Tap("Izvedi test povezave");
+		Assert.Contains("Certifikat ni izbran.", Host.Screen());
+		Host.Tap("V REDU");
+		Assert.DoesNotContain("Prosim počakajte", Host.Screen());
+		ImportCertificate("10039856-1.p12");
 		CPageAddFursOffice pPage = CPageAddFursOffice.Instance;
-		Assert.Contains("CN=12345679-1", Host.Screen());
-		Assert.Equal("12345679", pPage.m_pTaxNumber.Text);
-
 		Host.Tap("sBusinessPremiseID");
 		Host.Type("PP1");
 		Host.Tap("Potrdi");
@@ -133,13 +131,27 @@ public class FursTests
 		Tap(pPage.m_pPremiseType);
 		Host.Pick("A – premičen objekt (npr. prevozno sredstvo, premična stojnica)");
 
+		// The certificate of another tax number: FURS's refusal shows, the premise stays unlocked.
+		Host.Tap("Shrani");
+		Assert.True(Host.Tap("Da"));
+		string sScreen = "";
+		for (int i = 0; i < 100 && !sScreen.Contains("ni uspela"); i++, Thread.Sleep(100)) sScreen = Host.Screen();
+		Assert.Contains("Prijava poslovnega prostora na FURS ni uspela.", sScreen);
+		Assert.Contains("Davčna številka v sporočilu se ne ujema z davčno številko v certifikatu.", sScreen);
+		Host.Tap("V REDU");
+		Assert.DoesNotContain("bLocked=\"1\"", File.ReadAllText(App.Data + "/FursOffc.xml"));
+
+		ImportCertificate("12345679-1.p12");
+		Assert.Contains("CN=12345679-1", Host.Screen());
+		Assert.Equal("12345679", pPage.m_pTaxNumber.Text);
 		Host.Tap("Izvedi test povezave");
 		Assert.Contains("Test povezave je uspešen.", Host.Screen());
 		Host.Tap("V REDU");
 
 		Host.Tap("Shrani");
 		Assert.True(Host.Tap("Da"));
-		Assert.Contains("Glavni meni", Host.Screen());
+		for (int i = 0; i < 100 && !sScreen.Contains("Glavni meni"); i++, Thread.Sleep(100)) sScreen = Host.Screen();
+		Assert.Contains("Glavni meni", sScreen);
 		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
 		Assert.Contains("sBusinessPremiseID=\"PP1\"", File.ReadAllText(App.Data + "/FursOffc.xml"));
 
@@ -147,6 +159,15 @@ public class FursTests
 		Host.Tap("Poslovni prostor");
 		Assert.Contains("Poslovni prostor je prijavljen na FURS in je zaklenjen.", Host.Screen());
 		Host.Tap("Prekliči");
+	}
+
+	static void ImportCertificate(string sFile)
+	{
+		Host.Tap("Uvozi certifikat iz datoteke");
+		Assert.True(Host.Tap(sFile));
+		Host.Tap("Potrdi");
+		Host.Type(Password);
+		Host.Tap("Potrdi");
 	}
 
 	/// <summary>Registers premise PP1 of company 1 (signed with the test certificate), logs in, opens cashier 9, sells a coffee in cash; returns the saved document's file.</summary>
@@ -243,8 +264,11 @@ public class FursTests
 	}
 
 	[Fact]
-	public void ServiceStopped_LeavesErrorFile_AndTheCashierWarns()
+	public void ServiceStopped_LeavesErrorFile_AndTheCashierWarns_TheBackOfficeGetsTheReceiptWithItsEor()
 	{
+		string sBackOffice = App.BackOffice();
+		string[] aSync = { "sServiceAddress", "sComputerUsername", "sComputerPassword", "bSyncImmediately" };
+		Options(aSync, sBackOffice, "naprava1", "k7Qx2pLm", "1");
 		Furs.FursService.Stop();
 		string sFile;
 		try
@@ -266,10 +290,22 @@ public class FursTests
 		}
 		finally { Furs.FursService.Start(s_iPort); }
 
-		// With the service back, the queued document is sent again (a subsequent submit).
+		// With the service back, the queued document is sent again (a subsequent submit); then it goes
+		// to the back office, once, with its EOR.
+		string sStored = Path.Combine(BackOffice.BackOfficeServer.Store(new Uri(sBackOffice).Port), "document", "1", Path.GetFileName(sFile));
 		CFiscalSync.RETRY_SECONDS = 1;
-		try { Assert.True(Guid.TryParse(Header(sFile, "sEOR").GetAttribute("sEOR"), out _)); }
-		finally { CFiscalSync.RETRY_SECONDS = 60; }
+		try { for (int i = 0; i < 300 && !File.Exists(sStored); i++) Thread.Sleep(50); }
+		finally { CFiscalSync.RETRY_SECONDS = 60; Options(aSync, "", "", "", "0"); }
+		Assert.True(Guid.TryParse(Header(sStored, "sEOR").GetAttribute("sEOR"), out _));
 		Assert.Empty(Directory.GetFiles(CMobile.MOBILE_FISCALSYNCFOLDER, Path.GetFileName(sFile) + "*"));
+	}
+
+	static void Options(string[] aNames, params string[] aValues)
+	{
+		ActivityHost.RunSync(() =>
+		{
+			for (int i = 0; i < aNames.Length; i++) COptions.m_pOptions["Options"]["Mobile"].SetAttribute(aNames[i], aValues[i]);
+			CFunctions.m_pSyncServiceSession = null;
+		});
 	}
 }

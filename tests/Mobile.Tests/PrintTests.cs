@@ -108,6 +108,14 @@ public class PrintTests
 		for (int i = 0; i < 50 && !sScreen.Contains("Napaka pri povezavi na tiskalnik."); i++) { Thread.Sleep(100); sScreen = Host.Screen(); }
 		Assert.Contains("Napaka pri povezavi na tiskalnik.", sScreen);
 		Host.Tap("V REDU");
+
+		// No printer: the test ends with its message, and the wait window goes with it.
+		Host.Tap("iConnectionType");
+		Assert.True(Host.Pick("Ni na voljo"));
+		Host.Tap("Izvedi test");
+		for (int i = 0; i < 50 && !sScreen.Contains("Tiskalnik ni na voljo."); i++) { Thread.Sleep(100); sScreen = Host.Screen(); }
+		Host.Tap("V REDU");
+		Assert.DoesNotContain("Prosim počakajte", Host.Screen());
 	}
 
 	/// <summary>A receipt as the cashier saves it: two rows at 9,5 %, paid in cash, fiscally verified.</summary>

@@ -165,6 +165,20 @@ public class SaleMoreTests
 		Scan("V4");
 		Host.Tap("Prekliči");
 		Assert.Equal(DBNull.Value, Rows[1]["pBuyerStats"]);
+
+		// Saved: the answered row keeps each question with its value.
+		ActivityHost.RunSync(() => COptions.m_pOptions["Options"]["Mobile"].SetAttribute("bDisplayMoveValue", "1"));
+		int iSequence = CIndex.LastSequence(1, true);
+		Host.Tap("ZAKLJUČI / 16,00");
+		Host.Tap("Vse sem");
+		Host.Tap("Zaključi");
+		for (int i = 0; i < 100 && CIndex.LastSequence(1, true) == iSequence; i++) Thread.Sleep(50);
+		for (int iClose = 0; iClose < 20 && Host.Tap("V REDU"); iClose++) { }
+		System.Xml.XmlDocument pDocument = new System.Xml.XmlDocument();
+		pDocument.Load(new CFunctions.TDocumentInfo() { m_iComputer = 1, m_iSequence = iSequence + 1 }.m_sRealDocumentFile);
+		System.Xml.XmlNodeList aRows = pDocument.SelectNodes("Packet/Document/Row");
+		Assert.Equal(new[] { "1|Starost|2|18 do 65 let", "2|Od kod prihajate?|4|Slovenija" }, aRows[0].SelectNodes("BuyerStat").Cast<System.Xml.XmlElement>().Select(p => string.Join("|", new[] { "iBuyerStat", "sTitle", "iBuyerStatValue", "sValue" }.Select(p.GetAttribute))));
+		Assert.Empty(aRows[1].SelectNodes("BuyerStat"));
 	}
 
 	/// <summary>The touch keyboard (the search pages' only input) while the test runs: keys for the letters typed.</summary>

@@ -245,6 +245,28 @@ public class SaleTests
 	}
 
 	[Fact]
+	public void ItemSearch_FollowsTheSortSettingAtOnce_TextThatMatchesNothingChoosesNone()
+	{
+		OpenCashier();
+		Host.Tap("Išči artikel");
+		Host.Tap("Prekliči");
+		Options("sOrderBy", "sTitle");
+		try
+		{
+			Host.Tap("Išči artikel");
+			Assert.Equal("sTitle", CPageItems.Instance.m_pDataTable.DefaultView.Sort);
+		}
+		finally { Options("sOrderBy", ""); }
+		foreach (string sKey in new[] { "k", "z" })
+			ActivityHost.RunSync(() => CPageItems.Instance.OnMouseDown(null, new QuareTra.CTouchKeyboard.TouchKeyboardEventArgs() { m_sKey = sKey }));
+		Host.Tap("Potrdi");
+		Assert.Contains("Artikel ni izbran.", Host.Screen());
+		Host.Tap("V REDU");
+		Host.Tap("Prekliči");
+		Assert.Empty(Rows);
+	}
+
+	[Fact]
 	public void AmountKeys_SetHalfAndQuarter_StepByOne_NeverZero()
 	{
 		OpenCashier();

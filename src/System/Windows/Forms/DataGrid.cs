@@ -114,12 +114,17 @@ namespace System.Windows.Forms
 		}
 
 		/// <summary>
-		/// Shows the adapter's data again, after the table or its DefaultView has changed.
+		/// Shows the adapter's data again, after the table or its DefaultView has changed; a selected
+		/// row that the view no longer has is unselected.
 		/// </summary>
 		public void Refresh()
 		{
 			if (p_pAdapter != null)
+			{
+				if (p_iSelectedRow >= p_pAdapter.Count)
+					p_iSelectedRow = -1;
 				p_pAdapter.NotifyDataSetChanged();
+			}
 		}
 
 		/// <summary>
