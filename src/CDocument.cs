@@ -245,8 +245,8 @@ internal partial class CDocument
 	/// total, the payments, the taxes by rate, the notice, payment term and reference, ZOI and EOR, the office's
 	/// "Footer" quote and the footer (a close's traffic by users follows the taxes). It is written in the raw
 	/// printer's tags, iRawWidth characters wide; for an HTML platform (no printer, an HTML printer, or iType: an
-	/// HtmlPrinterType that overrides the printer's) in their HTML form, 48 wide. pSettings, a TFinalizeSettings, may force the title and adds its period. sResult gets the
-	/// document's name, its title and number.
+	/// HtmlPrinterType that overrides the printer's) in their HTML form, 48 wide. pSettings, a TFinalizeSettings, may
+	/// force the title and adds its period. sResult gets the document's name, its title and number.
 	/// </summary>
 	public static void GetDocumentString(CCommunicationDocument pDocument, System.ValueType iType, CHtmlPrinter pPrinter, System.Text.StringBuilder pOutput, ref string sResult, object pSettings)
 	{
