@@ -84,26 +84,35 @@ public static class Host
 	}
 
 	/// <summary>
-	/// For a button or check box with no text and no name: the text of the label in the same row of its table (the
-	/// nearest one), else null.
+	/// For a button or check box with no text and no name: the text of its own label in the same row of its table, else
+	/// null. In a row that begins with a label, that is the nearest label before the control; in a row that begins with
+	/// the control, the nearest label after it.
 	/// </summary>
 	static string Beside(Control pControl)
 	{
 		if (!(pControl is CButton || pControl is CCheckBox) || !string.IsNullOrEmpty(pControl.Text) || !string.IsNullOrEmpty(pControl.Name) || pControl.Parent is CCheckBox) return null;
 		for (Control pCell = pControl; pCell.Parent != null; pCell = pCell.Parent)
 		{
+			Control pFirst = pCell;
+			for (int i = 0; i < pCell.Parent.Controls.Count; i++)
+				if (pCell.Parent.Controls[i] is Control pOther && pOther.Visible && pOther.Top == pCell.Top && pOther.Left < pFirst.Left)
+					pFirst = pOther;
+			bool bBefore = pFirst != pCell && Label(pFirst) != null;
 			string sLabel = null;
 			int iDistance = int.MaxValue;
 			for (int i = 0; i < pCell.Parent.Controls.Count; i++)
-				if (pCell.Parent.Controls[i] is Control pOther && pOther != pCell && pOther.Visible && pOther.Top == pCell.Top && pOther.Controls.Count == 1 && pOther.Controls[0] is CLabel pLabel && !string.IsNullOrEmpty(pLabel.Text) && Math.Abs(pOther.Left - pCell.Left) < iDistance)
+				if (pCell.Parent.Controls[i] is Control pOther && pOther != pCell && pOther.Visible && pOther.Top == pCell.Top && Label(pOther) != null && (pOther.Left < pCell.Left) == bBefore && Math.Abs(pOther.Left - pCell.Left) < iDistance)
 				{
-					sLabel = pLabel.Text.Replace("\r", "").Replace("\n", " / ").Trim();
+					sLabel = Label(pOther).Replace("\r", "").Replace("\n", " / ").Trim();
 					iDistance = Math.Abs(pOther.Left - pCell.Left);
 				}
 			if (sLabel != null) return sLabel;
 		}
 		return null;
 	}
+
+	/// <summary>The text of a table cell that holds only a label, else null.</summary>
+	static string Label(Control pCell) => pCell.Controls.Count == 1 && pCell.Controls[0] is CLabel pLabel && !string.IsNullOrEmpty(pLabel.Text) ? pLabel.Text : null;
 
 	static void Find(Control pControl, string sTarget, List<Control> aFound, List<Control> aBeside)
 	{
