@@ -732,7 +732,7 @@ internal class CBalance
 			{
 				byte[] bBuffer;
 				
-				bBuffer = m_pBluetoothReader.GetBuffer();
+				bBuffer = m_pBluetoothReader?.GetBuffer() ?? new byte[0];
 				
 				if (bBuffer.Length > 0)
 				{
