@@ -1100,6 +1100,7 @@ using Android.Locations;
 		{
 			try
 			{
+				GlobalFontSettingsChanged -= OnGlobalFontSettingsChanged;
 			}
 			catch (Exception Ex)
 			{
@@ -1506,25 +1507,25 @@ using Android.Locations;
                         {
 
                             Color color = m_pInsideBorderLeft.m_pColor;
-                            e.Graphics.FillRectangle(getSolidBrush(color), m_pBorderLeft.m_iSize + m_iInsideBorderPadding, m_pBorderTop.m_iSize + m_iInsideBorderPadding, m_pBorderLeft.m_iSize + m_iInsideBorderPadding + m_pInsideBorderLeft.m_iSize, Height - 1 - m_pBorderBottom.m_iSize - m_iInsideBorderPadding);
+                            e.Graphics.FillRectangle(getSolidBrush(color), m_pBorderLeft.m_iSize + m_iInsideBorderPadding, m_pBorderTop.m_iSize + m_iInsideBorderPadding, m_pInsideBorderLeft.m_iSize, Height - m_pBorderTop.m_iSize - m_pBorderBottom.m_iSize - 2 * m_iInsideBorderPadding);
                         }
 
                         if (m_pInsideBorderTop.m_iSize > 0)
                         {
                             Color color = m_pInsideBorderTop.m_pColor;
-                            e.Graphics.FillRectangle(getSolidBrush(color), m_pBorderLeft.m_iSize + m_iInsideBorderPadding, m_pBorderTop.m_iSize + m_iInsideBorderPadding, Width - 1 - m_pBorderRight.m_iSize - m_iInsideBorderPadding, m_pBorderTop.m_iSize + m_iInsideBorderPadding + m_pInsideBorderTop.m_iSize);
+                            e.Graphics.FillRectangle(getSolidBrush(color), m_pBorderLeft.m_iSize + m_iInsideBorderPadding, m_pBorderTop.m_iSize + m_iInsideBorderPadding, Width - m_pBorderLeft.m_iSize - m_pBorderRight.m_iSize - 2 * m_iInsideBorderPadding, m_pInsideBorderTop.m_iSize);
                         }
 
                         if (m_pInsideBorderRight.m_iSize > 0)
                         {
                             Color color = m_pInsideBorderRight.m_pColor;
-                            e.Graphics.FillRectangle(getSolidBrush(color), Width - 1 - m_pBorderRight.m_iSize - m_iInsideBorderPadding - m_pInsideBorderRight.m_iSize, m_pBorderTop.m_iSize + m_iInsideBorderPadding, Width - 1 - m_pBorderRight.m_iSize - m_iInsideBorderPadding, Height - 1 - m_pBorderBottom.m_iSize - m_iInsideBorderPadding);
+                            e.Graphics.FillRectangle(getSolidBrush(color), Width - m_pBorderRight.m_iSize - m_iInsideBorderPadding - m_pInsideBorderRight.m_iSize, m_pBorderTop.m_iSize + m_iInsideBorderPadding, m_pInsideBorderRight.m_iSize, Height - m_pBorderTop.m_iSize - m_pBorderBottom.m_iSize - 2 * m_iInsideBorderPadding);
                         }
 
                         if (m_pInsideBorderBottom.m_iSize > 0)
                         {
                             Color color = m_pInsideBorderBottom.m_pColor;
-                            e.Graphics.FillRectangle(getSolidBrush(color), m_pBorderLeft.m_iSize + m_iInsideBorderPadding, Height - 1 - m_pBorderBottom.m_iSize - m_iInsideBorderPadding - m_pInsideBorderBottom.m_iSize, Width - 1 - m_pBorderRight.m_iSize - m_iInsideBorderPadding, Height - 1 - m_pBorderBottom.m_iSize - m_iInsideBorderPadding);
+                            e.Graphics.FillRectangle(getSolidBrush(color), m_pBorderLeft.m_iSize + m_iInsideBorderPadding, Height - m_pBorderBottom.m_iSize - m_iInsideBorderPadding - m_pInsideBorderBottom.m_iSize, Width - m_pBorderLeft.m_iSize - m_pBorderRight.m_iSize - 2 * m_iInsideBorderPadding, m_pInsideBorderBottom.m_iSize);
                         }
                     }
 
