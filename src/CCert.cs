@@ -16,7 +16,7 @@ public class TrustAllCertificatePolicy
 
     public bool CheckValidationResult(ServicePoint srvPoint, X509Certificate certificate, WebRequest request, int certificateProblem)
     {
-        return true;
+        return certificateProblem == 0;
     }
 }
 
@@ -40,7 +40,7 @@ class CCert
         X509Chain chain,
         SslPolicyErrors sslPolicyErrors)
     {
-        bool aAns = true;
+        bool aAns = sslPolicyErrors == SslPolicyErrors.None;
         return aAns;
     }
 }
