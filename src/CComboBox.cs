@@ -140,5 +140,5 @@ internal class CComboBox : ComboBox, IDisposable
     /// </summary>
     protected void raise_ValueChanged(object pSender, EventArgs pEventArgs) 
     {   if (this.ValueChanged    != null) this.ValueChanged(pSender, pEventArgs); }
-    protected virtual void Dispose(bool bDisposing) { if (bDisposing) { DisposeManaged(); } } public void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
+    protected override void Dispose(bool bDisposing) { if (bDisposing) { DisposeManaged(); } base.Dispose(bDisposing); } public new void Dispose() { Dispose(true); GC.SuppressFinalize(this); }
 }
