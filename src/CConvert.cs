@@ -44,6 +44,8 @@ class CConvert
 			}
 
 			string sResult = new string(pResult.ToArray());
+			if (sResult.Length == 0 && sHex.Length > 0)
+				sResult = "0";
 
 			return sResult;
 		}
