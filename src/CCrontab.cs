@@ -6,7 +6,7 @@ using Android.Content;
 partial class CCrontab {
 
     static public Thread m_pThread;
-    static public Status m_iStatus = Status.Stopped;
+    static public volatile Status m_iStatus = Status.Stopped;
     public enum Status {
         StartPending = 1,
         Running = 2,
@@ -44,12 +44,12 @@ partial class CCrontab {
             if(m_iStatus != Status.Running)
                 return;
 
-            // Die never sets Stopped itself, so this loop ends only when another thread does.
-            // Until then StopPending is written again every second.
-            while(m_iStatus != Status.Stopped) {
-                try {
-                    m_iStatus = Status.StopPending;
-                } catch(Exception) {}
+            // Die never sets Stopped itself, so this loop ends only when another thread does
+            // or the worker thread has ended. StopPending is written once and checked every second.
+            try {
+                m_iStatus = Status.StopPending;
+            } catch(Exception) {}
+            while(m_iStatus != Status.Stopped && m_pThread != null && m_pThread.IsAlive) {
                 Thread.Sleep(1000);
             }
         } catch(Exception xcp) {
