@@ -8,7 +8,15 @@ class CDataGridColumn : DataGridColumn
 	{
 		try
 		{
-			CDataGridColumn.GlobalFontSettingsChanged += OnGlobalFontSettingsChanged;
+			WeakReference pWeakColumn = new WeakReference(this);
+			EventHandler pWeakHandler = null;
+			pWeakHandler = (pSender, pE) =>
+			{
+				CDataGridColumn pColumn = pWeakColumn.Target as CDataGridColumn;
+				if (pColumn == null) { CDataGridColumn.GlobalFontSettingsChanged -= pWeakHandler; return; }
+				pColumn.OnGlobalFontSettingsChanged(pSender, pE);
+			};
+			CDataGridColumn.GlobalFontSettingsChanged += pWeakHandler;
 		}
 		catch (Exception pException) { string sLog = pException.Message + "(" + pException.StackTrace + ")" + "\n\nSTACK TRACE: \n" + Environment.StackTrace; CDebug.Debug(sLog); CDebug.Write(sLog); CDebug.SendMail("Debug report", sLog); CDebug.Show(sLog, CDebug.Error); }
 	}
@@ -96,7 +104,7 @@ class CDataGridColumn : DataGridColumn
 	delegate void GlobalFontSettingsChangedDelegate();
 
 	/// <summary>
-	/// Static, so each subscribed column stays reachable from it for the life of the process.
+	/// Static; columns subscribe through a weak reference, so the event does not keep them reachable.
 	/// </summary>
 	static event EventHandler GlobalFontSettingsChanged;
 
