@@ -799,6 +799,8 @@ internal partial class CFunctions
                     sTargetFile = CMobile.DOWNLOADS_FOLDER + "/TeamViewer.QuickSupport.Lenovo.apk";
                 else if (Android.OS.Build.Manufacturer.ToLower() == "huawei")
                     sTargetFile = CMobile.DOWNLOADS_FOLDER + "/TeamViewer.QuickSupport.Huawei.apk";
+                if (sTargetFile == null)
+                    return false;
 
                 WebClient pWebClient = new WebClient();
                 pWebClient.Credentials = new NetworkCredential("<USERNAME>", "<PASSWORD>");
