@@ -149,7 +149,7 @@ class CImage
             }
 
             MemoryStream aStrim = new MemoryStream();
-            pImage.Compress(Bitmap.CompressFormat.Png, 100, aStrim);
+            pImage.Compress(iImageType == CImage.ImageType.Jpeg ? Bitmap.CompressFormat.Jpeg : Bitmap.CompressFormat.Png, iQuality, aStrim);
 
             aStrim.Flush();
             byte[] aArray = aStrim.ToArray();
@@ -217,6 +217,7 @@ class CImage
             }
         }
         catch (System.IO.IOException) { }
+        catch (Java.IO.IOException) { }
 
         return iOrientation;
     }

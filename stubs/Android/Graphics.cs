@@ -131,8 +131,10 @@ namespace Android.Graphics
 			return b;
 		}
 
+		/// <summary>The stand-in encodes PNG alone; for another format it writes nothing and returns false.</summary>
 		public bool Compress(CompressFormat format, int quality, Stream stream)
 		{
+			if (format != CompressFormat.Png) return false;
 			var w = new BinaryWriter(stream);
 			w.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
 			var ihdr = new MemoryStream();
@@ -165,7 +167,7 @@ namespace Android.Graphics
 			w.Write(pChunk.ToArray());
 		}
 
-		public sealed class CompressFormat : Java.Lang.Object { public static readonly CompressFormat Png = new CompressFormat(); }
+		public sealed class CompressFormat : Java.Lang.Object { public static readonly CompressFormat Png = new CompressFormat(), Jpeg = new CompressFormat(); }
 	}
 
 	public static class BitmapFactory

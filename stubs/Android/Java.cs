@@ -87,7 +87,7 @@ namespace Java.IO
 		public string AbsolutePath { get; }
 	}
 
-	public class IOException : System.IO.IOException { public IOException(string s) : base(s) { } }
+	public class IOException : Exception { public IOException(string s) : base(s) { } }
 }
 
 namespace Java.Util
