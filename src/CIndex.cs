@@ -213,7 +213,7 @@ using System.Threading;
 			pBinaryWriter.Write( pIndexRow.m_bDeleted );
 
 			if ( null == pIndexRow.m_iFursOffice )
-				pBinaryWriter.Write( (int)0 );
+				pBinaryWriter.Write( (int)-1 );
 			else
 				pBinaryWriter.Write( (int)pIndexRow.m_iFursOffice );
 
