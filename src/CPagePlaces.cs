@@ -134,19 +134,20 @@ partial class CPagePlaces : CPage {
 		System.Data.DataColumn pColumn;
 		CRunnable pRunnable;
 		CAction pAction2;
+		System.Data.DataTable pDataTable;
 		try {
 			aArguments = (pArgs as object[]);
 			sWord = (aArguments[0] as string);
 			pStopwatch = new System.Diagnostics.Stopwatch();
 			pStopwatch.Start();
-			// m_pDataTable is replaced at the start, before the request, so the table the grid is
-			// bound to can change before the completion callback.
-			m_pDataTable = new System.Data.DataTable();
-			m_pDataTable.Locale = new System.Globalization.CultureInfo("sl-SI");
-			pColumn = m_pDataTable.Columns.Add("pXmlPrediction", typeof(object));
+			// Each search fills its own table, which replaces m_pDataTable on the UI thread just
+			// before the grid is bound to it.
+			pDataTable = new System.Data.DataTable();
+			pDataTable.Locale = new System.Globalization.CultureInfo("sl-SI");
+			pColumn = pDataTable.Columns.Add("pXmlPrediction", typeof(object));
 			pColumn.ReadOnly = true;
 			pColumn.ColumnMapping = System.Data.MappingType.Hidden;
-			pColumn = m_pDataTable.Columns.Add("sPlaceInfo", typeof(string));
+			pColumn = pDataTable.Columns.Add("sPlaceInfo", typeof(string));
 			pColumn.ReadOnly = true;
 			pStringBuilder = new System.Text.StringBuilder();
 			// Only letters, digits and spaces are kept so the input is placed in the query string
@@ -176,15 +177,29 @@ partial class CPagePlaces : CPage {
 				pHttpWebRequest.TransmissionWarranty = false;
 				pHttpWebRequest.m_sUserAgent = "TS Mobile " + CMobile.Version();
 				pHttpWebResponse = pHttpWebRequest.GetResponse();
-				pStream = pHttpWebResponse.GetResponseStream();
-				pStreamReader = new System.IO.StreamReader(pStream, System.Text.Encoding.UTF8, true, 16384);
-				pXmlReader = new System.Xml.XmlTextReader(pStreamReader) {
-					DtdProcessing = System.Xml.DtdProcessing.Prohibit,
-					XmlResolver = null,
-				};
-				pXmlDocument = new System.Xml.XmlDocument();
-				pXmlDocument.XmlResolver = null;
-				pXmlDocument.Load(pXmlReader);
+				pStream = null;
+				pStreamReader = null;
+				pXmlReader = null;
+				try {
+					pStream = pHttpWebResponse.GetResponseStream();
+					pStreamReader = new System.IO.StreamReader(pStream, System.Text.Encoding.UTF8, true, 16384);
+					pXmlReader = new System.Xml.XmlTextReader(pStreamReader) {
+						DtdProcessing = System.Xml.DtdProcessing.Prohibit,
+						XmlResolver = null,
+					};
+					pXmlDocument = new System.Xml.XmlDocument();
+					pXmlDocument.XmlResolver = null;
+					pXmlDocument.Load(pXmlReader);
+				}
+				finally {
+					if(pXmlReader!=null)
+						pXmlReader.Close();
+					if(pStreamReader!=null)
+						pStreamReader.Close();
+					if(pStream!=null)
+						pStream.Close();
+					pHttpWebResponse.Dispose();
+				}
 				// Rows are added only for status OK. Any other status leaves the list empty
 				// without an error.
 				if(pXmlDocument["AutocompletionResponse"]!=null && pXmlDocument["AutocompletionResponse"]["status"]!=null && pXmlDocument["AutocompletionResponse"]["status"].InnerText=="OK") {
@@ -211,14 +226,14 @@ partial class CPagePlaces : CPage {
 							pXmlElement,
 							sDescription,
 						};
-						m_pDataTable.Rows.Add(aArgs);
+						pDataTable.Rows.Add(aArgs);
 						pXmlNode = pXmlNode.NextSibling;
 					}
 				}
 			}
 			// The completion is posted before the timing is logged, so the logged time covers only
 			// the fetch and parse.
-			pAction = new System.Action(InitializePlaces_Completed);
+			pAction = new System.Action(() => { m_pDataTable = pDataTable; InitializePlaces_Completed(); });
 			Application.Context.RunOnUiThread(pAction);
 			pStopwatch.Stop();
 			CDebug.Debug("CPagePlaces::InitializePlacesMainLoop: Loaded Places in " + pStopwatch.ElapsedMilliseconds + "ms.");
