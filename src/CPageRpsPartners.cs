@@ -393,34 +393,39 @@ internal partial class CPageRpsPartners: CPage
 		httpWebRequest.TransmissionWarranty = false;
 		try
 		{
-			XmlTextWriter xmlTextWriter = new XmlTextWriter(httpWebRequest.GetRequestStream(), Encoding.UTF8);
-			pDocument.Save(xmlTextWriter);
-			xmlTextWriter.Close();
+			using (Stream requestStream = httpWebRequest.GetRequestStream())
+			{
+				XmlTextWriter xmlTextWriter = new XmlTextWriter(requestStream, Encoding.UTF8);
+				pDocument.Save(xmlTextWriter);
+				xmlTextWriter.Close();
+			}
 			CHttpWebResponse response = httpWebRequest.GetResponse();
-			Stream responseStream = response.GetResponseStream();
-			char[] separator = new char[]
+			using (Stream responseStream = response.GetResponseStream())
 			{
-				';'
-			};
-			// Parameters are dropped, so "text/xml; charset=utf-8" counts as text/xml. Any other
-			// content type returns null.
-			string text4 = response.ContentType.Split(separator)[0].Trim();
-			if (text4 == "text/xml")
-			{
-				XmlTextReader input = new XmlTextReader(responseStream);
-				// Resolvers are cleared on both the reader and the document, so parsing does not
-				// resolve external entities or DTDs.
-				input.XmlResolver = null;
-				try
+				char[] separator = new char[]
 				{
-					XmlDocument xmlDocument = new XmlDocument();
-					xmlDocument.XmlResolver = null;
-					xmlDocument.Load(input);
-					return xmlDocument;
-				}
-				catch (Exception)
+					';'
+				};
+				// Parameters are dropped, so "text/xml; charset=utf-8" counts as text/xml. Any other
+				// content type returns null.
+				string text4 = response.ContentType.Split(separator)[0].Trim();
+				if (text4 == "text/xml")
 				{
-					return null;
+					XmlTextReader input = new XmlTextReader(responseStream);
+					// Resolvers are cleared on both the reader and the document, so parsing does not
+					// resolve external entities or DTDs.
+					input.XmlResolver = null;
+					try
+					{
+						XmlDocument xmlDocument = new XmlDocument();
+						xmlDocument.XmlResolver = null;
+						xmlDocument.Load(input);
+						return xmlDocument;
+					}
+					catch (Exception)
+					{
+						return null;
+					}
 				}
 			}
 		}
