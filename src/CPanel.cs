@@ -982,8 +982,11 @@ internal class CPanel : Panel
                             // Several text nodes in one cell reuse the same label, and the last
                             // one wins.
                             pLabel = pTdInternal.m_pElement.Label;
-                            pLabel.Name = "Text";
-                            pLabel.Text = pChild.Value;
+                            if (pLabel != null)
+                            {
+                                pLabel.Name = "Text";
+                                pLabel.Text = pChild.Value;
+                            }
                         }                        
 
                         pNode = pNode.NextSibling;
@@ -1127,9 +1130,14 @@ internal class CPanel : Panel
                         // Scrollbar width is 20 units times the global size factor, so it grows
                         // and shrinks with the rest of the layout.
                         m_pVerticalScrollbar.Width = (int)(m_iGlobalSizeFactor * 20);
+                        m_pVerticalScrollbar.ValueChanged += new EventHandler(OnValueChanged);
                         Controls.Add(m_pVerticalScrollbar);
                     }
                     m_pVerticalScrollbar.Height = Height;
+                    m_iLargeChange = Height;
+                    m_iMaximum = p_iTotalHeight;
+                    m_pVerticalScrollbar.Maximum = m_iMaximum;
+                    m_pVerticalScrollbar.LargeChange = m_iLargeChange;
                     // The scrollbar sits against the right edge and spans the full height. Row
                     // widths at 1046 and the border painting in OnPaint leave out its width so
                     // nothing is drawn beneath it.
@@ -1168,7 +1176,7 @@ internal class CPanel : Panel
             m_iCurrentTop = m_iBorderTopSize;
             if (m_bVerticalScrollbarVisible == true)
             {
-                m_iTop = 0;
+                m_iTop = m_pVerticalScrollbar.Value;
                 if (m_iTop < 0)
                 {
                     m_iTop = 0;
@@ -1484,6 +1492,7 @@ internal class CPanel : Panel
             if (pSender == m_pVerticalScrollbar)
             {
                 PositionPanel();
+                Invalidate();
             }
         }
         catch (Exception e)
