@@ -74,6 +74,7 @@ class CRadioButton : System.Windows.Forms.RadioButton, IDisposable
         {
             this.Destroy();
         }
+        base.Dispose(disposing);
     }
 
     public void Dispose()
