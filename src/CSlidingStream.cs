@@ -547,6 +547,7 @@ internal class CSlidingStream : Stream
          */
         Monitor.Enter(this.m_pWriteSyncRoot);
         this.m_pPendingSegments.Clear();
+        this.m_pDataAvailableResetEvent.Set();
         Monitor.Exit(this.m_pWriteSyncRoot);
 
         base.Close();
