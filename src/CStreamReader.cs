@@ -223,8 +223,15 @@ internal class CStreamReader {
                         CDebug.Write(sMessage);
                      }
                  } else {
-                    // A zero-byte read backs off for 200 ms instead of spinning.
-                    Thread.Sleep(200);
+                    // A zero-byte read means the stream has ended, so flag it and stop.
+                    m_pMutex.WaitOne();
+
+                    p_bError = true;
+                    p_sLastError = "Stream closed.";
+
+                    m_pMutex.ReleaseMutex();
+
+                    break;
                  }
              } catch(System.Exception error) {
                 CDebug.Debug("CStreamReader::MainLoop: Received expected exception, probably because connection dropped: " + error.Message);
