@@ -58,6 +58,7 @@ internal class CWindow : Form, IDisposable
         if (dispose)
         {
             this.ReleaseResources();
+            base.Dispose(true);
         }
         else
         {
