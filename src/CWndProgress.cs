@@ -103,6 +103,7 @@ class CWndProgress : CWindow
 			// The delay is kept on the instance because the Action passed to the UI thread takes
 			// no arguments. ShowInterface shows the dialog at once whatever the delay is.
 			CWndProgress.Instance.m_iDelay = iDelay;
+			CWndProgress.Instance.p_bShownOrPendingShowWithDelay = true;
 			Action pShow = new Action(Instance.ShowInterface);
 			// Dialog calls must run on the UI thread, so Show can be called from any thread.
 			Application.Context.RunOnUiThread(pShow);
@@ -129,6 +130,7 @@ class CWndProgress : CWindow
 		// Android.
 		try
 		{
+			CWndProgress.Instance.p_bShownOrPendingShowWithDelay = false;
 			Action pHide = new Action(Instance.HideInterface);
 			Application.Context.RunOnUiThread(pHide);
 		}
