@@ -260,6 +260,7 @@ class CXml
         settings.Indent = true;
         XmlWriter writer = XmlWriter.Create(sb, settings);
         pDocument.Save(writer);
+        writer.Close();
         string sReturn = sb.ToString();
         return sReturn;
     }
