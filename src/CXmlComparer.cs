@@ -18,6 +18,9 @@ class CXmlComparer : CComparer
 		{
 			aXmlNode.Add(pXmlNode);
 			if (pParentXmlNode == null) { pParentXmlNode = pXmlNode.ParentNode; }
+		}
+		foreach (XmlNode pXmlNode in aXmlNode)
+		{
 			pParentXmlNode.RemoveChild(pXmlNode);
 		}
 
