@@ -352,9 +352,9 @@ namespace QuareTra
                 else if (pPrinter.m_iType == HtmlPrinterType.Raw)
                     p = m_pOutput;
 
-                // One copy is always printed here, whatever m_iNumCopies holds, and bAlert is
+                // m_iNumCopies copies are printed here (one when it is unset), and bAlert is
                 // false because the error is shown inside the retry question.
-                if (!CPagePrintPreview.Print(pPrinter, p, 1, "TS Prestige Mobile (Document)", null, false))
+                if (!CPagePrintPreview.Print(pPrinter, p, m_iNumCopies > 0 ? m_iNumCopies : 1, "TS Prestige Mobile (Document)", null, false))
                 {
                     string sError = 
                         "Napaka pri tiskanju dokumenta, preverite nastavitve. Ali poskusim natisniti ponovno?" + "\r\n\r\n" +
