@@ -94,6 +94,8 @@ namespace System.Windows.Forms
 					{
 						m_pLayoutParams.Width = -1;
 	                    m_pLayoutParams.Height = -1;
+	                    m_pLayoutParams.X = 0;
+	                    m_pLayoutParams.Y = 0;
 					}
 				}
 				else
