@@ -1118,6 +1118,7 @@ using Android.Locations;
 			{
 				ReleaseResources();
 			}
+			base.Dispose(disposing);
 		}
 
 		public void Dispose()

@@ -117,6 +117,7 @@ using QuareTra;
 
 		protected virtual void Dispose(bool bDisposing)
 		{
+			base.Dispose(bDisposing);
 		}
 		#endregion
 		

@@ -521,6 +521,7 @@ internal partial class CPagePayment : CPage, IDisposable
             // Cleanup runs only on explicit disposal. The finalizer path does nothing here.
             Destructor();
         }
+        base.Dispose(bDisposing);
     }
 
     public new void Dispose()

@@ -129,6 +129,7 @@ namespace QuareTra
                 CDebug.SendMail("Debug report", sErrorMessage);
                 CDebug.Show(sErrorMessage, CDebug.Error);
             }
+            base.Dispose(bDisposing);
         }
 
         public new void Dispose()

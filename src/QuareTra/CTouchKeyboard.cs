@@ -323,6 +323,7 @@ namespace QuareTra {
 					CDebug.Show(e.Message + "(" + e.StackTrace + ")\n\nSTACK TRACE: \n" + Environment.StackTrace, CDebug.Error);
 				}
 			}
+			base.Dispose(a);
 		}
 		public new void Dispose() {
 			try {
