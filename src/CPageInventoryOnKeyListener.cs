@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.Runtime.InteropServices;
 using Android.App;
 using Android.Content;
-using Android.Content.Resources;
+using Android.Content.Res;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;

@@ -4,7 +4,7 @@ using System.Runtime.InteropServices;
 using System.Threading;
 using Android.App;
 using Android.Content;
-using Android.Content.Resources;
+using Android.Content.Res;
 using Android.OS;
 using Android.Runtime;
 using Android.Views;

@@ -1,6 +1,5 @@
 // Part of the stand-in for the Android host: namespaces that the program imports but takes no type from.
 namespace Android.Appwidget { internal class NamespaceMarker { } }
-namespace Android.Content.Resources { internal class NamespaceMarker { } }
 namespace Android.Database { internal class NamespaceMarker { } }
 namespace Android.Database.Sqlite { internal class NamespaceMarker { } }
 namespace Android.Net.Wifi { internal class NamespaceMarker { } }
