@@ -98,17 +98,17 @@ internal partial class CPageRpsPartners: CPage
 			this.m_pDataGrid.RowHeight = (int)(CMobile.m_iSizeFactor * 30m);
 			this.m_pLayout["pDataGrid"].Controls.Add(this.m_pDataGrid);
 			this.m_pDataGrid.m_pListView.ScrollbarFadingEnabled = false;
-			System.Windows.Forms.DataGridColumn dataGridColumn = new CDataGridColumn();
-			dataGridColumn.HeaderText = "Partner";
-			dataGridColumn.MappingName = "sPartnerInfo";
-			dataGridColumn.Width = (int)(CMobile.m_iSizeFactor * 50m);
-			dataGridColumn.BackgroundColor = System.Drawing.Color.White;
-			dataGridColumn.ForegroundColor = System.Drawing.Color.Black;
-			dataGridColumn.SelectionBackgroundColor = System.Drawing.Color.Blue;
-			dataGridColumn.SelectionForegroundColor = System.Drawing.Color.White;
-			dataGridColumn.m_bFill = true;
-			dataGridColumn.Padding = new System.Windows.Forms.Padding(0, 0, (int)(CMobile.m_iSizeFactor * 10m), 0);
-			this.m_pDataGrid.AddColumn(dataGridColumn);
+			System.Windows.Forms.DataGridColumn pColumn = new CDataGridColumn();
+			pColumn.HeaderText = "Partner";
+			pColumn.MappingName = "sPartnerInfo";
+			pColumn.Width = (int)(CMobile.m_iSizeFactor * 50m);
+			pColumn.BackgroundColor = System.Drawing.Color.White;
+			pColumn.ForegroundColor = System.Drawing.Color.Black;
+			pColumn.SelectionBackgroundColor = System.Drawing.Color.Blue;
+			pColumn.SelectionForegroundColor = System.Drawing.Color.White;
+			pColumn.m_bFill = true;
+			pColumn.Padding = new System.Windows.Forms.Padding(0, 0, (int)(CMobile.m_iSizeFactor * 10m), 0);
+			this.m_pDataGrid.AddColumn(pColumn);
 			this.InitializeColumns();
 		}
 		catch (Exception ex)
@@ -183,9 +183,9 @@ internal partial class CPageRpsPartners: CPage
 			this.m_pDataGrid.SetAdapter(null);
 			this.m_pDataGridAdapter = null;
 			this.m_pDataTable = null;
-			Thread thread = new Thread(new ThreadStart(this.InitializePartnersMainLoop));
-			thread.Name = "CPageRpsPartners::InitializePartnersMainLoop";
-			thread.Start();
+			Thread pThread = new Thread(new ThreadStart(this.InitializePartnersMainLoop));
+			pThread.Name = "CPageRpsPartners::InitializePartnersMainLoop";
+			pThread.Start();
 		}
 		catch (Exception ex)
 		{
@@ -311,15 +311,15 @@ internal partial class CPageRpsPartners: CPage
 				CDebug.Show("Partner ni izbran.", CDebug.Error);
 				return;
 			}
-			int selectedRow = this.m_pDataGrid.SelectedRow;
+			int iSelectedRow = this.m_pDataGrid.SelectedRow;
 			// SelectedRow indexes the view, not the table, so any sort or filter on DefaultView
 			// applies. The as cast gives null when the cell does not hold an XmlElement.
-			XmlElement xmlElement = this.m_pDataTable.DefaultView[selectedRow].Row["pXmlRps"] as XmlElement;
+			XmlElement pXmlRps = this.m_pDataTable.DefaultView[iSelectedRow].Row["pXmlRps"] as XmlElement;
 			if (this.m_pReturnFunction != null)
 			{
 				object[] aArguments = new object[]
 				{
-					xmlElement
+					pXmlRps
 				};
 				this.m_pReturnFunction.Invoke(true, aArguments);
 				this.m_pReturnFunction = null;
@@ -344,83 +344,83 @@ internal partial class CPageRpsPartners: CPage
 
 	public static XmlDocument Send(string sAddress, XmlDocument pDocument)
 	{
-		string text = "http";
-		int num = 20000;
-		string text2 = "127.0.0.1";
+		string sScheme = "http";
+		int iPort = 20000;
+		string sHost = "127.0.0.1";
 		if (sAddress != null)
 		{
-			string text3 = "://";
-			int num2 = sAddress.IndexOf(text3);
-			if (num2 >= 0)
+			string sSeparator = "://";
+			int iIndex = sAddress.IndexOf(sSeparator);
+			if (iIndex >= 0)
 			{
-				text = sAddress.Substring(0, num2).ToLower();
+				sScheme = sAddress.Substring(0, iIndex).ToLower();
 				// Any scheme other than http or https returns null before a request is made.
-				if (text != "http" && text != "https")
+				if (sScheme != "http" && sScheme != "https")
 				{
 					return null;
 				}
-				sAddress = sAddress.Remove(0, num2 + text3.Length);
+				sAddress = sAddress.Remove(0, iIndex + sSeparator.Length);
 			}
-			num2 = sAddress.IndexOf(":");
-			if (num2 >= 0)
+			iIndex = sAddress.IndexOf(":");
+			if (iIndex >= 0)
 			{
 				try
 				{
 					// Everything after the first colon must be a bare integer, so "host:8080/x"
 					// fails to parse and the method returns null.
-					string s = sAddress.Substring(num2 + 1);
-					num = int.Parse(s);
+					string sPort = sAddress.Substring(iIndex + 1);
+					iPort = int.Parse(sPort);
 				}
 				catch (Exception)
 				{
 					return null;
 				}
-				sAddress = sAddress.Substring(0, num2);
+				sAddress = sAddress.Substring(0, iIndex);
 			}
-			text2 = sAddress;
+			sHost = sAddress;
 		}
-		CHttpWebRequest httpWebRequest = CHttpWebRequest.Create(string.Format("{0}://{1}:{2}/", text, text2, num));
-		httpWebRequest.Method = "POST";
-		httpWebRequest.m_iTimeoutDnsResolve = 30000;
-		httpWebRequest.m_iTimeoutConnection = 10000;
-		httpWebRequest.m_iTimeoutSendHeaderAndContent = 300000;
-		httpWebRequest.m_iTimeoutReceiveOneBuffer = 10000;
-		httpWebRequest.ContentType = "text/xml";
-		httpWebRequest.Proxy = new WebProxy();
-		httpWebRequest.SendChunked = true;
-		httpWebRequest.SendGZipEncoded = true;
-		httpWebRequest.AcceptGZipEncoding = true;
-		httpWebRequest.TransmissionWarranty = false;
+		CHttpWebRequest pHttpWebRequest = CHttpWebRequest.Create(string.Format("{0}://{1}:{2}/", sScheme, sHost, iPort));
+		pHttpWebRequest.Method = "POST";
+		pHttpWebRequest.m_iTimeoutDnsResolve = 30000;
+		pHttpWebRequest.m_iTimeoutConnection = 10000;
+		pHttpWebRequest.m_iTimeoutSendHeaderAndContent = 300000;
+		pHttpWebRequest.m_iTimeoutReceiveOneBuffer = 10000;
+		pHttpWebRequest.ContentType = "text/xml";
+		pHttpWebRequest.Proxy = new WebProxy();
+		pHttpWebRequest.SendChunked = true;
+		pHttpWebRequest.SendGZipEncoded = true;
+		pHttpWebRequest.AcceptGZipEncoding = true;
+		pHttpWebRequest.TransmissionWarranty = false;
 		try
 		{
-			using (Stream requestStream = httpWebRequest.GetRequestStream())
+			using (Stream pRequestStream = pHttpWebRequest.GetRequestStream())
 			{
-				XmlTextWriter xmlTextWriter = new XmlTextWriter(requestStream, Encoding.UTF8);
-				pDocument.Save(xmlTextWriter);
-				xmlTextWriter.Close();
+				XmlTextWriter pXmlTextWriter = new XmlTextWriter(pRequestStream, Encoding.UTF8);
+				pDocument.Save(pXmlTextWriter);
+				pXmlTextWriter.Close();
 			}
-			CHttpWebResponse response = httpWebRequest.GetResponse();
-			using (Stream responseStream = response.GetResponseStream())
+			CHttpWebResponse pHttpWebResponse = pHttpWebRequest.GetResponse();
+			using (Stream pResponseStream = pHttpWebResponse.GetResponseStream())
 			{
-				char[] separator = new char[]
+				char[] aSeparators = new char[]
 				{
 					';'
 				};
 				// Parameters are dropped, so "text/xml; charset=utf-8" counts as text/xml. Any other
 				// content type returns null.
-				string text4 = response.ContentType.Split(separator)[0].Trim();
-				if (text4 == "text/xml")
+				string sContentType = pHttpWebResponse.ContentType.Split(aSeparators)[0].Trim();
+				if (sContentType == "text/xml")
 				{
-					XmlTextReader input = new XmlTextReader(responseStream);
+					XmlTextReader pXmlTextReader = new XmlTextReader(pResponseStream);
 					// Resolvers are cleared on both the reader and the document, so parsing does not
 					// resolve external entities or DTDs.
-					input.XmlResolver = null;
+					pXmlTextReader.XmlResolver = null;
 					try
 					{
-						XmlDocument xmlDocument = new XmlDocument();
-						xmlDocument.XmlResolver = null;
-						xmlDocument.Load(input);
-						return xmlDocument;
+						XmlDocument pXmlDocument = new XmlDocument();
+						pXmlDocument.XmlResolver = null;
+						pXmlDocument.Load(pXmlTextReader);
+						return pXmlDocument;
 					}
 					catch (Exception)
 					{
