@@ -33,13 +33,13 @@ internal class CFile
       CTraceLog.Log("5739A806", "CFile::Move: [" + sSourceFile + "] to [" + sTargetfile + "]");
       CFile.m_pMutex.WaitOne();
       System.IO.File.Move(sSourceFile, sTargetfile);
-      CStopwatch cstopwatch = new CStopwatch();
-      cstopwatch.Start();
+      CStopwatch pStopwatch = new CStopwatch();
+      pStopwatch.Start();
       // The move counts as done only once the target is visible and the source is gone; polls
       // every 50 ms for up to 10 seconds.
       while (!System.IO.File.Exists(sTargetfile) || System.IO.File.Exists(sSourceFile))
       {
-        if (cstopwatch.ElapsedMilliseconds > 10000L)
+        if (pStopwatch.ElapsedMilliseconds > 10000L)
           throw new Exception("Timeout moving file.");
         Thread.Sleep(50);
       }
@@ -68,12 +68,12 @@ internal class CFile
       CTraceLog.Log("5757F552", "CFile::Copy: [" + sSourceFile + "] to [" + sTargetfile + "]");
       CFile.m_pMutex.WaitOne();
       System.IO.File.Copy(sSourceFile, sTargetfile, bOverwrite);
-      CStopwatch cstopwatch = new CStopwatch();
-      cstopwatch.Start();
+      CStopwatch pStopwatch = new CStopwatch();
+      pStopwatch.Start();
       // Waits only for the target to appear, not for its contents or size.
       while (!System.IO.File.Exists(sTargetfile))
       {
-        if (cstopwatch.ElapsedMilliseconds > 10000L)
+        if (pStopwatch.ElapsedMilliseconds > 10000L)
           throw new Exception("Timeout copying file.");
         Thread.Sleep(50);
       }
@@ -98,13 +98,13 @@ internal class CFile
       CTraceLog.Log("5739A80B", "CFile::Delete: [" + sFile + "]");
       CFile.m_pMutex.WaitOne();
       System.IO.File.Delete(sFile);
-      CStopwatch cstopwatch = new CStopwatch();
-      cstopwatch.Start();
+      CStopwatch pStopwatch = new CStopwatch();
+      pStopwatch.Start();
       // A missing file is not an error here: File.Delete returns quietly and the loop ends at
       // once.
       while (System.IO.File.Exists(sFile))
       {
-        if (cstopwatch.ElapsedMilliseconds > 10000L)
+        if (pStopwatch.ElapsedMilliseconds > 10000L)
           throw new Exception("Timeout deleting file.");
         Thread.Sleep(50);
       }
@@ -127,11 +127,11 @@ internal class CFile
     {
       // The mutex keeps this check from running in the middle of a move, copy or delete done
       // through this class.
-      bool flag = false;
+      bool bExists = false;
       CFile.m_pMutex.WaitOne();
-      flag = System.IO.File.Exists(sFile);
+      bExists = System.IO.File.Exists(sFile);
       CFile.m_pMutex.ReleaseMutex();
-      return flag;
+      return bExists;
     }
     catch (Exception ex)
     {
@@ -150,11 +150,11 @@ internal class CFile
     try
     {
       CTraceLog.Log("5739A80F", "CFile::ReadAllBytes: [" + sFile + "]");
-      byte[] buffer = (byte[]) null;
+      byte[] aBytes = null;
       CFile.m_pMutex.WaitOne();
-      buffer = System.IO.File.ReadAllBytes(sFile);
+      aBytes = System.IO.File.ReadAllBytes(sFile);
       CFile.m_pMutex.ReleaseMutex();
-      return buffer;
+      return aBytes;
     }
     catch (Exception ex)
     {
@@ -173,11 +173,11 @@ internal class CFile
     try
     {
       CTraceLog.Log("5739A813", "CFile::ReadAllText: [" + sFile + "]");
-      string str1 = (string) null;
+      string sText = null;
       CFile.m_pMutex.WaitOne();
-      str1 = System.IO.File.ReadAllText(sFile);
+      sText = System.IO.File.ReadAllText(sFile);
       CFile.m_pMutex.ReleaseMutex();
-      return str1;
+      return sText;
     }
     catch (Exception ex)
     {
@@ -212,87 +212,87 @@ internal class CFile
 
   public static void WriteAllBytes(string sFile, byte[] aBytes)
   {
-    FileStream fileStream = (FileStream) null;
+    FileStream pFileStream = null;
     try
     {
       CTraceLog.Log("5739A817", "CFile::WriteAllBytes: [" + sFile + "]");
       CFile.m_pMutex.WaitOne();
       // FileMode.Create truncates any existing file, so a failed write leaves it truncated or
       // partial rather than untouched.
-      fileStream = new FileStream(sFile, FileMode.Create, FileAccess.Write, FileShare.None);
-      fileStream.Write(aBytes, 0, aBytes.Length);
-      fileStream.Flush();
-      fileStream.Close();
+      pFileStream = new FileStream(sFile, FileMode.Create, FileAccess.Write, FileShare.None);
+      pFileStream.Write(aBytes, 0, aBytes.Length);
+      pFileStream.Flush();
+      pFileStream.Close();
       // Opening in append mode and closing at once writes nothing; it only checks that the file
       // can be reopened for writing.
-      fileStream = new FileStream(sFile, FileMode.Append, FileAccess.Write, FileShare.None);
-      fileStream.Close();
-      CStopwatch cstopwatch = new CStopwatch();
-      cstopwatch.Start();
+      pFileStream = new FileStream(sFile, FileMode.Append, FileAccess.Write, FileShare.None);
+      pFileStream.Close();
+      CStopwatch pStopwatch = new CStopwatch();
+      pStopwatch.Start();
       while (true)
       {
-        FileInfo fileInfo = new FileInfo(sFile);
+        FileInfo pFileInfo = new FileInfo(sFile);
         // Waits until the reported length equals the buffer length; an empty buffer is satisfied
         // once the file exists.
-        if (fileInfo.Exists && fileInfo.Length == (long) aBytes.Length)
+        if (pFileInfo.Exists && pFileInfo.Length == aBytes.Length)
         {
-          cstopwatch.Stop();
+          pStopwatch.Stop();
           break;
         }
-        if (cstopwatch.ElapsedMilliseconds > 10000L)
+        if (pStopwatch.ElapsedMilliseconds > 10000L)
         {
-          cstopwatch.Stop();
+          pStopwatch.Stop();
           throw new Exception("Timeout writing bytes to file.");
         }
         Thread.Sleep(50);
       }
       // Reads the file back in 1024-byte blocks and compares every byte with the buffer, still
       // under the lock so nobody writes in between.
-      fileStream = new FileStream(sFile, FileMode.Open, FileAccess.Read, FileShare.None);
-      byte[] array = new byte[1024];
-      int index1 = 0;
+      pFileStream = new FileStream(sFile, FileMode.Open, FileAccess.Read, FileShare.None);
+      byte[] aBuffer = new byte[1024];
+      int iPosition = 0;
       while (true)
       {
-        int num1 = fileStream.Read(array, 0, array.Length);
-        if (num1 == 0)
+        int iRead = pFileStream.Read(aBuffer, 0, aBuffer.Length);
+        if (iRead == 0)
           break;
-        for (int index2 = 0; index2 < num1; ++index2)
+        for (int i = 0; i < iRead; ++i)
         {
           // The file is longer than the buffer, for example a 1025-byte file against a 1024-byte
           // buffer.
-          if (index1 > aBytes.Length - 1)
+          if (iPosition > aBytes.Length - 1)
             throw new Exception("Got error when checking, if file has been written successfully: Too many bytes.");
-          if (array[index2] != aBytes[index1])
+          if (aBuffer[i] != aBytes[iPosition])
             throw new Exception("Got error when checking, if file has been written successfully: Incorrect bytes.");
-          ++index1;
+          ++iPosition;
         }
       }
       // The file ended early: fewer bytes were read than the buffer holds.
-      if (index1 != aBytes.Length)
+      if (iPosition != aBytes.Length)
         throw new Exception("Got error when checking, if file has been written successfully: Missing bytes.");
-      fileStream.Close();
+      pFileStream.Close();
       CFile.m_pMutex.ReleaseMutex();
     }
-    catch (Exception ex1)
+    catch (Exception ex)
     {
       // Released before the stream is closed; the close that follows is best effort and its errors
       // are ignored.
       CFile.m_pMutex.ReleaseMutex();
-      if (fileStream != null)
+      if (pFileStream != null)
       {
         try
         {
-          fileStream.Close();
+          pFileStream.Close();
         }
         catch (Exception)
         {
         }
       }
-      string str = "CFile::WriteAllBytes: " + ex1.Message + " " + ex1.StackTrace + "\r\n\r\nTRACE LOG:\r\n" + CTraceLog.GetLogString() + "\r\n\r\nSTACK TRACE:\r\n" + Environment.StackTrace;
+      string str = "CFile::WriteAllBytes: " + ex.Message + " " + ex.StackTrace + "\r\n\r\nTRACE LOG:\r\n" + CTraceLog.GetLogString() + "\r\n\r\nSTACK TRACE:\r\n" + Environment.StackTrace;
       CDebug.Debug(str);
       CDebug.Write(str);
       CDebug.SendMail("Debug report", str);
-      throw ex1;
+      throw ex;
     }
   }
 
@@ -305,17 +305,17 @@ internal class CFile
       CFile.m_pMutex.WaitOne();
       // The stream stays open and belongs to the caller; the lock covers only creation, not later
       // writes.
-      FileStream fileStream = System.IO.File.Create(sFile);
-      CStopwatch cstopwatch = new CStopwatch();
-      cstopwatch.Start();
+      FileStream pFileStream = System.IO.File.Create(sFile);
+      CStopwatch pStopwatch = new CStopwatch();
+      pStopwatch.Start();
       while (!System.IO.File.Exists(sFile))
       {
-        if (cstopwatch.ElapsedMilliseconds > 10000L)
+        if (pStopwatch.ElapsedMilliseconds > 10000L)
           throw new Exception("Timeout creating file.");
         Thread.Sleep(50);
       }
       CFile.m_pMutex.ReleaseMutex();
-      return fileStream;
+      return pFileStream;
     }
     catch (Exception ex)
     {
