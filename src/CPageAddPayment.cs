@@ -47,8 +47,8 @@ internal partial class CPageAddPayment: CPage
 			}
 			CPageAddPayment.m_pInstance = this;
 			this.m_pLayout = new CPanel();
-			StringBuilder stringBuilder = new StringBuilder();
-			stringBuilder.Append(string.Concat(new object[]
+			StringBuilder sbLayout = new StringBuilder();
+			sbLayout.Append(string.Concat(new object[]
 			{
 				"<table>",
 				"<tr height=\"20px\">",
@@ -73,13 +73,13 @@ internal partial class CPageAddPayment: CPage
 			}));
 			// Cell ids pCancel, pSubmit and pSettingsContainer are the keys the m_pLayout indexer
 			// uses below.
-			this.m_pLayout.Initialize(stringBuilder.ToString());
+			this.m_pLayout.Initialize(sbLayout.ToString());
 			this.Controls.Add(this.m_pLayout);
-			StringBuilder stringBuilder2 = new StringBuilder();
+			StringBuilder sbSettingsLayout = new StringBuilder();
 			// Labels come from CTranslator with the Slovenian text as fallback. They are escaped
 			// because they are spliced into markup. pMainContainer starts at 0px and gets its real
 			// height below. pDefaultContainer and pPaymentTermContainer start hidden.
-			stringBuilder2.Append(string.Concat(new object[]
+			sbSettingsLayout.Append(string.Concat(new object[]
 			{
 				"<table><tr height=\"0px\" id=\"pMainContainer\"><td width=\"*\"><table id=\"pContainer\" cellspacing=\"2px\"><tr height=\"22px\">",
 				"<td width=\"*\" style=\"font-size: 10px; font-weight: bold;\">PODATKI PLAČILA</td>",
@@ -175,7 +175,7 @@ internal partial class CPageAddPayment: CPage
 				"px\"></td></tr></table>"
 			}));
 			this.m_pSettingsLayout = new CPanel();
-			this.m_pSettingsLayout.Initialize(stringBuilder2.ToString());
+			this.m_pSettingsLayout.Initialize(sbSettingsLayout.ToString());
 			(this.m_pSettingsLayout["pContainer"].m_pPanel as CPanel).TotalHeightChanged += new EventHandler(OnTotalHeightChanged);
 			this.m_pScrollablePanel = new CScrollablePanel();
 			this.m_pScrollablePanel.Dock = System.Windows.Forms.DockStyle.Fill;
@@ -184,8 +184,8 @@ internal partial class CPageAddPayment: CPage
 			// The panel is positioned first so that m_iTotalHeight reflects the laid-out rows when
 			// it is copied to pMainContainer.
 			this.m_pSettingsLayout.PositionPanel();
-			decimal num = (decimal)(this.m_pSettingsLayout["pContainer"].m_pOwner as CPanel).m_iTotalHeight;
-			this.m_pSettingsLayout["pMainContainer"].m_iHeight = num;
+			decimal iHeight = (this.m_pSettingsLayout["pContainer"].m_pOwner as CPanel).m_iTotalHeight;
+			this.m_pSettingsLayout["pMainContainer"].m_iHeight = iHeight;
 			this.m_pTitle = new CButton();
 			this.m_pTitle.Submit += new EventHandler(OnSubmit);
 			this.m_pSettingsLayout["sTitle"].Controls.Add(this.m_pTitle);
@@ -399,8 +399,8 @@ internal partial class CPageAddPayment: CPage
 			// Height changes from any other panel are ignored.
 			if (pSender == this.m_pSettingsLayout["pContainer"].m_pPanel)
 			{
-				decimal num = (decimal)(this.m_pSettingsLayout["pContainer"].m_pOwner as CPanel).m_iTotalHeight;
-				this.m_pSettingsLayout["pMainContainer"].m_iHeight = num;
+				decimal iHeight = (this.m_pSettingsLayout["pContainer"].m_pOwner as CPanel).m_iTotalHeight;
+				this.m_pSettingsLayout["pMainContainer"].m_iHeight = iHeight;
 			}
 		}
 		catch (Exception ex)
