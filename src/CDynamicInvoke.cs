@@ -8,17 +8,17 @@ internal class CDynamicInvoke
 {
   public static Type GetType(string sAssemblyName, string sClassName)
   {
-    Assembly assembly = Assembly.LoadFrom(sAssemblyName);
-    Type[] types = assembly.GetTypes();
-    for (int index = 0; index < types.Length; ++index)
+    Assembly pAssembly = Assembly.LoadFrom(sAssemblyName);
+    Type[] aTypes = pAssembly.GetTypes();
+    for (int i = 0; i < aTypes.Length; ++i)
     {
-      Type type = types[index];
+      Type pType = aTypes[i];
       // A suffix match: "Foo" also matches "MyFoo" and "Ns.Foo", and the first match in the array
       // GetTypes returns is taken. Null if none.
-      if (type.IsClass && type.FullName.EndsWith(sClassName))
-        return type;
+      if (pType.IsClass && pType.FullName.EndsWith(sClassName))
+        return pType;
     }
-    return (Type) null;
+    return null;
   }
 
   public static object CreateInstance(Type pType, object[] aArgs)
@@ -28,6 +28,6 @@ internal class CDynamicInvoke
 
   public static object InvokeMember(Type pType, object pInstance, string sMethodName, object[] aArgs)
   {
-    return pType.InvokeMember(sMethodName, BindingFlags.InvokeMethod, (Binder) null, pInstance, aArgs);
+    return pType.InvokeMember(sMethodName, BindingFlags.InvokeMethod, null, pInstance, aArgs);
   }
 }

@@ -73,9 +73,9 @@ namespace System.Windows.Forms
 
 					// ToArgb packs alpha, red, green and blue into one int, which the Android
 					// colour constructor takes unchanged.
-					Android.Graphics.Color nightshade = new Android.Graphics.Color(value.ToArgb());
+					Android.Graphics.Color pColor = new Android.Graphics.Color(value.ToArgb());
 
-					this.m_pTextView.SetTextColor(nightshade);
+					this.m_pTextView.SetTextColor(pColor);
 
 					this.p_pForeColor = value;
 				}
@@ -97,9 +97,9 @@ namespace System.Windows.Forms
 					
 					base.BackColor = value;
 
-					Android.Graphics.Color nightshade = new Android.Graphics.Color(value.ToArgb());
+					Android.Graphics.Color pColor = new Android.Graphics.Color(value.ToArgb());
 
-					this.m_pTextView.SetBackgroundColor(nightshade);
+					this.m_pTextView.SetBackgroundColor(pColor);
 
 					this.p_pBackColor = value;
 				}
