@@ -241,7 +241,7 @@ class CBarcodes
         String sReturn = "";
         try
         {
-            List<Int32> asString = new List<Int32>();
+            List<Int32> aCodes = new List<Int32>();
             bool bUnicode = false;
             Int32 iTotal = 0;
 
@@ -264,7 +264,7 @@ class CBarcodes
                         break;
                     }
                 }
-                asString.Clear();
+                aCodes.Clear();
                 // bUnicode true means the encoder is in the per-character set, and false means the
                 // paired-digit set.
                 bUnicode = true;
@@ -290,13 +290,13 @@ class CBarcodes
                                 // 210 starts in pairs mode, while 204 switches to it mid-text. 209
                                 // starts in character mode.
                                 if (i == 1)
-                                    asString.Add(210);
+                                    aCodes.Add(210);
                                 else
-                                    asString.Add(204);
+                                    aCodes.Add(204);
                                 bUnicode = false;
                             }
                             else if (i == 1)
-                                asString.Add(209);
+                                aCodes.Add(209);
                         }
 
                         if (!bUnicode)
@@ -312,29 +312,29 @@ class CBarcodes
                                     iChar += 32;
                                 else
                                     iChar += 105;
-                                asString.Add(iChar);
+                                aCodes.Add(iChar);
                                 i = i + 2;
                             }
                             else
                             {
                                 // 205 switches back to character mode when fewer than two digits
                                 // remain.
-                                asString.Add(205);
+                                aCodes.Add(205);
                                 bUnicode = true;
                             }
                         }
                         if (bUnicode)
                         {
                             Int32 iChar = (Int32)sText[i - 1];
-                            asString.Add(iChar);
+                            aCodes.Add(iChar);
                             i = i + 1;
                         }
                     }
                     // The checksum is the start value plus each following value times its
                     // position, mod 103. Font offsets are removed first: 32 below 127, 105 above.
-                    for (i = 1; i <= asString.Count; i++) //calculate the checksum
+                    for (i = 1; i <= aCodes.Count; i++) //calculate the checksum
                     {
-                        Int32 iChar = asString[i - 1];
+                        Int32 iChar = aCodes[i - 1];
                         if (iChar < 127)
                             iChar = iChar - 32;
                         else
@@ -351,14 +351,14 @@ class CBarcodes
                         iTotal = iTotal + 32;
                     else
                         iTotal = iTotal + 105;
-                    asString.Add(iTotal);
-                    asString.Add(211);
+                    aCodes.Add(iTotal);
+                    aCodes.Add(211);
                 }
             }
             sReturn = "";
-            for (i = 0; i < asString.Count; i++)
+            for (i = 0; i < aCodes.Count; i++)
             {
-                sReturn += (Char)asString[i];
+                sReturn += (Char)aCodes[i];
             }
         }
         catch (Exception exc)

@@ -40,7 +40,6 @@ class CCert
         X509Chain chain,
         SslPolicyErrors sslPolicyErrors)
     {
-        bool aAns = sslPolicyErrors == SslPolicyErrors.None;
-        return aAns;
+        return sslPolicyErrors == SslPolicyErrors.None;
     }
 }

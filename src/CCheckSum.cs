@@ -47,13 +47,13 @@ internal class CCheckSum
             HashAlgorithm sum = new MD5CryptoServiceProvider();
             byte[] result = sum.ComputeHash(toHash);
 
-            StringBuilder crc = new StringBuilder();
+            StringBuilder sbHash = new StringBuilder();
             // Two hex digits per byte: the 16-byte MD5 gives 32 characters, e.g. byte 0x0A becomes
             // "0a".
             for (int i = 0; i < result.Length; i++)
-                crc.Append(result[i].ToString("x2"));
+                sbHash.Append(result[i].ToString("x2"));
 
-            sRet = crc.ToString().ToLower();
+            sRet = sbHash.ToString().ToLower();
 
             toHash.Close();
             if (!bSkipMutex) m_pMutex.ReleaseMutex();
@@ -80,11 +80,11 @@ internal class CCheckSum
             HashAlgorithm sum = new MD5CryptoServiceProvider();
             byte[] result = sum.ComputeHash(aBuffer);
 
-            StringBuilder crc = new StringBuilder();
+            StringBuilder sbHash = new StringBuilder();
             for (int i = 0; i < result.Length; i++)
-                crc.Append(result[i].ToString("x2"));
+                sbHash.Append(result[i].ToString("x2"));
 
-            sRet = crc.ToString().ToLower();
+            sRet = sbHash.ToString().ToLower();
         }
         catch (Exception e)
         {
@@ -117,12 +117,12 @@ internal class CCheckSum
             HashAlgorithm sum = new SHA1CryptoServiceProvider();
             byte[] result = sum.ComputeHash(toHash);
 
-            StringBuilder crc = new StringBuilder();
+            StringBuilder sbHash = new StringBuilder();
             // SHA-1 yields 20 bytes, so the result is 40 characters.
             for (int i = 0; i < result.Length; i++)
-                crc.Append(result[i].ToString("x2"));
+                sbHash.Append(result[i].ToString("x2"));
 
-            sRet = crc.ToString().ToLower();
+            sRet = sbHash.ToString().ToLower();
 
             toHash.Close();
             if (!bSkipMutex) m_pMutex.ReleaseMutex();
@@ -146,11 +146,11 @@ internal class CCheckSum
             HashAlgorithm sum = new SHA1CryptoServiceProvider();
             byte[] result = sum.ComputeHash(aBuffer);
 
-            StringBuilder crc = new StringBuilder();
+            StringBuilder sbHash = new StringBuilder();
             for (int i = 0; i < result.Length; i++)
-                crc.Append(result[i].ToString("x2"));
+                sbHash.Append(result[i].ToString("x2"));
 
-            sRet = crc.ToString().ToLower();
+            sRet = sbHash.ToString().ToLower();
         }
         catch (Exception e)
         {

@@ -146,25 +146,25 @@ internal partial class CDocument
 	}
 	public static string PaymentReference(string sDocument)
 	{
-		string pSlovenskaZnak = null;
+		string sReference = null;
 		try
 		{
-			pSlovenskaZnak = "";
+			sReference = "";
 			// Keeps only digits and '-', maps '/' to '-', and drops every other character. For
 			// example "2024/15-A" becomes "2024-15-".
 			for (int i = 0; i < sDocument.Length; i++)
 				if ((sDocument[i] >= '0' && sDocument[i] <= '9') || sDocument[i] == '-')
-					pSlovenskaZnak += sDocument[i];
+					sReference += sDocument[i];
 				else if (sDocument[i] == '/')
-					pSlovenskaZnak += "-";
+					sReference += "-";
 			// remove - from front
-			while (pSlovenskaZnak.StartsWith("-"))
-				pSlovenskaZnak = pSlovenskaZnak.Substring(1);
+			while (sReference.StartsWith("-"))
+				sReference = sReference.Substring(1);
 			// remove - from end
-			while (pSlovenskaZnak.EndsWith("-"))
-				pSlovenskaZnak = pSlovenskaZnak.Substring(0, pSlovenskaZnak.Length - 1);
+			while (sReference.EndsWith("-"))
+				sReference = sReference.Substring(0, sReference.Length - 1);
 			// Znak za poračun: 00 referenca
-			pSlovenskaZnak = "00 " + pSlovenskaZnak;
+			sReference = "00 " + sReference;
 		}
 		catch (System.Exception pException)
 		{
@@ -175,7 +175,7 @@ internal partial class CDocument
 			CDebug.Show(sError, CDebug.Error);
 		}
 		// A null sDocument throws inside the try, and the method returns null after reporting it.
-		return pSlovenskaZnak;
+		return sReference;
 	}
 	public static string Quotes(string sQuote, string sType, System.Xml.XmlElement pXmlQuotes, System.ValueType iRawWidth)
 	{

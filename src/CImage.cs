@@ -148,11 +148,11 @@ class CImage
                 return null;
             }
 
-            MemoryStream aStrim = new MemoryStream();
-            pImage.Compress(iImageType == CImage.ImageType.Jpeg ? Bitmap.CompressFormat.Jpeg : Bitmap.CompressFormat.Png, iQuality, aStrim);
+            MemoryStream pStream = new MemoryStream();
+            pImage.Compress(iImageType == CImage.ImageType.Jpeg ? Bitmap.CompressFormat.Jpeg : Bitmap.CompressFormat.Png, iQuality, pStream);
 
-            aStrim.Flush();
-            byte[] aArray = aStrim.ToArray();
+            pStream.Flush();
+            byte[] aArray = pStream.ToArray();
             return aArray;
 
         }
