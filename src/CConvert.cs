@@ -23,14 +23,14 @@ class CConvert
 					// Each step multiplies the number by 16 and adds the new hex digit, carrying
 					// in base 10.
 					int iBigInt = aBigInt[i] * 16 + iCarry;
-					aBigInt[i] = (int)(iBigInt % 10);
-					iCarry = ((int)(iBigInt / 10));
+					aBigInt[i] = iBigInt % 10;
+					iCarry = iBigInt / 10;
 				}
 
 				while (iCarry > 0)
 				{
-					aBigInt.Add(((int)(iCarry % 10)));
-					iCarry = ((int)(iCarry / 10));
+					aBigInt.Add(iCarry % 10);
+					iCarry = iCarry / 10;
 				}
 			}
 

@@ -44,7 +44,7 @@ internal partial class CFiscalSync
             CFile.WriteAllText(QueueFile(pDocumentInfo.m_iComputer, pDocumentInfo.m_iSequence), "", System.Text.Encoding.UTF8);
             TTicket pTicket = new TTicket() { m_iComputer = pDocumentInfo.m_iComputer, m_iSequence = pDocumentInfo.m_iSequence };
             AddTicket(pTicket);
-            int iWait = CXml.XmlToPInt32(((XmlNode)COptions.m_pOptions["Options"])["FursFiscal"].GetAttribute("iWaitTicketTimeout")) ?? 7000;
+            int iWait = CXml.XmlToPInt32(COptions.m_pOptions["Options"]["FursFiscal"].GetAttribute("iWaitTicketTimeout")) ?? 7000;
             DateTime pUntil = DateTime.Now.AddMilliseconds(iWait);
             while (pTicket.m_bFinished == false && DateTime.Now < pUntil) Thread.Sleep(50);
             if (pTicket.m_bFinished == false)

@@ -1338,7 +1338,7 @@ class CHtmlPrinter : IDisposable
 			for (int i = iPosition; i < iPosition + iLength; i++)
 			{
 				byte b = aData[i];
-				sMessage = "{" + CFormat.Format(((byte) b).ToString(), CFormat.Right, "0", 3) + "}";
+				sMessage = "{" + CFormat.Format(b.ToString(), CFormat.Right, "0", 3) + "}";
 				if (b == '\n') sMessage += "\n";
 				byte[] aBytes = System.Text.Encoding.ASCII.GetBytes(sMessage);
 				pFileStream.Write(aBytes, 0, aBytes.Length);

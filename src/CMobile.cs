@@ -714,20 +714,20 @@ public partial class CMobile
     }
 	public static TSession CreateServiceSession()
 	{
-        if (((String)CXml.XmlToObj(typeof(System.String), ((XmlNode)((XmlNode)COptions.m_pOptions)["Options"])["Mobile"].GetAttribute("sServiceAddress"))) == null || ((String)CXml.XmlToObj(typeof(System.String), ((XmlNode)((XmlNode)COptions.m_pOptions)["Options"])["Mobile"].GetAttribute("sServiceAddress"))).Equals(""))
+        if (((String)CXml.XmlToObj(typeof(System.String), COptions.m_pOptions["Options"]["Mobile"].GetAttribute("sServiceAddress"))) == null || ((String)CXml.XmlToObj(typeof(System.String), COptions.m_pOptions["Options"]["Mobile"].GetAttribute("sServiceAddress"))).Equals(""))
         {
             throw (new System.Exception("Naslov strežnika ni nastavljen. Preverite nastavitve."));
         }
-        if (((String)CXml.XmlToObj(typeof(System.String), ((XmlNode)((XmlNode)COptions.m_pOptions)["Options"])["Mobile"].GetAttribute("sServiceUsername"))) == null || ((String)CXml.XmlToObj(typeof(System.String), ((XmlNode)((XmlNode)COptions.m_pOptions)["Options"])["Mobile"].GetAttribute("sServiceUsername"))).Equals(""))
+        if (((String)CXml.XmlToObj(typeof(System.String), COptions.m_pOptions["Options"]["Mobile"].GetAttribute("sServiceUsername"))) == null || ((String)CXml.XmlToObj(typeof(System.String), COptions.m_pOptions["Options"]["Mobile"].GetAttribute("sServiceUsername"))).Equals(""))
         {
             throw (new System.Exception("Uporabniško ime strežnika ni nastavljeno. Preverite nastavitve."));
         }
-        if (((String)CXml.XmlToObj(typeof(System.String), ((XmlNode)((XmlNode)COptions.m_pOptions)["Options"])["Mobile"].GetAttribute("sServicePassword"))) == null || ((String)CXml.XmlToObj(typeof(System.String), ((XmlNode)((XmlNode)COptions.m_pOptions)["Options"])["Mobile"].GetAttribute("sServicePassword"))).Equals(""))
+        if (((String)CXml.XmlToObj(typeof(System.String), COptions.m_pOptions["Options"]["Mobile"].GetAttribute("sServicePassword"))) == null || ((String)CXml.XmlToObj(typeof(System.String), COptions.m_pOptions["Options"]["Mobile"].GetAttribute("sServicePassword"))).Equals(""))
         {
             throw (new System.Exception("Geslo strežnika ni nastavljeno. Preverite nastavitve."));
         }
 
-        TSession l_pSession = Login((String)CXml.XmlToObj(typeof(System.String), ((XmlNode)((XmlNode)COptions.m_pOptions)["Options"])["Mobile"].GetAttribute("sServiceAddress")), (String)CXml.XmlToObj(typeof(System.String), ((XmlNode)((XmlNode)COptions.m_pOptions)["Options"])["Mobile"].GetAttribute("sServiceUsername")), (String)CXml.XmlToObj(typeof(System.String), ((XmlNode)((XmlNode)COptions.m_pOptions)["Options"])["Mobile"].GetAttribute("sServicePassword")), (String)CXml.XmlToObj(typeof(System.String), ((XmlNode)((XmlNode)COptions.m_pOptions)["Options"])["Mobile"].GetAttribute("sProxyAppKey")), false);
+        TSession l_pSession = Login((String)CXml.XmlToObj(typeof(System.String), COptions.m_pOptions["Options"]["Mobile"].GetAttribute("sServiceAddress")), (String)CXml.XmlToObj(typeof(System.String), COptions.m_pOptions["Options"]["Mobile"].GetAttribute("sServiceUsername")), (String)CXml.XmlToObj(typeof(System.String), COptions.m_pOptions["Options"]["Mobile"].GetAttribute("sServicePassword")), (String)CXml.XmlToObj(typeof(System.String), COptions.m_pOptions["Options"]["Mobile"].GetAttribute("sProxyAppKey")), false);
         if (l_pSession == null)
         {
             throw (new System.Exception(CMobile.m_sLastError));
@@ -2068,7 +2068,7 @@ public partial class CMobile
                         XmlDocument l_pPostNumbers = new XmlDocument();
                         CXml.Load(l_pPostNumbers, CMobile.POSTNUMBERS_XMLFILE);
 
-                        System.Xml.XmlElement l_pPacket = ((XmlNode)l_pPostNumbers)["PostNumbers"].FirstChild as XmlElement;
+                        System.Xml.XmlElement l_pPacket = l_pPostNumbers["PostNumbers"].FirstChild as XmlElement;
                         while (l_pPacket != null)
                         {
                             if (l_pPacket.Name == "PostNumber")
@@ -2125,7 +2125,7 @@ public partial class CMobile
                         l_pCountries.XmlResolver = null;
                         l_pCountries.Load(COUNTRIES_XMLFILE);
 
-                        System.Xml.XmlElement l_pPacket = ((XmlNode)l_pCountries)["Countries"].FirstChild as XmlElement;
+                        System.Xml.XmlElement l_pPacket = l_pCountries["Countries"].FirstChild as XmlElement;
                         while (l_pPacket != null)
                         {
                             if (l_pPacket.Name == "Country")

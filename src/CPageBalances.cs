@@ -152,7 +152,7 @@ partial class CPageBalances : CPage
             // The pMainContainer row is declared as 0px high. Here it takes the inner table's
             // total height, read after PositionPanel, so the scrollable panel has a content height
             // to scroll.
-            this.m_pSettingsLayout["pMainContainer"].m_iHeight = (decimal)(this.m_pSettingsLayout["pContainer"].m_pOwner as CPanel).m_iTotalHeight;
+            this.m_pSettingsLayout["pMainContainer"].m_iHeight = (this.m_pSettingsLayout["pContainer"].m_pOwner as CPanel).m_iTotalHeight;
 
             // connectionType
             this.m_pConnectionType = new CComboBox();
@@ -390,7 +390,7 @@ partial class CPageBalances : CPage
             // Only height changes from the pContainer table are copied. The height itself is read
             // from that cell's owner panel, the same way as in the constructor.
             if (sender == m_pSettingsLayout["pContainer"].m_pPanel)
-                this.m_pSettingsLayout["pMainContainer"].m_iHeight = (decimal)(this.m_pSettingsLayout["pContainer"].m_pOwner as CPanel).m_iTotalHeight;
+                this.m_pSettingsLayout["pMainContainer"].m_iHeight = (this.m_pSettingsLayout["pContainer"].m_pOwner as CPanel).m_iTotalHeight;
         }
         catch (Exception ex)
         {

@@ -329,7 +329,7 @@ class CPageBuyerStats : CPage
 
 			m_pScrollablePanel.Controls.Add(m_pSettingsLayout);
 			m_pSettingsLayout.PositionPanel();
-			m_pSettingsLayout["pMainContainer"].m_iHeight = (int)((m_pSettingsLayout["pContainer"].m_pOwner as CPanel).m_iTotalHeight);
+			m_pSettingsLayout["pMainContainer"].m_iHeight = (m_pSettingsLayout["pContainer"].m_pOwner as CPanel).m_iTotalHeight;
 			return true;
 		}
 		catch (Exception e)

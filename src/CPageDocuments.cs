@@ -1048,43 +1048,43 @@ internal partial class CPageDocuments : CPage
             // indexer yield null, and the catch reports the resulting throw.
             if (a == (object)this.m_pDocumentTypeReceipt)
             {
-                ((XmlNode)COptions.m_pOptions)["Options"]["PageDocuments"].SetAttribute("bDisplayReceipt", CXml.ObjToXml(this.m_pDocumentTypeReceipt.Checked));
+                COptions.m_pOptions["Options"]["PageDocuments"].SetAttribute("bDisplayReceipt", CXml.ObjToXml(this.m_pDocumentTypeReceipt.Checked));
                 COptions.SaveOptions();
                 this.InitializeDocuments();
             }
             else if (a == (object)this.m_pDocumentTypePackingList)
             {
-                ((XmlNode)COptions.m_pOptions)["Options"]["PageDocuments"].SetAttribute("bDisplayPackingList", CXml.ObjToXml(this.m_pDocumentTypePackingList.Checked));
+                COptions.m_pOptions["Options"]["PageDocuments"].SetAttribute("bDisplayPackingList", CXml.ObjToXml(this.m_pDocumentTypePackingList.Checked));
                 COptions.SaveOptions();
                 this.InitializeDocuments();
             }
             else if (a == (object)this.m_pDocumentTypeComissionPackingList)
             {
-                ((XmlNode)COptions.m_pOptions)["Options"]["PageDocuments"].SetAttribute("bDisplayComissionPackingList", CXml.ObjToXml(this.m_pDocumentTypeComissionPackingList.Checked));
+                COptions.m_pOptions["Options"]["PageDocuments"].SetAttribute("bDisplayComissionPackingList", CXml.ObjToXml(this.m_pDocumentTypeComissionPackingList.Checked));
                 COptions.SaveOptions();
                 this.InitializeDocuments();
             }
             else if (a == (object)this.m_pDocumentTypeOrder)
             {
-                ((XmlNode)COptions.m_pOptions)["Options"]["PageDocuments"].SetAttribute("bDisplayOrder", CXml.ObjToXml(this.m_pDocumentTypeOrder.Checked));
+                COptions.m_pOptions["Options"]["PageDocuments"].SetAttribute("bDisplayOrder", CXml.ObjToXml(this.m_pDocumentTypeOrder.Checked));
                 COptions.SaveOptions();
                 this.InitializeDocuments();
             }
             else if (a == (object)this.m_pDocumentTypeGiveBack)
             {
-                ((XmlNode)COptions.m_pOptions)["Options"]["PageDocuments"].SetAttribute("bDisplayGiveBack", CXml.ObjToXml(this.m_pDocumentTypeGiveBack.Checked));
+                COptions.m_pOptions["Options"]["PageDocuments"].SetAttribute("bDisplayGiveBack", CXml.ObjToXml(this.m_pDocumentTypeGiveBack.Checked));
                 COptions.SaveOptions();
                 this.InitializeDocuments();
             }
             else if (a == (object)this.m_pDocumentTypePayIn)
             {
-                ((XmlNode)COptions.m_pOptions)["Options"]["PageDocuments"].SetAttribute("bDisplayPayIn", CXml.ObjToXml(this.m_pDocumentTypePayIn.Checked));
+                COptions.m_pOptions["Options"]["PageDocuments"].SetAttribute("bDisplayPayIn", CXml.ObjToXml(this.m_pDocumentTypePayIn.Checked));
                 COptions.SaveOptions();
                 this.InitializeDocuments();
             }
             else if (a == (object)this.m_pDocumentTypeFinalize)
             {
-                ((XmlNode)COptions.m_pOptions)["Options"]["PageDocuments"].SetAttribute("bDisplayFinalize", CXml.ObjToXml(this.m_pDocumentTypeFinalize.Checked));
+                COptions.m_pOptions["Options"]["PageDocuments"].SetAttribute("bDisplayFinalize", CXml.ObjToXml(this.m_pDocumentTypeFinalize.Checked));
                 COptions.SaveOptions();
                 this.InitializeDocuments();
             }

@@ -340,7 +340,7 @@ class CPageFursFiscalSettings : CPage
 	{
 		try
 		{
-			XmlElement pOptions = ((XmlNode)COptions.m_pOptions["Options"])["FursFiscal"];
+			XmlElement pOptions = COptions.m_pOptions["Options"]["FursFiscal"];
 			m_pTimeoutDnsResolve.m_pValue = CXml.XmlToPInt32(pOptions.GetAttribute("iTimeoutDnsResolve")) ?? 30000;
 			m_pConnectionTimeout.m_pValue = CXml.XmlToPInt32(pOptions.GetAttribute("iConnectionTimeout")) ?? 30000;
 			m_pTimeoutSendHeaderAndContent.m_pValue = CXml.XmlToPInt32(pOptions.GetAttribute("iTimeoutSendHeaderAndContent")) ?? 30000;
@@ -407,12 +407,12 @@ class CPageFursFiscalSettings : CPage
 			//Gumb potrditve.
 			if (pSender == m_pSubmit)
 			{
-				((XmlNode)COptions.m_pOptions["Options"])["FursFiscal"].SetAttribute("iTimeoutDnsResolve", CXml.ObjToXml(m_pTimeoutDnsResolve.m_pValue));
-				((XmlNode)COptions.m_pOptions["Options"])["FursFiscal"].SetAttribute("iConnectionTimeout", CXml.ObjToXml(m_pConnectionTimeout.m_pValue));
-				((XmlNode)COptions.m_pOptions["Options"])["FursFiscal"].SetAttribute("iTimeoutSendHeaderAndContent", CXml.ObjToXml(m_pTimeoutSendHeaderAndContent.m_pValue));
-				((XmlNode)COptions.m_pOptions["Options"])["FursFiscal"].SetAttribute("iTimeoutReceiveOneBuffer", CXml.ObjToXml(m_pTimeoutReceiveOneBuffer.m_pValue));
-				((XmlNode)COptions.m_pOptions["Options"])["FursFiscal"].SetAttribute("iWaitTicketTimeout", CXml.ObjToXml(m_pWaitTicketTimeout.m_pValue));
-				((XmlNode)COptions.m_pOptions["Options"])["FursFiscal"].SetAttribute("bUseMicrosoftHttpWebRequest", CXml.ObjToXml(m_pUseMicrosoftHttpWebRequest.Checked));
+				COptions.m_pOptions["Options"]["FursFiscal"].SetAttribute("iTimeoutDnsResolve", CXml.ObjToXml(m_pTimeoutDnsResolve.m_pValue));
+				COptions.m_pOptions["Options"]["FursFiscal"].SetAttribute("iConnectionTimeout", CXml.ObjToXml(m_pConnectionTimeout.m_pValue));
+				COptions.m_pOptions["Options"]["FursFiscal"].SetAttribute("iTimeoutSendHeaderAndContent", CXml.ObjToXml(m_pTimeoutSendHeaderAndContent.m_pValue));
+				COptions.m_pOptions["Options"]["FursFiscal"].SetAttribute("iTimeoutReceiveOneBuffer", CXml.ObjToXml(m_pTimeoutReceiveOneBuffer.m_pValue));
+				COptions.m_pOptions["Options"]["FursFiscal"].SetAttribute("iWaitTicketTimeout", CXml.ObjToXml(m_pWaitTicketTimeout.m_pValue));
+				COptions.m_pOptions["Options"]["FursFiscal"].SetAttribute("bUseMicrosoftHttpWebRequest", CXml.ObjToXml(m_pUseMicrosoftHttpWebRequest.Checked));
 				// Saving happens only after all six attributes are set. If one assignment throws,
 				// nothing is saved and the page stays open.
 				COptions.SaveOptions();

@@ -587,7 +587,7 @@ partial class CPageItem: CPage
 				CPageInput.Instance.m_pType = typeof(String);
 				// Unlike the price prompts, the note prompt opens prefilled with the current text
 				// so it can be edited.
-				CPageInput.Instance.m_pValue = (String) m_pDescription.Text;
+				CPageInput.Instance.m_pValue = m_pDescription.Text;
 				CPageInput.Instance.m_sDescription = "Vpišite opombe";
 				CPageInput.Instance.m_bCapsLock = null;
 				CPageInput.Instance.m_pReturnFunction = new CPageInput.ReturnFunction(SetDescription);

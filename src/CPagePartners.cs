@@ -68,7 +68,7 @@ partial class CPagePartners : CPage
 			CPageAddPartner.Instance.m_iPartner = iPartner;
 			CPageAddPartner.Instance.m_pReturnFunction = new CPageAddPartner.ReturnFunction(UpdatePartner_Updated);
 			
-			String sCipher = ((CLabel)m_pInput).Text;
+			String sCipher = m_pInput.Text;
 			// Typed text is passed on only when it is non-empty, so an empty search box leaves the
 			// reset value on the add page.
 			if (sCipher != null && 
@@ -155,7 +155,7 @@ partial class CPagePartners : CPage
 	{
 		try
 		{
-			String sCipher = ((CLabel)m_pInput).Text;
+			String sCipher = m_pInput.Text;
 			String sChar = pEventArgs.m_sKey;
 			switch (sChar)
 			{
@@ -167,7 +167,7 @@ partial class CPagePartners : CPage
 					sCipher += sChar;
 					break;
 			}
-			((CLabel)m_pInput).Text = sCipher;
+			m_pInput.Text = sCipher;
 			
 			// Stops the keyboard from also sending the key on to a focused control, because the
 			// label text is the only input.
@@ -259,7 +259,7 @@ partial class CPagePartners : CPage
 	{
 		try
 		{
-			((CLabel)m_pInput).Text = "";
+			m_pInput.Text = "";
 			// The keyboard is built once its layout is loaded with the registry.
 			if (m_pTouchKeyboard == null && CMobile.Instance.m_pTouchKeyboard != null)
 			{
@@ -295,7 +295,7 @@ partial class CPagePartners : CPage
 			{
 				m_bAdd = true;
 				CPageAddPartner.Instance.Reset();
-				CPageAddPartner.Instance.m_sInput = ((CLabel)m_pInput).Text;
+				CPageAddPartner.Instance.m_sInput = m_pInput.Text;
 				CPageAddPartner.Instance.m_pReturnFunction = new CPageAddPartner.ReturnFunction(UpdatePartner_Updated);
 				CWndMobile.SelectPage(CPageAddPartner.Instance, true);
 			}
@@ -411,7 +411,7 @@ partial class CPagePartners : CPage
 				m_pDataGrid.SetAdapter(m_pDataGridAdapter);
 			}
 			String sPattern = "";
-			foreach (char c in ((CLabel)m_pInput).Text ?? "")
+			foreach (char c in m_pInput.Text ?? "")
 			{
 				sPattern += (c == '*' || c == '%' || c == '[' || c == ']') ? "[" + c + "]" : (c == '\'' ? "''" : c.ToString());
 			}

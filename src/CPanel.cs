@@ -873,7 +873,7 @@ internal class CPanel : Panel
                                     if (sValue.EndsWith("px"))
                                     {
                                         iFontSize = int.Parse(sValue.Substring(0, sValue.Length - 2));
-                                        pTdInternal.m_iFontSize = (int)iFontSize;
+                                        pTdInternal.m_iFontSize = iFontSize;
                                     }
                                 }
                                 else if (sKey == "color")

@@ -620,7 +620,7 @@ namespace QuareTra
                         "<meta http-equiv=\"Content-Type\" content=\"text/html; charset=UTF-8\" />" +
                         "<style>" +
                             CPagePrintPreview.GetCss(iPrinterType, true,
-                                sLineSpaceInMillimetersUnit, (decimal)(Convert.ToDecimal(sLineSpaceInMillimeters))) +
+                                sLineSpaceInMillimetersUnit, Convert.ToDecimal(sLineSpaceInMillimeters)) +
                         "</style>" +
                     "</head>" +
                     "<body onselectstart=\"return false;\" " + // Android
