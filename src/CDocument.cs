@@ -275,7 +275,7 @@ internal partial class CDocument
 					if (pXml == pXmlCompany && pXml.GetAttribute("sTaxNumber") != "") Text("ID za DDV: SI" + pXml.GetAttribute("sTaxNumber"));
 				}
 			int iDocumentType = CXml.XmlToNInt32(pHeader.GetAttribute("iType"));
-			string sTitle = iDocumentType == 3 ? "Dobavnica" : iDocumentType == 19 ? "Komisijska dobavnica" : iDocumentType == 21 ? "Vračilo" : iDocumentType == 27 ? "Naročilo" : iDocumentType == 30 ? "Potrdilo o vplačilu" : "Račun";
+			string sTitle = iDocumentType == (int)CPageCashier.DocumentType.PackingList ? "Dobavnica" : iDocumentType == (int)CPageCashier.DocumentType.ComissionPackingList ? "Komisijska dobavnica" : iDocumentType == (int)CPageCashier.DocumentType.GiveBack ? "Vračilo" : iDocumentType == (int)CPageCashier.DocumentType.Order ? "Naročilo" : iDocumentType == (int)CPageCashier.DocumentType.PayIn ? "Potrdilo o vplačilu" : "Račun";
 			if (pFinalize != null && pFinalize.m_sForceTitle != null) sTitle = pFinalize.m_sForceTitle;
 			sResult = (sTitle + " " + pHeader.GetAttribute("sDocument")).Trim();
 			AppendRawDocumentTitle(p, sResult, iWidth);

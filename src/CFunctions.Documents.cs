@@ -23,17 +23,17 @@ internal partial class CFunctions
     /// <summary>
     /// The document types whose amounts the daily close sums: invoices, give backs and pay ins.
     /// </summary>
-    static readonly int[] p_aFinalizeTypes = new int[] { 1, 13, 6, 21, 30 };
+    static readonly int[] p_aFinalizeTypes = new int[] { (int)CCollection.DocumentType.SalesInvoice, (int)CCollection.DocumentType.CreditNoteToCustomer, (int)CCollection.DocumentType.POSTrade, (int)CPageCashier.DocumentType.GiveBack, (int)CPageCashier.DocumentType.PayIn };
 
     public static String DocumentTitle(int iType)
     {
         switch (iType)
         {
-            case 3: return "Dobavnica";
-            case 19: return "Komisijska dobavnica";
-            case 21: return "Vračilo";
-            case 27: return "Naročilo";
-            case 30: return "Potrdilo o vplačilu";
+            case (int)CPageCashier.DocumentType.PackingList: return "Dobavnica";
+            case (int)CPageCashier.DocumentType.ComissionPackingList: return "Komisijska dobavnica";
+            case (int)CPageCashier.DocumentType.GiveBack: return "Vračilo";
+            case (int)CPageCashier.DocumentType.Order: return "Naročilo";
+            case (int)CPageCashier.DocumentType.PayIn: return "Potrdilo o vplačilu";
             case FINALIZE_DOCUMENT_TYPE: return "Zaključek blagajne";
         }
         return "Račun";

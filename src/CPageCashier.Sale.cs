@@ -525,11 +525,11 @@ partial class CPageCashier : CPage
     {
         switch (iDocumentType)
         {
-            case 3: return "Dobavnica";
-            case 19: return "Kom. dobavnica";
-            case 21: return "Vračilo";
-            case 27: return "Naročilo";
-            case 30: return "Potrdilo o vplačilu";
+            case (int)DocumentType.PackingList: return "Dobavnica";
+            case (int)DocumentType.ComissionPackingList: return "Kom. dobavnica";
+            case (int)DocumentType.GiveBack: return "Vračilo";
+            case (int)DocumentType.Order: return "Naročilo";
+            case (int)DocumentType.PayIn: return "Potrdilo o vplačilu";
         }
         return "Račun";
     }

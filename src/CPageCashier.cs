@@ -966,7 +966,7 @@ partial class CPageCashier : CPage
             {
                     CIndex.TIndexRow pIndexRow = CIndex.GetIndexRow(pDocumentInfo.m_iComputer, pDocumentInfo.m_iSequence);
                     
-                    if (pIndexRow.m_iType == 1 || pIndexRow.m_iType == 13 || pIndexRow.m_iType == 6) //Račun
+                    if (pIndexRow.m_iType == (int)CCollection.DocumentType.SalesInvoice || pIndexRow.m_iType == (int)CCollection.DocumentType.CreditNoteToCustomer || pIndexRow.m_iType == (int)CCollection.DocumentType.POSTrade) //Račun
                     CFunctions.IncrementCopy(pDocumentInfo);
             }
             
@@ -1401,17 +1401,17 @@ partial class CPageCashier : CPage
     {
         try
         {
-            if(m_pCurrentTable.m_iDocumentType == 1) //Račun
+            if(m_pCurrentTable.m_iDocumentType == (int)DocumentType.Receipt) //Račun
                 m_pPrintLastDocument.Text = "Zadnji\r\nračun";
-            else if(m_pCurrentTable.m_iDocumentType == 27) //Naročilo
+            else if(m_pCurrentTable.m_iDocumentType == (int)DocumentType.Order) //Naročilo
                 m_pPrintLastDocument.Text = "Zadnje\r\nnaročilo";
-            else if(m_pCurrentTable.m_iDocumentType == 21) //Vračilo
+            else if(m_pCurrentTable.m_iDocumentType == (int)DocumentType.GiveBack) //Vračilo
                 m_pPrintLastDocument.Text = "Zadnje\r\nvračilo";
-            else if(m_pCurrentTable.m_iDocumentType == 30) //Potrdilo o vplačilu
+            else if(m_pCurrentTable.m_iDocumentType == (int)DocumentType.PayIn) //Potrdilo o vplačilu
                 m_pPrintLastDocument.Text = "Zadnje\r\npotrdilo\r\no vplačilu";
-            else if(m_pCurrentTable.m_iDocumentType == 3) //Dobavnica
+            else if(m_pCurrentTable.m_iDocumentType == (int)DocumentType.PackingList) //Dobavnica
                 m_pPrintLastDocument.Text = "Zadnja\r\ndobavnica";
-            else if(m_pCurrentTable.m_iDocumentType == 19) //Komisijska dobavnica
+            else if(m_pCurrentTable.m_iDocumentType == (int)DocumentType.ComissionPackingList) //Komisijska dobavnica
                 m_pPrintLastDocument.Text = "Zadnja\r\nkom. dob.";
                 
             InitializeDocumentInfo();
@@ -1546,37 +1546,37 @@ partial class CPageCashier : CPage
             if (m_pCurrentTable.m_pServiced != null)
                 pServiced = (DateTime) m_pCurrentTable.m_pServiced;
             
-            if(m_pCurrentTable.m_iDocumentType == 1) //Račun
+            if(m_pCurrentTable.m_iDocumentType == (int)DocumentType.Receipt) //Račun
             {
                 CPageSetCreated.Instance.m_sCreatedTitle = "Izberite datum računa";
 
                 CPageSetCreated.Instance.m_sServicedTitle = "Izberite datum opravljene storitve oz. dobave";
             }
-            else if(m_pCurrentTable.m_iDocumentType == 27) //Naročilo
+            else if(m_pCurrentTable.m_iDocumentType == (int)DocumentType.Order) //Naročilo
             {
                 CPageSetCreated.Instance.m_sCreatedTitle = "Izberite datum naročila";
 
                 CPageSetCreated.Instance.m_sServicedTitle = "Izberite datum opravljene storitve oz. dobave";
             }
-            else if(m_pCurrentTable.m_iDocumentType == 21) //Vračilo
+            else if(m_pCurrentTable.m_iDocumentType == (int)DocumentType.GiveBack) //Vračilo
             {
                 CPageSetCreated.Instance.m_sCreatedTitle = "Izberite datum vračila";
 
                 CPageSetCreated.Instance.m_sServicedTitle = "Izberite datum opravljene storitve oz. dobave";
             }
-            else if(m_pCurrentTable.m_iDocumentType == 30) //Potrdilo o vplačilu
+            else if(m_pCurrentTable.m_iDocumentType == (int)DocumentType.PayIn) //Potrdilo o vplačilu
             {
                 CPageSetCreated.Instance.m_sCreatedTitle = "Izberite datum potrdila o vplačilu";
 
                 CPageSetCreated.Instance.m_sServicedTitle = "Izberite datum opravljene storitve oz. dobave";
             }
-            else if(m_pCurrentTable.m_iDocumentType == 3) //Dobavnica
+            else if(m_pCurrentTable.m_iDocumentType == (int)DocumentType.PackingList) //Dobavnica
             {
                 CPageSetCreated.Instance.m_sCreatedTitle = "Izberite datum dobavnice";
 
                 CPageSetCreated.Instance.m_sServicedTitle = "Izberite datum opravljene storitve oz. dobave";
             }
-            else if(m_pCurrentTable.m_iDocumentType == 19) //Komisijsko dobavnico
+            else if(m_pCurrentTable.m_iDocumentType == (int)DocumentType.ComissionPackingList) //Komisijsko dobavnico
             {
                 CPageSetCreated.Instance.m_sCreatedTitle = "Izberite datum komisijske dobavnice";
 
@@ -1868,7 +1868,7 @@ partial class CPageCashier : CPage
             {
                 CIndex.TIndexRow pIndexRow = CIndex.GetIndexRow(pDocumentInfo.m_iComputer, pDocumentInfo.m_iSequence);
                 
-                if (pIndexRow.m_iType == 1 || pIndexRow.m_iType == 13 || pIndexRow.m_iType == 6) //Račun
+                if (pIndexRow.m_iType == (int)CCollection.DocumentType.SalesInvoice || pIndexRow.m_iType == (int)CCollection.DocumentType.CreditNoteToCustomer || pIndexRow.m_iType == (int)CCollection.DocumentType.POSTrade) //Račun
                     CFunctions.IncrementCopy(pDocumentInfo);
             }
             
@@ -2056,9 +2056,9 @@ partial class CPageCashier : CPage
                 SetAmount(pRow, iAmount);
             }
         	
-            if(m_pCurrentTable.m_iDocumentType == 1 || //Račun
-                m_pCurrentTable.m_iDocumentType == 3 || //Dobavnica
-                m_pCurrentTable.m_iDocumentType == 19) //Komisijska dobavnica
+            if(m_pCurrentTable.m_iDocumentType == (int)DocumentType.Receipt || //Račun
+                m_pCurrentTable.m_iDocumentType == (int)DocumentType.PackingList || //Dobavnica
+                m_pCurrentTable.m_iDocumentType == (int)DocumentType.ComissionPackingList) //Komisijska dobavnica
             {
             	LastRow();
         	}

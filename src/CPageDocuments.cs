@@ -953,7 +953,7 @@ internal partial class CPageDocuments : CPage
                 // Only index types 1, 13 and 6 get their copy counter raised after a successful
                 // print. Reprints of other types are not counted, and nothing is counted when
                 // bPrinted is false.
-                if (pIndexRow.m_iType == 1 || pIndexRow.m_iType == 13 || pIndexRow.m_iType == 6)
+                if (pIndexRow.m_iType == (int)CCollection.DocumentType.SalesInvoice || pIndexRow.m_iType == (int)CCollection.DocumentType.CreditNoteToCustomer || pIndexRow.m_iType == (int)CCollection.DocumentType.POSTrade)
                 {
                     CFunctions.IncrementCopy(pDocumentInfo);
                 }
