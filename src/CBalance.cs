@@ -95,13 +95,13 @@ internal class CBalance
 	public void GetWeight(
 		BalanceType iType,
 		string sPortName,
-		[MarshalAs(UnmanagedType.U1)] bool bUseReflection,
-		[MarshalAs(UnmanagedType.U1)] bool bSecureConnection,
+		bool bUseReflection,
+		bool bSecureConnection,
 		BalanceFormat iFormat,
 		ValueType iMinWeight,
 		ValueType iMaxWeight,
 		ValueType iRound,
-		[MarshalAs(UnmanagedType.U1)] bool bLog
+		bool bLog
 	)
 	{
 		// Returns at once; the result arrives through Response. The worker thread reads these

@@ -274,7 +274,6 @@ class CHtmlPrinter : IDisposable
 	/// "NET", "USB"). Null or empty data counts as success. On failure m_sLastError holds a
 	/// message; a non-Raw type falls through to the generic failure.
 	/// </summary>
-	[return: MarshalAs(UnmanagedType.U1)]
 	public bool
 	Print(byte[] aData, string sFile, string sDocumentName)
 	{
@@ -1160,7 +1159,6 @@ class CHtmlPrinter : IDisposable
 		return false;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public bool
 	Print(StringBuilder pInput, string sFile, string sDocumentName, int iNumCopies, int iMarginTop, int iMarginLeft, int iMarginRight, int iMarginBottom, string sFooter, ref object pOutput)
 	{
@@ -1295,7 +1293,6 @@ class CHtmlPrinter : IDisposable
 		return false;
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public bool
 	Print(StringBuilder pInput, string sFile, string sDocumentName, int iNumCopies, int iMarginTop, int iMarginLeft, int iMarginRight, int iMarginBottom, string sFooter)
 	{
@@ -1824,7 +1821,7 @@ class CHtmlPrinter : IDisposable
 	}
 
 	protected virtual void 
-	Dispose([MarshalAs(UnmanagedType.U1)] bool bDisposing)
+	Dispose(bool bDisposing)
 	{
 		if (bDisposing)
 		{

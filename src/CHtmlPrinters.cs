@@ -58,7 +58,7 @@ class CHtmlPrinters : System.IDisposable
     /// Disposable related garbage collection of this class.
     /// </summary>
     /// <param name="disposing"></param>
-    protected virtual void Dispose([global::System.Runtime.InteropServices.MarshalAsAttribute(global::System.Runtime.InteropServices.UnmanagedType.U1)] bool disposing)
+    protected virtual void Dispose(bool disposing)
     {
         if (disposing)
         {

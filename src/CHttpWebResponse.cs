@@ -100,7 +100,7 @@ internal class CHttpWebResponse : IDisposable
         return stream;
     }
 
-    protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool bDisposing)
+    protected virtual void Dispose(bool bDisposing)
     {
         if (bDisposing)
         {

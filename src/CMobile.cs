@@ -1741,7 +1741,6 @@ public partial class CMobile
 		}
 		return null;
 	}
-	[return: MarshalAs(UnmanagedType.U1)]
 	internal static bool Display(string sTopLeft, string sTopRight, string sBottomLeft, string sBottomRight)
 	{
 		try
@@ -1783,7 +1782,6 @@ public partial class CMobile
         return;
     }
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	internal bool VerifySettings()
 	{
         System.String l_sMessage;
@@ -2179,7 +2177,7 @@ public partial class CMobile
         }
         return null;
     }
-    internal static string GetCountryTitle(String sCountry, String sLanguage, [MarshalAs(UnmanagedType.U1)] bool bReturnIsoIfNotFound)
+    internal static string GetCountryTitle(String sCountry, String sLanguage, bool bReturnIsoIfNotFound)
     {
         System.String l_sMessage;
         try

@@ -8,7 +8,7 @@ using SystemP = System;
 
 internal partial class CPageAddUnit : CPage
 {
-	public delegate void ReturnFunction([MarshalAs(UnmanagedType.U1)] bool bDialogResult, object[] aArguments);
+	public delegate void ReturnFunction(bool bDialogResult, object[] aArguments);
 	public static CPageAddUnit		m_pInstance = null;
 	public ValueType				m_iUnit = null;
 	public TSession					m_pServiceSession = null;
@@ -157,7 +157,7 @@ internal partial class CPageAddUnit : CPage
 	/// OnSubmit; on confirm it takes the entered value as its data and as its text. A value that is
 	/// not a string leaves Text null.
 	/// </summary>
-	public void SetValue([MarshalAs(UnmanagedType.U1)] bool bDialogResult, object[] aArguments)
+	public void SetValue(bool bDialogResult, object[] aArguments)
 	{
 		try
 		{
@@ -274,7 +274,6 @@ internal partial class CPageAddUnit : CPage
 	/// <summary>
 	/// A new unit starts empty; an existing one (m_iUnit) is read from the server.
 	/// </summary>
-	[return: MarshalAs(UnmanagedType.U1)]
 	public override bool InitializePage()
 	{
 		try

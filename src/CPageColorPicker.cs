@@ -11,7 +11,7 @@ internal class CPageColorPicker : CPage
 	/// bool is marshalled as one byte (U1). bDialogResult is false on cancel with null arguments,
 	/// and true with a one-element array holding the chosen colour.
 	/// </summary>
-	public delegate void ReturnFunction([MarshalAs(UnmanagedType.U1)] bool bDialogResult, object[] aArguments);
+	public delegate void ReturnFunction(bool bDialogResult, object[] aArguments);
 	public static CPageColorPicker	m_pInstance = null;
 
 	/// <summary>
@@ -96,7 +96,6 @@ internal class CPageColorPicker : CPage
 		}
 	}
 
-	[return: MarshalAs(UnmanagedType.U1)]
 	public override bool InitializePage()
 	{
 		try

@@ -1343,7 +1343,6 @@ internal partial class CPageInventory : CPage
     return iDataCount;
   }
 
-  [return: MarshalAs(UnmanagedType.U1)]
   public bool ReloadRegistry()
   {
     #region Debug
@@ -1827,7 +1826,6 @@ internal partial class CPageInventory : CPage
     #endregion
   }
 
-  [return: MarshalAs(UnmanagedType.U1)]
   public Boolean ProcessScanner(CScanner pScanner, String sBarcode, String sOriginalBuffer)
   {
     #region Debug
@@ -1859,7 +1857,6 @@ internal partial class CPageInventory : CPage
 
   public delegate bool ProcessBarcodeDelegate(CScanner pScanner, String sBarcode, String sOriginalBuffer);
 
-  [return: MarshalAs(UnmanagedType.U1)]
   public Boolean ProcessBarcode(CScanner pScanner, String sBarcode, String sOriginalBuffer)
   {
     #region Debug
@@ -1906,7 +1903,6 @@ internal partial class CPageInventory : CPage
   }
 
 
-  [return: MarshalAs(UnmanagedType.U1)]
   public Boolean ProcessBarcode(object[] aArguments)
   {
     #region Debug

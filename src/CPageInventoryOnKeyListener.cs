@@ -17,7 +17,6 @@ using Android.Text;
 /// </summary>
 public class CPageInventoryOnKeyListener : Java.Lang.Object, View.IOnKeyListener
 {
-    [return: MarshalAs(UnmanagedType.U1)]
     public virtual bool OnKey(
             View __unnamed000,
             Keycode iKeyCode,

@@ -178,7 +178,6 @@ internal partial class CPageMenuInventory : CPage
     /// opens it. On false it returns to the main page.
     /// </summary>
     public void NewInventory_SetLocation(
-        [MarshalAs(UnmanagedType.U1)]
         bool bDialogResult,
         object[] aArguments)
     {
@@ -257,7 +256,6 @@ internal partial class CPageMenuInventory : CPage
     }
 
     public void OpenInventory_Selected(
-        [MarshalAs(UnmanagedType.U1)]
         bool bDialogResult,
         object[] aArguments)
     {
@@ -396,7 +394,6 @@ internal partial class CPageMenuInventory : CPage
     /// This runs each time the page is initialized, so texts and styles follow the current type and
     /// document state.
     /// </summary>
-    [return: MarshalAs(UnmanagedType.U1)]
     public override bool InitializePage()
     {
         try
@@ -502,7 +499,6 @@ internal partial class CPageMenuInventory : CPage
     /// object array, where Sync_Complete_MainLoop has to read it.
     /// </summary>
     public void Sync_Complete(
-        [MarshalAs(UnmanagedType.U1)]
         bool bSuccessful,
         object[] aArguments)
     {

@@ -74,9 +74,8 @@ partial class CPagePartnersCostCenters : CPage
 
     #endregion
 
-    public delegate void ReturnFunction([MarshalAs(UnmanagedType.U1)] bool bDialogResult, object[] aArguments);
+    public delegate void ReturnFunction(bool bDialogResult, object[] aArguments);
 
-    [return: MarshalAs(UnmanagedType.U1)]
     public override bool InitializePage()
     {
         try

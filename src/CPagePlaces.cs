@@ -10,7 +10,7 @@ partial class CPagePlaces : CPage {
 	/// Callback run on cancel (false, null) or on submit (true, the stored m_aArguments). It is
 	/// cleared before it is invoked so it fires only once.
 	/// </summary>
-	public delegate void ReturnFunction([MarshalAs(UnmanagedType.U1)] bool bDialogResult, object[] aArguments);
+	public delegate void ReturnFunction(bool bDialogResult, object[] aArguments);
 	#endregion Delegates
 	#region Static properties
 
@@ -252,7 +252,6 @@ partial class CPagePlaces : CPage {
 	/// <summary>
 	/// Returns true once the error message has been shown.
 	/// </summary>
-	[return: MarshalAs(UnmanagedType.U1)]
 	public bool InitializePlaces_Failed(object[] aArgs)
 	{
 		string sMsg1;

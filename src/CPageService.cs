@@ -411,7 +411,7 @@ class CPageService : CPage
     /// Return function handed to CPageInput by OnSubmit. aArguments[0] is the field button that
     /// opened the input. The parameter list must match CPageInput.ReturnFunction.
     /// </summary>
-    public void SetValue([MarshalAs(UnmanagedType.U1)] bool bDialogResult, object[] aArguments)
+    public void SetValue(bool bDialogResult, object[] aArguments)
     {
         try
         {

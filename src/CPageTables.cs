@@ -22,7 +22,7 @@ partial class CPageTables : CPage {
 	/// Callback a caller installs before showing the page; bDialogResult is false on close and true
 	/// on submit, with the chosen table name as aArguments[0].
 	/// </summary>
-	public delegate void ReturnFunction([MarshalAs(UnmanagedType.U1)] bool bDialogResult, object[] aArguments);
+	public delegate void ReturnFunction(bool bDialogResult, object[] aArguments);
 	#endregion Delegates
 	#region Static properties
 
@@ -168,7 +168,7 @@ partial class CPageTables : CPage {
 	/// Matches ReturnFunction. On true it switches to the cashier page before setting the table
 	/// there; on false it stays on this page.
 	/// </summary>
-	public void SetTable([MarshalAs(UnmanagedType.U1)] bool bDialogResult, object[] aArguments)
+	public void SetTable(bool bDialogResult, object[] aArguments)
 	{
 		string sMsg;
 		string sTable;

@@ -240,7 +240,6 @@ partial class CPageUnitsRegistry : CPage
     }
   }
 
-  [return: MarshalAs(UnmanagedType.U1)]
   public override bool InitializePage()
   {
     try
@@ -435,7 +434,7 @@ partial class CPageUnitsRegistry : CPage
   /// bDialogResult is true when a unit was confirmed, with aArguments holding its id, and false on
   /// cancel, with aArguments null.
   /// </summary>
-  public delegate void ReturnFunction([MarshalAs(UnmanagedType.U1)] bool bDialogResult, object[] aArguments);
+  public delegate void ReturnFunction(bool bDialogResult, object[] aArguments);
 
   /// <summary>
   /// Sizes the grid with the screen's size factor.

@@ -92,7 +92,7 @@ class CWndMobile: CWindow
    CDebug.Show(error,CDebug.Error);
   }
  }
- public static void SelectPage(CPage pPage,[MarshalAs(UnmanagedType.U1)] Boolean bInitializePage)
+ public static void SelectPage(CPage pPage,Boolean bInitializePage)
  {
   try
   {
