@@ -66,10 +66,10 @@ using Android.Locations;
 		/// The delegate is copied to a local first, so a handler removed between the null check and
 		/// the call cannot leave a null to invoke.
 		/// </summary>
-		protected void raise_Submit(object value0, EventArgs value1) { EventHandler handler = Submit; if (handler != null) { handler(value0, value1); } }
+		protected void raise_Submit(object pSender, EventArgs pEventArgs) { EventHandler handler = Submit; if (handler != null) { handler(pSender, pEventArgs); } }
 
 		public event EventHandler LongClick;
-		protected void raise_LongClick(object value0, EventArgs value1) { EventHandler handler = LongClick; if (handler != null) { handler(value0, value1); } }
+		protected void raise_LongClick(object pSender, EventArgs pEventArgs) { EventHandler handler = LongClick; if (handler != null) { handler(pSender, pEventArgs); } }
 
 		private bool m_bShade;
 		private bool m_bMouseDown = false;
@@ -103,7 +103,7 @@ using Android.Locations;
 
 
 		private static event EventHandler GlobalFontSettingsChanged;
-		protected static void raise_GlobalFontSettingsChanged(object value0, EventArgs value1) { EventHandler handler = GlobalFontSettingsChanged; if (handler != null) { handler(value0, value1); } }
+		protected static void raise_GlobalFontSettingsChanged(object pSender, EventArgs pEventArgs) { EventHandler handler = GlobalFontSettingsChanged; if (handler != null) { handler(pSender, pEventArgs); } }
 
 		private static EventArgs p_pDummyEventArgs=null;
 

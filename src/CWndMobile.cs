@@ -186,39 +186,39 @@ class CWndMobile: CWindow
  }
 
  public static event EventHandler PageBeforeAdd;
- protected static void raise_PageBeforeAdd(object value0,EventArgs value1)
+ protected static void raise_PageBeforeAdd(object pSender,EventArgs pEventArgs)
  {
   if(PageBeforeAdd!=null)
-   PageBeforeAdd(value0,value1);
+   PageBeforeAdd(pSender,pEventArgs);
  }
  public static event EventHandler PageAfterAdd;
- protected static void raise_PageAfterAdd(object value0,EventArgs value1)
+ protected static void raise_PageAfterAdd(object pSender,EventArgs pEventArgs)
  {
   if(PageAfterAdd!=null)
-   PageAfterAdd(value0,value1);
+   PageAfterAdd(pSender,pEventArgs);
  }
  public static event EventHandler PageBeforeInitialize;
- protected static void raise_PageBeforeInitialize(object value0,EventArgs value1)
+ protected static void raise_PageBeforeInitialize(object pSender,EventArgs pEventArgs)
  {
   if(PageBeforeInitialize!=null)
-   PageBeforeInitialize(value0,value1);
+   PageBeforeInitialize(pSender,pEventArgs);
  }
  public static event EventHandler PageAfterInitialize;
- protected static void raise_PageAfterInitialize(object value0,EventArgs value1)
+ protected static void raise_PageAfterInitialize(object pSender,EventArgs pEventArgs)
  {
   if(PageAfterInitialize!=null)
-   PageAfterInitialize(value0,value1);
+   PageAfterInitialize(pSender,pEventArgs);
  }
  public static event EventHandler PageBeforeVisible;
- protected static void raise_PageBeforeVisible(object value0,EventArgs value1)
+ protected static void raise_PageBeforeVisible(object pSender,EventArgs pEventArgs)
  {
   if(PageBeforeVisible!=null)
-   PageBeforeVisible(value0,value1);
+   PageBeforeVisible(pSender,pEventArgs);
  }
  public static event EventHandler PageAfterVisible;
- protected static void raise_PageAfterVisible(object value0,EventArgs value1)
+ protected static void raise_PageAfterVisible(object pSender,EventArgs pEventArgs)
  {
   if(PageAfterVisible!=null)
-   PageAfterVisible(value0,value1);
+   PageAfterVisible(pSender,pEventArgs);
  }
 }

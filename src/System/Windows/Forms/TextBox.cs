@@ -204,12 +204,12 @@ namespace System.Windows.Forms
 				this.m_pGotFocusHandler = (System.EventHandler)System.Delegate.Remove(this.m_pGotFocusHandler, value);
 			}
 		}
-		protected void raise_GotFocus(object value0, System.EventArgs value1)
+		protected void raise_GotFocus(object pSender, System.EventArgs pEventArgs)
 		{
-			EventHandler eventDeleg = this.m_pGotFocusHandler;
-			if (eventDeleg != null)
+			EventHandler pHandler = this.m_pGotFocusHandler;
+			if (pHandler != null)
 			{
-				eventDeleg(value0, value1);
+				pHandler(pSender, pEventArgs);
 			}
 		}
 
@@ -226,12 +226,12 @@ namespace System.Windows.Forms
 				this.m_pTextChangedHandler = (System.EventHandler)System.Delegate.Remove(this.m_pTextChangedHandler, value);
 			}
 		}
-		protected void raise_TextChanged(object value0, System.EventArgs value1)
+		protected void raise_TextChanged(object pSender, System.EventArgs pEventArgs)
 		{
-			EventHandler eventDeleg = this.m_pTextChangedHandler;
-			if (eventDeleg != null)
+			EventHandler pHandler = this.m_pTextChangedHandler;
+			if (pHandler != null)
 			{
-				eventDeleg(value0, value1);
+				pHandler(pSender, pEventArgs);
 			}
 		}
 
@@ -248,12 +248,12 @@ namespace System.Windows.Forms
 				this.m_pLostFocusHandler = (System.EventHandler)System.Delegate.Remove(this.m_pLostFocusHandler, value);
 			}
 		}
-		protected void raise_LostFocus(object value0, System.EventArgs value1)
+		protected void raise_LostFocus(object pSender, System.EventArgs pEventArgs)
 		{
-			EventHandler eventDeleg = this.m_pLostFocusHandler;
-			if (eventDeleg != null)
+			EventHandler pHandler = this.m_pLostFocusHandler;
+			if (pHandler != null)
 			{
-				eventDeleg(value0, value1);
+				pHandler(pSender, pEventArgs);
 			}
 		}
 
