@@ -2200,10 +2200,9 @@ public partial class CMobile
                     {
                         if (l_pLanguage.Name == "Language")
                         {
-                            XmlElement __pLanguage = l_pLanguage;
-                            if ((String)CXml.XmlToObj(typeof(System.String), __pLanguage.Attributes["sAlpha2"].Value) == sLanguage)
+                            if ((String)CXml.XmlToObj(typeof(System.String), l_pLanguage.Attributes["sAlpha2"].Value) == sLanguage)
                             {
-                                l_sTitle = (String)CXml.XmlToObj(typeof(System.String), __pLanguage.GetAttribute("sTitle"));
+                                l_sTitle = (String)CXml.XmlToObj(typeof(System.String), l_pLanguage.GetAttribute("sTitle"));
                                 break;
                             }
                         }

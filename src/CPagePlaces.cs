@@ -19,7 +19,7 @@ partial class CPagePlaces : CPage {
 	/// </summary>
 	public new static CPagePlaces Instance { // property
 		get {
-			CPagePlaces TInstance;
+			CPagePlaces pInstance;
 			string sMsg;
 			try {
 				if(CPagePlaces.m_pInstance==null)
@@ -29,8 +29,8 @@ partial class CPagePlaces : CPage {
 				sMsg = pException.Message+"("+pException.StackTrace+")"+"\n\n"+"STACK TRACE: "+"\n"+System.Environment.StackTrace;
 				CDebug.Debug(sMsg); CDebug.Write(sMsg); CDebug.SendMail("Debug report", sMsg); CDebug.Show(sMsg, CDebug.Error);
 			}
-			TInstance = CPagePlaces.m_pInstance;
-			return TInstance;
+			pInstance = CPagePlaces.m_pInstance;
+			return pInstance;
 		}
 	}
 	#endregion Static properties

@@ -32,7 +32,7 @@ partial class CPageTables : CPage {
 	/// </summary>
 	public new static CPageTables Instance { // property
 		get {
-			CPageTables TInstance;
+			CPageTables pInstance;
 			string sMsg;
 			try {
 				if(CPageTables.m_pInstance==null)
@@ -42,8 +42,8 @@ partial class CPageTables : CPage {
 				sMsg = pException.Message+"("+pException.StackTrace+")"+"\n\n"+"STACK TRACE: "+"\n"+System.Environment.StackTrace;
 				CDebug.Debug(sMsg); CDebug.Write(sMsg); CDebug.SendMail("Debug report", sMsg); CDebug.Show(sMsg, CDebug.Error);
 			}
-			TInstance = CPageTables.m_pInstance;
-			return TInstance;
+			pInstance = CPageTables.m_pInstance;
+			return pInstance;
 		}
 	}
 	#endregion Static properties
