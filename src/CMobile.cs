@@ -2128,7 +2128,7 @@ public partial class CMobile
                         {
                             if (l_pPacket.Name == "Country")
                             {
-                                XmlElement l_pCountry = (XmlElement)l_pPacket;
+                                XmlElement l_pCountry = l_pPacket;
 
                                 String l_sAlpha2 = (String)CXml.XmlToObj(typeof(System.String), l_pCountry.Attributes["sAlpha2"].Value);
                                 CMobile.m_pCountriesIso[l_sAlpha2] = l_pCountry;

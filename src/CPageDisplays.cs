@@ -194,8 +194,8 @@ internal partial class CPageDisplays : CPage
       // A press opens CPageInput for the address instead of editing in place. The yellow
       // background marks the field as one that opens input.
       m_pAddress.MouseDown += OnMouseDown;
-      Color aLightYellow = CColorTranslator.FromHtml("#FFFDC1");
-      m_pAddress.BackColor = aLightYellow;
+      Color pLightYellow = CColorTranslator.FromHtml("#FFFDC1");
+      m_pAddress.BackColor = pLightYellow;
       m_pAddress.ValueChanged += OnValueChanged;
 
       m_pSubmit = new CButton();

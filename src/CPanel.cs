@@ -200,16 +200,16 @@ internal class CPanel : Panel
             XmlElement pTd;
             Td pTdInternal;
             String sId;
-            Color sBackColor;
+            Color pBackColor;
             String sHeight;
             String sStyle;
             int i;
             int j;
             int iBorderSize;
-            Color sBorderColor;
-            String[] pStyleValues;
+            Color pBorderColor;
+            String[] aStyleValues;
             String sWidth;
-            String[] sBorders;
+            String[] aBorders;
             Color pColor;
             String sAlign;
             String sVAlign;
@@ -254,8 +254,8 @@ internal class CPanel : Panel
                 }
                 else if (sName == "bgcolor")
                 {
-                    sBackColor = CColorTranslator.FromHtml(sValue);
-                    m_pBackColor = sBackColor;
+                    pBackColor = CColorTranslator.FromHtml(sValue);
+                    m_pBackColor = pBackColor;
                 }
                 else if (sName == "cellpadding")
                 {
@@ -292,21 +292,21 @@ internal class CPanel : Panel
 
                         // A declaration with more or fewer than one colon is skipped. Values
                         // containing a colon cannot be expressed.
-                        pStyleValues = sValue.Split(':');
-                        if (pStyleValues.Length != 2)
+                        aStyleValues = sValue.Split(':');
+                        if (aStyleValues.Length != 2)
                         {
                             continue;
                         }
 
-                        sKey = pStyleValues[0].Trim().ToLower();
+                        sKey = aStyleValues[0].Trim().ToLower();
                         // Values are lower-cased before matching, so "NONE" and "Auto" are
                         // recognised. Colour strings also reach FromHtml lower-cased.
-                        sValue = pStyleValues[1].Trim().ToLower();
+                        sValue = aStyleValues[1].Trim().ToLower();
 
                         if (sKey == "border" || sKey == "border-left" || sKey == "border-right" || sKey == "border-top" || sKey == "border-bottom")
                         {
-                            sBorders = sValue.Split(' ');
-                            if (sBorders.Length == 0)
+                            aBorders = sValue.Split(' ');
+                            if (aBorders.Length == 0)
                             {
                                 continue;
                             }
@@ -314,24 +314,24 @@ internal class CPanel : Panel
                             // The first token must end in a two-character unit, which is cut off
                             // without checking. "1px solid #000" yields 1. A bare number such as
                             // "1" would throw here, and the catch block would report it.
-                            iBorderSize = int.Parse(sBorders[0].Substring(0, sBorders[0].Length - 2));
+                            iBorderSize = int.Parse(aBorders[0].Substring(0, aBorders[0].Length - 2));
 
-                            sBorderColor = Color.Empty;
+                            pBorderColor = Color.Empty;
                             // A zero-width border needs no colour, so "0px" alone is accepted. A
                             // non-zero width needs exactly width, style and colour. Otherwise the
                             // rule is skipped, and the style token in the middle is never read.
                             if (iBorderSize == 0)
                             {
-                                sBorderColor = Color.Black;
+                                pBorderColor = Color.Black;
                             }
                             else
                             {
-                                if (sBorders.Length != 3)
+                                if (aBorders.Length != 3)
                                 {
                                     continue;
                                 }
 
-                                sBorderColor = CColorTranslator.FromHtml(sBorders[2]);
+                                pBorderColor = CColorTranslator.FromHtml(aBorders[2]);
                             }
 
                             // A "border" rule sets all four sides. Side rules that come later in
@@ -339,33 +339,33 @@ internal class CPanel : Panel
                             if (sKey == "border")
                             {
                                 m_iBorderTopSize = iBorderSize;
-                                m_pBorderTopColor = sBorderColor;
+                                m_pBorderTopColor = pBorderColor;
                                 m_iBorderBottomSize = iBorderSize;
-                                m_pBorderBottomColor = sBorderColor;
+                                m_pBorderBottomColor = pBorderColor;
                                 m_iBorderLeftSize = iBorderSize;
-                                m_pBorderLeftColor = sBorderColor;
+                                m_pBorderLeftColor = pBorderColor;
                                 m_iBorderRightSize = iBorderSize;
-                                m_pBorderRightColor = sBorderColor;
+                                m_pBorderRightColor = pBorderColor;
                             }
                             else if (sKey == "border-top")
                             {
                                 m_iBorderTopSize = iBorderSize;
-                                m_pBorderTopColor = sBorderColor;
+                                m_pBorderTopColor = pBorderColor;
                             }
                             else if (sKey == "border-bottom")
                             {
                                 m_iBorderBottomSize = iBorderSize;
-                                m_pBorderBottomColor = sBorderColor;
+                                m_pBorderBottomColor = pBorderColor;
                             }
                             else if (sKey == "border-left")
                             {
                                 m_iBorderLeftSize = iBorderSize;
-                                m_pBorderLeftColor = sBorderColor;
+                                m_pBorderLeftColor = pBorderColor;
                             }
                             else if (sKey == "border-right")
                             {
                                 m_iBorderRightSize = iBorderSize;
-                                m_pBorderRightColor = sBorderColor;
+                                m_pBorderRightColor = pBorderColor;
                             }
                         }
                         else if (sKey == "display")
@@ -471,8 +471,8 @@ internal class CPanel : Panel
                     }
                     else if (sName == "bgcolor")
                     {
-                        sBackColor = CColorTranslator.FromHtml(sValue);
-                        pTrInternal.m_pBackColor = sBackColor;
+                        pBackColor = CColorTranslator.FromHtml(sValue);
+                        pTrInternal.m_pBackColor = pBackColor;
                     }
                     else if (sName == "height")
                     {
@@ -516,14 +516,14 @@ internal class CPanel : Panel
                                 continue;
                             }
 
-                            pStyleValues = sValue.Split(':');
-                            if (pStyleValues.Length != 2)
+                            aStyleValues = sValue.Split(':');
+                            if (aStyleValues.Length != 2)
                             {
                                 continue;
                             }
 
-                            sKey = pStyleValues[0].Trim().ToLower();
-                            sValue = pStyleValues[1].Trim().ToLower();
+                            sKey = aStyleValues[0].Trim().ToLower();
+                            sValue = aStyleValues[1].Trim().ToLower();
 
                             // A height given in style overrides a height attribute on the same row
                             // only when the style attribute comes after it, since attributes are
@@ -569,13 +569,13 @@ internal class CPanel : Panel
                             else
                             if (sKey == "border" || sKey == "border-left" || sKey == "border-right" || sKey == "border-top" || sKey == "border-bottom")
                             {
-                                sBorders = sValue.Split(' ');
-                                if (sBorders.Length == 0)
+                                aBorders = sValue.Split(' ');
+                                if (aBorders.Length == 0)
                                 {
                                     continue;
                                 }
 
-                                j = int.Parse(sBorders[0].Substring(0, sBorders[0].Length - 2));
+                                j = int.Parse(aBorders[0].Substring(0, aBorders[0].Length - 2));
 
                                 pColor = Color.Empty;
                                 if (j == 0)
@@ -584,12 +584,12 @@ internal class CPanel : Panel
                                 }
                                 else
                                 {
-                                    if (sBorders.Length != 3)
+                                    if (aBorders.Length != 3)
                                     {
                                         continue;
                                     }
 
-                                    pColor = CColorTranslator.FromHtml(sBorders[2]);
+                                    pColor = CColorTranslator.FromHtml(aBorders[2]);
                                 }
 
                                 if (sKey == "border")
@@ -678,8 +678,8 @@ internal class CPanel : Panel
                         }
                         else if (sName == "bgcolor")
                         {
-                            sBackColor = CColorTranslator.FromHtml(sValue);
-                            pTdInternal.m_pBackColor = sBackColor;
+                            pBackColor = CColorTranslator.FromHtml(sValue);
+                            pTdInternal.m_pBackColor = pBackColor;
                         }
                         else if (sName == "width")
                         {
@@ -719,14 +719,14 @@ internal class CPanel : Panel
                                     continue;
                                 }
 
-                                pStyleValues = sValue.Split(':');
-                                if (pStyleValues.Length != 2)
+                                aStyleValues = sValue.Split(':');
+                                if (aStyleValues.Length != 2)
                                 {
                                     continue;
                                 }
 
-                                sKey = pStyleValues[0].Trim().ToLower();
-                                sValue = pStyleValues[1].Trim().ToLower();
+                                sKey = aStyleValues[0].Trim().ToLower();
+                                sValue = aStyleValues[1].Trim().ToLower();
 
                                 if (sKey == "width")
                                 {
@@ -768,13 +768,13 @@ internal class CPanel : Panel
                                 else
                                 if (sKey == "border" || sKey == "border-left" || sKey == "border-right" || sKey == "border-top" || sKey == "border-bottom")
                                 {
-                                    sBorders = sValue.Split(' ');
-                                    if (sBorders.Length == 0)
+                                    aBorders = sValue.Split(' ');
+                                    if (aBorders.Length == 0)
                                     {
                                         continue;
                                     }
 
-                                    j = int.Parse(sBorders[0].Substring(0, sBorders[0].Length - 2));
+                                    j = int.Parse(aBorders[0].Substring(0, aBorders[0].Length - 2));
 
                                     pColor = Color.Empty;
                                     if (j == 0)
@@ -783,12 +783,12 @@ internal class CPanel : Panel
                                     }
                                     else
                                     {
-                                        if (sBorders.Length != 3)
+                                        if (aBorders.Length != 3)
                                         {
                                             continue;
                                         }
 
-                                        pColor = CColorTranslator.FromHtml(sBorders[2]);
+                                        pColor = CColorTranslator.FromHtml(aBorders[2]);
                                     }
 
                                     if (sKey == "border")
@@ -1529,7 +1529,7 @@ internal class CPanel : Panel
             int i;
             int j;
 
-            Color sBackColor;
+            Color pBackColor;
 
             int k;
             int l;
@@ -1610,23 +1610,23 @@ internal class CPanel : Panel
 
                 // White is the final fallback when neither row nor table sets a colour and there
                 // is no parent.
-                sBackColor = Color.White;
+                pBackColor = Color.White;
                 if (m_pTr.m_pBackColor != null)
                 {
-                    sBackColor = (Color)m_pTr.m_pBackColor;
+                    pBackColor = (Color)m_pTr.m_pBackColor;
                 }
                 else
                 if (m_pBackColor != null)
                 {
-                    sBackColor = (Color)m_pBackColor;
+                    pBackColor = (Color)m_pBackColor;
                 }
                 else
                 if (Parent != null)
                 {
-                    sBackColor = Parent.BackColor;
+                    pBackColor = Parent.BackColor;
                 }
 
-                pEventArgs.Graphics.FillRectangle(GetSolidBrush(sBackColor), m_pTr.Left, m_pTr.Top, m_pTr.Width, m_pTr.Height);
+                pEventArgs.Graphics.FillRectangle(GetSolidBrush(pBackColor), m_pTr.Left, m_pTr.Top, m_pTr.Width, m_pTr.Height);
 
                 if (m_pTr.m_iBorderTopSize > 0)
                 {
@@ -1698,28 +1698,28 @@ internal class CPanel : Panel
                         continue;
                     }
 
-                    sBackColor = Color.White;
+                    pBackColor = Color.White;
                     if (m_pTd.m_pBackColor != null)
                     {
-                        sBackColor = (Color)m_pTd.m_pBackColor;
+                        pBackColor = (Color)m_pTd.m_pBackColor;
                     }
                     else
                     if (m_pTr.m_pBackColor != null)
                     {
-                        sBackColor = (Color)m_pTr.m_pBackColor;
+                        pBackColor = (Color)m_pTr.m_pBackColor;
                     }
                     else
                     if (m_pBackColor != null)
                     {
-                        sBackColor = (Color)m_pBackColor;
+                        pBackColor = (Color)m_pBackColor;
                     }
                     else
                     if (Parent != null)
                     {
-                        sBackColor = Parent.BackColor;
+                        pBackColor = Parent.BackColor;
                     }
 
-                    pEventArgs.Graphics.FillRectangle(GetSolidBrush(sBackColor), m_pTd.Left, m_pTd.Top, m_pTd.Width, m_pTd.Height);
+                    pEventArgs.Graphics.FillRectangle(GetSolidBrush(pBackColor), m_pTd.Left, m_pTd.Top, m_pTd.Width, m_pTd.Height);
 
                     if (m_pTd.m_iBorderTopSize > 0)
                     {
