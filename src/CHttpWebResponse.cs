@@ -74,12 +74,12 @@ internal class CHttpWebResponse : IDisposable
 
         if (m_pResponseStream == null)
         {
-            string text = "CHttpWebResponse::GetResponseStream: No data received from remote server.";
+            string sError = "CHttpWebResponse::GetResponseStream: No data received from remote server.";
             if (CHttpWebRequest.m_bDebug == true)
             {
-                CDebug.Debug(text);
+                CDebug.Debug(sError);
             }
-            throw new Exception(text);
+            throw new Exception(sError);
         }
 
         // The match is case-insensitive and by substring, so "x-gzip" also counts as gzip.
