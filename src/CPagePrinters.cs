@@ -151,14 +151,14 @@ internal partial class CPagePrinters : CPage
 																	   InitializePrinters();
 		// The selected port is the key into the printer dictionary. A null or empty port is
 		// reported as no printer available.
-		string														t = m_pPort.m_pValue as string;
-		if (t == null || t.Equals(""))								   {
+		string														sPort = m_pPort.m_pValue as string;
+		if (sPort == null || sPort.Equals(""))								   {
 																	   global::Application.RunOnUiThread(Test_Completed);
 																	   CDebug.Show("Tiskalnik ni na voljo.", CDebug.Error);
 		return;
 																	   }
-		if (CHtmlPrinters.Instance.m_pPrinters.ContainsKey(t) == true) {
-		CHtmlPrinter												printer = CHtmlPrinters.Instance.m_pPrinters[t] as CHtmlPrinter;
+		if (CHtmlPrinters.Instance.m_pPrinters.ContainsKey(sPort) == true) {
+		CHtmlPrinter												printer = CHtmlPrinters.Instance.m_pPrinters[sPort] as CHtmlPrinter;
 																	   Test(printer, m_bAsciiTable, m_bTest);
 																	   }
 		else														   {
@@ -303,8 +303,8 @@ internal partial class CPagePrinters : CPage
 																	   m_pCommandsTarget.m_pTextView.Measure(0, 0);
 		int															height = m_pCommandsTarget.m_pTextView.MeasuredHeight;
 		if (height < 200) height = 200;
-		decimal														lT = height;
-																	   m_pSettingsLayout["pCommandsContainer"].m_iHeight = lT;
+		decimal														iHeight = height;
+																	   m_pSettingsLayout["pCommandsContainer"].m_iHeight = iHeight;
 																	   // Reposition after changing the height so the panels
 																	   // below move with the container.
 																	   m_pSettingsLayout.PositionPanel();
@@ -361,8 +361,8 @@ internal partial class CPagePrinters : CPage
 		// reports a change.
 		if (a == m_pSettingsLayout["pContainer"].m_pPanel)			   {
 		var															container = m_pSettingsLayout["pContainer"].m_pOwner as CPanel;
-		decimal														lT = container.m_iTotalHeight;
-																	   m_pSettingsLayout["pMainContainer"].m_iHeight = lT;
+		decimal														iHeight = container.m_iTotalHeight;
+																	   m_pSettingsLayout["pMainContainer"].m_iHeight = iHeight;
 																	   }
 																	   }
 		catch(System.Exception															e)
