@@ -232,8 +232,8 @@ internal partial class CPagePartnersRegistry : CPage
         {
             if (pSender == m_pSubmit)
             {
-                int selectedRow = m_pDataGrid.SelectedRow;
-                if (selectedRow < 0)
+                int iSelectedRow = m_pDataGrid.SelectedRow;
+                if (iSelectedRow < 0)
                 {
                     CDebug.Show("Partner ni izbran.", CDebug.Error);
                     return;
@@ -241,7 +241,7 @@ internal partial class CPagePartnersRegistry : CPage
 
                 // SelectedRow indexes the filtered DefaultView, not the underlying table, so the
                 // id is read through the view. The cast assumes iPartner holds a boxed int.
-                int partnerId = (int)m_pDataTable.DefaultView[selectedRow].Row["iPartner"];
+                int iPartner = (int)m_pDataTable.DefaultView[iSelectedRow].Row["iPartner"];
                 
                 // The partner id is read before the table is dropped. The grid is detached before
                 // the callback runs so that this page keeps no rows while the caller takes over.
@@ -271,11 +271,11 @@ internal partial class CPagePartnersRegistry : CPage
                 }
                 else
                 {
-                    Object[] alArguments = {
-                                               partnerId
+                    Object[] aArguments = {
+                                               iPartner
                                            };
                     
-                    m_pReturnFunction(true, alArguments);
+                    m_pReturnFunction(true, aArguments);
                     // The callback is cleared so that a later Close or Submit without a fresh
                     // caller goes back to the registry page instead of calling a stale delegate.
                     m_pReturnFunction = null;
@@ -315,15 +315,15 @@ internal partial class CPagePartnersRegistry : CPage
 
             if (pSender == m_pUpdate)
             {
-                int selectedRow = m_pDataGrid.SelectedRow;
-                if (selectedRow < 0)
+                int iSelectedRow = m_pDataGrid.SelectedRow;
+                if (iSelectedRow < 0)
                 {
                     CDebug.Show("Partner ni izbran.", CDebug.Error);
                     return;
                 }
-                int partnerId = (int)m_pDataTable.DefaultView[selectedRow].Row["iPartner"];
+                int iPartner = (int)m_pDataTable.DefaultView[iSelectedRow].Row["iPartner"];
 
-                CPageAddPartner.Instance.m_iPartner = partnerId;
+                CPageAddPartner.Instance.m_iPartner = iPartner;
                 CPageAddPartner.Instance.m_pServiceSession = m_pServiceSession;
                 // AddPartner is the callback that the add or edit page reports back through. A
                 // null m_iPartner means a new partner, and an id means editing that partner.
@@ -350,21 +350,21 @@ internal partial class CPagePartnersRegistry : CPage
 
             if (pSender == m_pDelete)
             {
-                int selectedRow = m_pDataGrid.SelectedRow;
-                if (selectedRow < 0)
+                int iSelectedRow = m_pDataGrid.SelectedRow;
+                if (iSelectedRow < 0)
                 {
                     CDebug.Show("Partner ni izbran.", CDebug.Error);
                     return;
                 }
-                int partnerId = (int)m_pDataTable.DefaultView[selectedRow].Row["iPartner"];
+                int iPartner = (int)m_pDataTable.DefaultView[iSelectedRow].Row["iPartner"];
 
-                string pQuestion = "Ali ste prepričani, da želite izbrisati partnerja?";
-                object[] alArguments = {
-                                           partnerId
+                string sQuestion = "Ali ste prepričani, da želite izbrisati partnerja?";
+                object[] aArguments = {
+                                           iPartner
                                        };
                 // Nothing is deleted here. Delete receives partnerId through alArguments only
                 // after the user confirms.
-                CDebug.Question(pQuestion, CDebug.Warning, true, null, Delete, alArguments);
+                CDebug.Question(sQuestion, CDebug.Warning, true, null, Delete, aArguments);
             }
 
         }
