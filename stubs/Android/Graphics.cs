@@ -131,10 +131,18 @@ namespace Android.Graphics
 			return b;
 		}
 
-		/// <summary>The stand-in encodes PNG alone; for another format it writes nothing and returns false.</summary>
+		/// <summary>PNG is written here; JPEG at the given quality is handed on to SkiaSharp.</summary>
 		public bool Compress(CompressFormat format, int quality, Stream stream)
 		{
-			if (format != CompressFormat.Png) return false;
+			if (format == CompressFormat.Jpeg)
+			{
+				using (var pBitmap = new SkiaSharp.SKBitmap(new SkiaSharp.SKImageInfo(Width, Height, SkiaSharp.SKColorType.Bgra8888, SkiaSharp.SKAlphaType.Unpremul)))
+				{
+					System.Runtime.InteropServices.Marshal.Copy(m_aPixels, 0, pBitmap.GetPixels(), m_aPixels.Length);
+					using (var pData = pBitmap.Encode(SkiaSharp.SKEncodedImageFormat.Jpeg, quality)) pData.SaveTo(stream);
+				}
+				return true;
+			}
 			var w = new BinaryWriter(stream);
 			w.Write(new byte[] { 137, 80, 78, 71, 13, 10, 26, 10 });
 			var ihdr = new MemoryStream();
