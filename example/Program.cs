@@ -16,6 +16,9 @@ public static class Program
 		return iResult;
 	}
 
+	/// <summary>The time the program last set the system clock to, as shown.</summary>
+	static long? s_lClock;
+
 	static int Run()
 	{
 		StartDevices(9701);
@@ -53,6 +56,8 @@ public static class Program
 			Console.Write(Host.Screen());
 			if (s_pDisplay.Received.Length > 0) Console.WriteLine("(display: " + s_pDisplay.Text + ")");
 			s_pDisplay.Clear();
+			if (Android.App.AlarmManager.TimeSet != s_lClock && (s_lClock = Android.App.AlarmManager.TimeSet) != null)
+				Console.WriteLine("(clock set: " + DateTimeOffset.FromUnixTimeMilliseconds(s_lClock.Value).LocalDateTime.ToString("d.M.yyyy HH:mm:ss") + ")");
 			if (Android.App.ActivityHost.Current.IsFinishing)
 			{
 				Console.WriteLine("(the program has ended)");

@@ -10,9 +10,9 @@ class CAlertDialog : AlertDialog.Builder {
     public System.Object[] m_aParameterizedCallBackArguments;
 
     /// <summary>
-    /// Built on the application context rather than an activity.
+    /// Built on the running activity, whose window a shown dialog needs.
     /// </summary>
-    public CAlertDialog() : base(global::Android.App.Application.Context) {
+    public CAlertDialog() : base(global::Application.Context) {
          }
 
     /// <summary>

@@ -50,11 +50,11 @@ partial class CComparer : IComparer
 			if (pFirstObject == null && pSecondObject == null) { iComparison = 0; } else
 			if (pFirstObject == null)
 			{
-				// Without NullsAtEnd a null sorts first ascending and last descending; NullsAtEnd
-				// reverses this, so null ends up last in both directions.
+				// Without NullsAtEnd a null sorts first ascending and last descending; with
+				// NullsAtEnd it ends up last in both directions.
 				if ((pColumn.m_iFlags & CComparer.Descending) == CComparer.Descending)
 				{
-					if ((pColumn.m_iFlags & CComparer.NullsAtEnd) == CComparer.NullsAtEnd) { iComparison = -1; }
+					if ((pColumn.m_iFlags & CComparer.NullsAtEnd) == CComparer.NullsAtEnd) { iComparison = 1; }
 					else { iComparison = 1; }
 				}
 				else
@@ -65,7 +65,7 @@ partial class CComparer : IComparer
 			{
 				if ((pColumn.m_iFlags & CComparer.Descending) == CComparer.Descending)
 				{
-					if ((pColumn.m_iFlags & CComparer.NullsAtEnd) == CComparer.NullsAtEnd) { iComparison = 1; }
+					if ((pColumn.m_iFlags & CComparer.NullsAtEnd) == CComparer.NullsAtEnd) { iComparison = -1; }
 					else { iComparison = -1; }
 				}
 				else
@@ -86,7 +86,7 @@ partial class CComparer : IComparer
 					{
 						if ((pColumn.m_iFlags & CComparer.Descending) == CComparer.Descending)
 						{
-							if ((pColumn.m_iFlags & CComparer.NullsAtEnd) == CComparer.NullsAtEnd) { iComparison = -1; }
+							if ((pColumn.m_iFlags & CComparer.NullsAtEnd) == CComparer.NullsAtEnd) { iComparison = 1; }
 							else { iComparison = 1; }
 						}
 						else
@@ -98,7 +98,7 @@ partial class CComparer : IComparer
 						{
 							if ((pColumn.m_iFlags & CComparer.Descending) == CComparer.Descending)
 							{
-								if ((pColumn.m_iFlags & CComparer.NullsAtEnd) == CComparer.NullsAtEnd) { iComparison = 1; }
+								if ((pColumn.m_iFlags & CComparer.NullsAtEnd) == CComparer.NullsAtEnd) { iComparison = -1; }
 								else { iComparison = -1; }
 							}
 							else

@@ -9,13 +9,13 @@ internal partial class CFunctions
 {
     /// <summary>
     /// Where the helper apps are downloaded from: Options/Mobile@sDownloadsAddress, else the
-    /// vendor's download host.
+    /// vendor's download host over HTTPS, so the account's credentials never go in plain text.
     /// </summary>
     public static String DownloadsAddress()
     {
         String sAddress = CXml.XmlToString(COptions.m_pOptions["Options"]["Mobile"].GetAttribute("sDownloadsAddress"));
         if (sAddress == null || sAddress.Equals(""))
-            return "http://downloads.vendor.example/";
+            return "https://downloads.vendor.example/";
         return sAddress.EndsWith("/") ? sAddress : sAddress + "/";
     }
 

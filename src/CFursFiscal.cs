@@ -283,8 +283,10 @@ internal partial class CFursFiscal
         // The as-cast yields null for a key of another type, so the next line throws and the catch
         // below handles it.
         RSACryptoServiceProvider pKey = pCertificate.PrivateKey as RSACryptoServiceProvider;
-        CspParameters pCspParameters = new CspParameters();
+        // The container is opened under the key's own provider and store, and never created anew.
+        CspParameters pCspParameters = new CspParameters(pKey.CspKeyContainerInfo.ProviderType, pKey.CspKeyContainerInfo.ProviderName);
         pCspParameters.KeyContainerName = pKey.CspKeyContainerInfo.KeyContainerName;
+        pCspParameters.Flags = CspProviderFlags.UseExistingKey | (pKey.CspKeyContainerInfo.MachineKeyStore ? CspProviderFlags.UseMachineKeyStore : CspProviderFlags.NoFlags);
         int iKeyNumber;
         if (pKey.CspKeyContainerInfo.KeyNumber == KeyNumber.Exchange)
           iKeyNumber = (int)KeyNumber.Exchange;

@@ -157,7 +157,7 @@ partial class CPageAddInventoryItem : CPage
 			// Each unit item shows its value as its label. The last item has a null value, and
 			// choosing it opens free text entry instead.
 			m_pUnitArrayAdapter = new ArrayAdapter<Object>(Android.App.Application.Context, Android.Resource.Layout.SimpleListItem1);
-			AlertDialog.Builder pAlertDialogBuilder = new AlertDialog.Builder(Android.App.Application.Context);
+			AlertDialog.Builder pAlertDialogBuilder = new AlertDialog.Builder(global::Application.Context);
 			pAlertDialogBuilder.SetNegativeButton("Prekliči", OnNegativeButtonClicked);
 			pAlertDialogBuilder.SetAdapter(m_pUnitArrayAdapter, OnItemClicked);
 			m_pUnitAlertDialog = pAlertDialogBuilder.Create();

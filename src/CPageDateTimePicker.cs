@@ -195,8 +195,8 @@ internal class CPageDateTimePicker : CPage
 			if(pSender == m_pSubmit)
 			{
 				m_sDescription = null;
-				// Read through Instance, which is the same object as this page once it exists.
-				System.DateTime pSelectedDateTime = (System.DateTime)Instance.m_pDateTime;
+				// The day chosen in the calendar, at the hour, minute and second chosen below it.
+				System.DateTime pSelectedDateTime = m_pMonthCalendar.SelectedDate.AddHours((int)m_pHour.m_pValue).AddMinutes((int)m_pMinute.m_pValue).AddSeconds((int)m_pSecond.m_pValue);
 
 				var systemTime = new SYSTEMTIME();
 				// Fields are in UTC. A Local or Unspecified DateTime is shifted by the device
@@ -207,6 +207,9 @@ internal class CPageDateTimePicker : CPage
 				systemTime.wHour = (ushort)pSelectedDateTime.ToUniversalTime().Hour;
 				systemTime.wMinute = (ushort)pSelectedDateTime.ToUniversalTime().Minute;
 				systemTime.wSecond = (ushort)pSelectedDateTime.ToUniversalTime().Second;
+				// Android sets the system clock in milliseconds since 1970, UTC.
+				long lMilliseconds = new DateTimeOffset(systemTime.wYear, systemTime.wMonth, systemTime.wDay, systemTime.wHour, systemTime.wMinute, systemTime.wSecond, TimeSpan.Zero).ToUnixTimeMilliseconds();
+				((AlarmManager)Application.Context.GetSystemService(Android.Content.Context.AlarmService)).SetTime(lMilliseconds);
 				
 				CWndMobile.SelectPage(CPageCashier.Instance, false);
 				return;

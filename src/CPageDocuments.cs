@@ -365,7 +365,7 @@ internal partial class CPageDocuments : CPage
 
             // The summary-type dialog is built once and reused. Its items come from
             // m_pArrayAdapter, and a chosen item goes to OnItemClicked.
-            AlertDialog.Builder pAlert = new AlertDialog.Builder(global::Android.App.Application.Context);
+            AlertDialog.Builder pAlert = new AlertDialog.Builder(global::Application.Context);
             pAlert.SetTitle("Izberite vrsto seštevka dokumentov");
             pAlert.SetNegativeButton("Prekliči", OnNegativeButtonClicked);
 

@@ -306,7 +306,7 @@ internal partial class CPageMenuInventory : CPage
             {
                 m_pArrayAdapter = new ArrayAdapter<object>(Android.App.Application.Context, Android.Resource.Layout.SimpleListItem1);
 
-                AlertDialog.Builder pBuilder = new AlertDialog.Builder(Android.App.Application.Context);
+                AlertDialog.Builder pBuilder = new AlertDialog.Builder(global::Application.Context);
                 pBuilder.SetNegativeButton("Prekliči", OnNegativeButtonClicked);
                 pBuilder.SetAdapter(m_pArrayAdapter, OnItemClicked);
                 m_pAlertDialog = pBuilder.Create();

@@ -4,9 +4,9 @@ using System.Threading;
 internal class CStreamReader {
     private Stream m_pStream;
     /// <summary>
-    /// Static, so every reader shares one status, and constructing a new reader resets it.
+    /// Each reader's own status, so one reader's start or Die leaves another's loop running.
     /// </summary>
-    public static Status m_iStatus;
+    public Status m_iStatus;
     private Thread m_pThread;
     private byte[] m_aBuffer;
 

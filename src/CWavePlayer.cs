@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Runtime.InteropServices;
 
 class CWavePlayer
 {
@@ -38,14 +39,27 @@ class CWavePlayer
         return _ReturnSound;
     }
 
+    // The sound that plays now, pinned for as long as it may play.
+    private static GCHandle m_pPlaying;
+
     public static void Play(byte[] aSound)
     {
         // see CWavePlayerExternalInvokes
         try
         {
             // SND_MEMORY makes the array itself the sound data, and SND_ASYNC returns without
-            // waiting for playback to finish.
-            CWavePlayerExternalInvokes.PlaySound(aSound, IntPtr.Zero, SND_ASYNC | SND_MEMORY);
+            // waiting for playback to finish, so the array stays pinned until the next sound
+            // stops this one.
+            GCHandle pPrevious = m_pPlaying;
+            m_pPlaying = GCHandle.Alloc(aSound, GCHandleType.Pinned);
+            try
+            {
+                CWavePlayerExternalInvokes.PlaySound(aSound, IntPtr.Zero, SND_ASYNC | SND_MEMORY);
+            }
+            finally
+            {
+                if (pPrevious.IsAllocated) pPrevious.Free();
+            }
         }
         catch (System.Exception ex)
         {

@@ -339,13 +339,21 @@ namespace Android.App
 	{
 		internal string m_sTitle;
 		internal bool m_bCancelable = true;
+		readonly Context m_pContext;
 
-		public Dialog(Context pContext) { }
+		public Dialog(Context pContext) { m_pContext = pContext; }
 
 		public bool IsShowing { get; private set; }
 		public void SetTitle(string sTitle) { m_sTitle = sTitle; }
 		public void SetCancelable(bool bCancelable) { m_bCancelable = bCancelable; }
-		public void Show() { IsShowing = true; ActivityHost.ShowDialog(this); }
+
+		/// <summary>As on Android, a dialog needs an activity's window: one built on the application's context is refused.</summary>
+		public void Show()
+		{
+			if (!(m_pContext is Activity)) throw new Android.Views.WindowManagerBadTokenException("Unable to add window -- token null is not for an application");
+			IsShowing = true;
+			ActivityHost.ShowDialog(this);
+		}
 		public void Dismiss() { IsShowing = false; ActivityHost.DismissDialog(this); }
 	}
 
@@ -383,6 +391,14 @@ namespace Android.App
 			public Builder SetAdapter(IListAdapter pAdapter, EventHandler<DialogClickEventArgs> pHandler) { m_pDialog.m_pAdapter = pAdapter; m_pDialog.m_pItemHandler = pHandler; return this; }
 			public AlertDialog Create() => m_pDialog;
 		}
+	}
+
+	/// <summary>The system clock's setter: the stand-in keeps the time it is given and leaves this machine's clock.</summary>
+	public class AlarmManager : Java.Lang.Object
+	{
+		/// <summary>The last time set, in milliseconds since 1970 (UTC); null until one is set.</summary>
+		public static long? TimeSet { get; private set; }
+		public void SetTime(long lMillis) { TimeSet = lMillis; }
 	}
 
 	public enum ProgressDialogStyle { Spinner = 0 }

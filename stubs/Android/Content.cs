@@ -8,6 +8,7 @@ namespace Android.Content
 	/// <summary>Services, assets and files are the same for every context; started activities and broadcasts go to ActivityHost.</summary>
 	public abstract class Context : Java.Lang.Object
 	{
+		public const string AlarmService = "alarm";
 		public const string AudioService = "audio";
 		public const string InputMethodService = "input_method";
 		public const string UsbService = "usb";
@@ -23,6 +24,7 @@ namespace Android.Content
 				{
 					switch (sName)
 					{
+						case AlarmService: pService = new Android.App.AlarmManager(); break;
 						case AudioService: pService = new Android.Media.AudioManager(); break;
 						case InputMethodService: pService = new Android.Views.InputMethods.InputMethodManager(); break;
 						case "location": pService = new Android.Locations.LocationManager(); break;

@@ -8,6 +8,9 @@ namespace Android.Views
 {
 	public enum ScrollbarStyles { OutsideOverlay = 0x02000000 }
 
+	/// <summary>A window that has no activity's token to attach to.</summary>
+	public class WindowManagerBadTokenException : Java.Lang.RuntimeException { public WindowManagerBadTokenException(string s) : base(s) { } }
+
 	public enum ViewStates { Visible = 0, Invisible = 4, Gone = 8 }
 
 	[Flags]

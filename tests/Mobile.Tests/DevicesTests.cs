@@ -309,6 +309,12 @@ public class DevicesTests
 		Devices.Scale pScale = new Devices.Scale { Weight = 2.35m, Status = 0x40 };
 		List<BalanceEventArgs> aEvents = Weigh(new CBalance(), Bluetooth("00:11:22:33:44:57", pScale.Start(0)), 1m, 1);
 		Wait(() => Has(aEvents, "Čakam na stabilno stanje tehtnice."));
+		// Another device's reader (a printer's status reader) started and stopped meanwhile leaves the scale's reading.
+		System.Net.Sockets.TcpListener pOther = new System.Net.Sockets.TcpListener(System.Net.IPAddress.Loopback, 0);
+		pOther.Start();
+		using (System.Net.Sockets.TcpClient pClient = new System.Net.Sockets.TcpClient("127.0.0.1", ((System.Net.IPEndPoint)pOther.LocalEndpoint).Port))
+			new CStreamReader(pClient.GetStream()).Die();
+		pOther.Stop();
 		Thread.Sleep(1500);
 		lock (aEvents) Assert.DoesNotContain(aEvents, e => e.m_iStatus == BalanceStatus.Successful);
 		pScale.Status = 0x42;

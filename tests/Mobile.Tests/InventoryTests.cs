@@ -88,6 +88,8 @@ public class InventoryTests
 		Host.Tap("pTitle");
 		Host.Type("Kava");
 		Host.Tap("Potrdi");
+		Host.Tap("pUnit");
+		Assert.True(Host.Pick("kg"));
 		Host.Tap("Potrdi");
 		Host.Type("2");
 		Host.Tap("Potrdi");
@@ -118,7 +120,7 @@ public class InventoryTests
 		Assert.Equal(3, aItems.Count);
 		Assert.Equal("Mleko|5|5 KOS", Row(aItems[0]));
 		Assert.Equal("Vino|1.5|1,125 L", Row(aItems[1]));
-		Assert.Equal("KAVA|2|2", Row(aItems[2]));
+		Assert.Equal("KAVA|2|2 kg", Row(aItems[2]));
 		Assert.Single(Directory.GetFiles(App.Data + "/data/inventoryitems", "CustomInventoryItem.*.xml"));
 	}
 

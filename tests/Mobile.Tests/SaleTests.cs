@@ -182,17 +182,30 @@ public class SaleTests
 	}
 
 	[Fact]
-	public void SystemDatePicker_OpensFromTheClock_WithItsButtons()
+	public void SystemDatePicker_OpensFromTheClock_SetsTheChosenDayAndTime()
 	{
 		OpenCashier();
 		string sClock = null;
 		ActivityHost.RunSync(() => { CPageCashier.Instance.m_pDateTimeTimer.Enabled = false; sClock = CPageCashier.Instance.m_pDateTime.Text; });
 		Host.Tap(sClock);
-		ActivityHost.RunSync(() => CPageCashier.Instance.m_pDateTimeTimer.Enabled = true);
 		string sScreen = Host.Screen();
 		Assert.Contains("Vnesite današnji datum.", sScreen);
 		Assert.Contains("CButton: Prekliči", sScreen);
 		Host.Tap("Prekliči");
+		Assert.Contains("Išči artikel", Host.Screen());
+
+		Host.Tap(sClock);
+		ActivityHost.RunSync(() => CPageCashier.Instance.m_pDateTimeTimer.Enabled = true);
+		DateTime pChosen = DateTime.Today.AddDays(-40).AddHours(7).AddMinutes(8).AddSeconds(9);
+		ActivityHost.RunSync(() =>
+		{
+			CPageDateTimePicker.Instance.m_pMonthCalendar.SelectedDate = pChosen;
+			CPageDateTimePicker.Instance.m_pHour.m_pValue = 7;
+			CPageDateTimePicker.Instance.m_pMinute.m_pValue = 8;
+			CPageDateTimePicker.Instance.m_pSecond.m_pValue = 9;
+		});
+		Host.Tap("Potrdi");
+		Assert.Equal(new DateTimeOffset(pChosen).ToUnixTimeMilliseconds(), AlarmManager.TimeSet);
 		Assert.Contains("Išči artikel", Host.Screen());
 	}
 
